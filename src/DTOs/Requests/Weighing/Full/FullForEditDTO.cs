@@ -1,0 +1,28 @@
+namespace TozinProject.DTOs.Requests.Weighing.Full
+{
+    public record FullForEditDTO
+    {
+        /// <summary>
+        /// Key of the existing weighing being edited; the create record has no such field.
+        /// </summary>
+        public int TozinId { get; set; }
+        public DateTime FullDateTime { get; set; }
+        public decimal FullWeight { get; set; }
+        public string MachineNumber { get; set; }
+        public int MachinetypeId { get; set; }
+        public int? TozinEmptyId { get; set; }
+        public decimal EmptyWeight { get; set; }
+        public string Driver { get; set; }
+        public bool SendSms { get; set; }
+        public string Comment { get; set; }
+        public string WorkShop { get; set; }
+        public int UserId { get; set; }
+        /// <summary>
+        /// Non-nullable here, so an omitted customer or product reads as 0 rather than null.
+        /// </summary>
+        public int CustomerId { get; set; }
+        public int ProductId { get; set; }
+        public string TakhliehAddress { get; set; }
+        public Guid? ReportId { get; set; }
+    }
+}
