@@ -158,7 +158,7 @@ namespace TozinProject
                 gridConfig.Columns.Add(new ColumnSettings
                 {
                     Header = column.Header?.ToString(),
-                    Width = column.Width.Value,
+                    Width = column.ActualWidth,
                     Index = column.DisplayIndex,
                     Visibility = column.Visibility,
                     SortDirection = column.SortDirection

@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json;
 using TozinProject.Enums;
+using TozinProject.Helpers;
 using TozinProject.Models;
 using TozinProject.Models.Financial;
 

@@ -38,19 +38,19 @@ namespace TozinProject.Services
             {
                 "__efmigrationshistory","users", "products", "reports",
                 "customers","financialaccounts",  "financialdetails","machinetypes","machines","empties", "fulls","fullspecials","betons"
-                ,"tozins","myconfigs","smstemplates","sms","tokens"
+                ,"tozins","myconfigs","smstemplates","sms","tokens","mylogs"
             };
 
-            // Tables are dumped in list order and the script recreates them in that order, so a
-            // table with foreign keys must follow the tables it references or the restore can
-            // fail.
+            // Tables are dumped in list order; foreign key checks are off while the script runs,
+            // so a table may come before the tables it references and still restore.
+            sb.AppendLine("SET FOREIGN_KEY_CHECKS=0;");
             int total = tableNames.Count;
             int index = 0;
 
             foreach (var table in tableNames)
             {
                 index++;
-                // The percent is reported before the table is dumped: with 18 tables the first
+                // The percent is reported before the table is dumped: with 19 tables the first
                 // report is 5 and the last is 100.
                 progress?.Report((table, (index * 100) / total));
 
@@ -97,6 +97,8 @@ namespace TozinProject.Services
                 sb.AppendLine();
             }
 
+            sb.AppendLine("SET FOREIGN_KEY_CHECKS=1;");
+
             // UTF-8 without a BOM, so the script starts directly with SQL text.
             File.WriteAllText(FilePath, sb.ToString(), new UTF8Encoding(false));
             return FilePath;
@@ -135,6 +137,10 @@ namespace TozinProject.Services
             if (value is string s)
                 return $"'{s.Replace("\\", "\\\\").Replace("'", "''")}'";
 
+
+            // MySqlConnector reads CHAR(36) columns as Guid.
+            if (value is Guid g)
+                return $"'{g}'";
 
             if (value is bool b)
                 return b ? "1" : "0";

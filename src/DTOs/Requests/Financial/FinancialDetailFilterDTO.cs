@@ -1,3 +1,4 @@
+using TozinProject.DTOs.Requests;
 namespace TozinProject.DTOs.Requests.Financial;
 
 /// <summary>

@@ -1,0 +1,70 @@
+using MySqlConnector;
+using TozinProject.Data;
+using TozinProject.Models;
+using TozinProject.Models.Financial;
+using TozinProject.Services;
+
+namespace TozinProject.Tests;
+
+[Collection("Database")]
+public class BackupTests
+{
+    private static readonly string[] Tables =
+    {
+        "__efmigrationshistory", "users", "products", "reports", "customers", "financialaccounts", "financialdetails",
+        "machinetypes", "machines", "empties", "fulls", "fullspecials", "betons", "tozins", "myconfigs",
+        "smstemplates", "sms", "tokens", "mylogs"
+    };
+
+    [Fact]
+    public async Task BackupScriptRestoresIntoAnEmptyDatabaseWithTheSameRows()
+    {
+        using (var db = new ApplicationDbContext())
+        {
+            var customer = new Customer { Name = "مشتری پشتیبان", Credit = 0, NationalCode = "1", ExtraCode = "x'y\\z" };
+            db.Customers.Add(customer);
+            db.SaveChanges();
+            db.FinancialDetails.Add(new FinancialDetail { FinancialAccountId = 3, OppositeUId = customer.UId, Amount = 12.5m, UserId = 1, GroupId = 1, DailyRow = 1 });
+            db.MyLogs.Add(new MyLog { UserId = 1, Data = "{}" });
+            db.SaveChanges();
+        }
+
+        var file = Path.Combine(Path.GetTempPath(), $"tozin-backup-{Guid.NewGuid()}.sql");
+        var connectionString = AppConfiguration.GetConnectionString();
+        var progress = new List<int>();
+        await new MySqlBackupService(connectionString).CreateBackupAsync(new SyncProgress(p => progress.Add(p.percent)), file);
+        Assert.Equal(100, progress.Last());
+
+        var restoreConnection = connectionString.Replace($"Database={DatabaseFixture.TestDatabase};", "Database=tozindb_restore;");
+        using (var connection = new MySqlConnection(connectionString))
+        {
+            connection.Open();
+            new MySqlCommand("DROP DATABASE IF EXISTS tozindb_restore; CREATE DATABASE tozindb_restore CHARACTER SET utf8mb4;", connection).ExecuteNonQuery();
+        }
+        using (var connection = new MySqlConnection(restoreConnection))
+        {
+            connection.Open();
+            new MySqlCommand(File.ReadAllText(file), connection).ExecuteNonQuery();
+        }
+
+        foreach (var table in Tables)
+        {
+            Assert.Equal(Checksum(connectionString, $"{DatabaseFixture.TestDatabase}.{table}"), Checksum(connectionString, $"tozindb_restore.{table}"));
+        }
+        File.Delete(file);
+    }
+
+    private static long Checksum(string connectionString, string table)
+    {
+        using var connection = new MySqlConnection(connectionString);
+        connection.Open();
+        using var reader = new MySqlCommand($"CHECKSUM TABLE {table}", connection).ExecuteReader();
+        reader.Read();
+        return reader.GetInt64(1);
+    }
+
+    private class SyncProgress(Action<(string table, int percent)> report) : IProgress<(string table, int percent)>
+    {
+        public void Report((string table, int percent) value) => report(value);
+    }
+}
