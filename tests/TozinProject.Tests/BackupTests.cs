@@ -35,11 +35,12 @@ public class BackupTests
         await new MySqlBackupService(connectionString).CreateBackupAsync(new SyncProgress(p => progress.Add(p.percent)), file);
         Assert.Equal(100, progress.Last());
 
-        var restoreConnection = connectionString.Replace($"Database={DatabaseFixture.TestDatabase};", "Database=tozindb_restore;");
+        var restoreDatabase = DatabaseFixture.TestDatabase + "_restore";
+        var restoreConnection = connectionString.Replace($"Database={DatabaseFixture.TestDatabase};", $"Database={restoreDatabase};");
         using (var connection = new MySqlConnection(connectionString))
         {
             connection.Open();
-            new MySqlCommand("DROP DATABASE IF EXISTS tozindb_restore; CREATE DATABASE tozindb_restore CHARACTER SET utf8mb4;", connection).ExecuteNonQuery();
+            new MySqlCommand($"DROP DATABASE IF EXISTS {restoreDatabase}; CREATE DATABASE {restoreDatabase} CHARACTER SET utf8mb4;", connection).ExecuteNonQuery();
         }
         using (var connection = new MySqlConnection(restoreConnection))
         {
@@ -49,7 +50,7 @@ public class BackupTests
 
         foreach (var table in Tables)
         {
-            Assert.Equal(Checksum(connectionString, $"{DatabaseFixture.TestDatabase}.{table}"), Checksum(connectionString, $"tozindb_restore.{table}"));
+            Assert.Equal(Checksum(connectionString, $"{DatabaseFixture.TestDatabase}.{table}"), Checksum(connectionString, $"{restoreDatabase}.{table}"));
         }
         File.Delete(file);
     }

@@ -12,7 +12,8 @@ namespace TozinProject.Tests;
 /// </summary>
 public class DatabaseFixture
 {
-    public const string TestDatabase = "tozindb_test";
+    /// <summary>TOZIN_TEST_DB names another database, so that two checkouts can test side by side.</summary>
+    public static readonly string TestDatabase = Environment.GetEnvironmentVariable("TOZIN_TEST_DB") ?? "tozindb_test";
 
     public DatabaseFixture()
     {
