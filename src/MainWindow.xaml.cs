@@ -386,7 +386,7 @@ namespace TozinProject
                 {
                     var _sms = new TozinProject.UseCases.Sms.Sms();
 
-                    await _sms.InsertSmsAsyncFullSpecial(100);
+                    await _sms.InsertSmsAsyncFullSpecial(win.tozinId);
                     await _sms.RunAsyncSendSMS();
                 }
             }
@@ -619,19 +619,14 @@ namespace TozinProject
                     httpClient.DefaultRequestHeaders.UserAgent.ParseAdd("TozinProject");
                     httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", gitHubToken);
 
-                    string url = "https://api.github.com/repos/example-owner/TozinProject/releases/latest";
+                    // The setting can point the check at another release feed.
+                    string url = AppConfiguration.GetSetting("Update:ReleasesUrl", "https://api.github.com/repos/example-owner/TozinProject/releases/latest");
                     var response = await httpClient.GetStringAsync(url);
                     var jsonDocument = JsonDocument.Parse(response);
                     // Strips every "v" from the tag, so "v1.3.0" becomes "1.3.0".
                     string ServerAppVersion = jsonDocument.RootElement.GetProperty("tag_name").GetString().Replace("v", "") ?? "1.0";
-                    // Joins everything after the first dot so the string parses as a decimal. For
-                    // example, "1.3.0" becomes "1.30" and "1.2.5" becomes "1.25", so 1.30 > 1.25
-                    // offers the update.
-                    var pp = ServerAppVersion.Split('.').ElementAt(0) + "." + string.Join("", ServerAppVersion.Split('.').ToArray<string>().Skip(1));
-
-                    var CurrentApp = AppConfiguration.CurrentAppVersion.Split('.').ElementAt(0) + "." + string.Join("", AppConfiguration.CurrentAppVersion.Split('.').ToArray<string>().Skip(1));
-
-                    if (decimal.Parse(pp) > decimal.Parse(CurrentApp))
+                    // Compared part by part as versions, so "1.2.11" is newer than "1.2.9".
+                    if (Version.Parse(ServerAppVersion) > Version.Parse(AppConfiguration.CurrentAppVersion))
                     {
                         if ((System.Windows.MessageBox.Show("ورژن جدید برنامه در دسترس است" + " " + ServerAppVersion + " " + "آیا مایل به دانلود و نصب آن هستید؟", "تایید عملیات", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No, System.Windows.MessageBoxOptions.RightAlign)) == MessageBoxResult.Yes)
                         {
@@ -775,20 +770,20 @@ namespace TozinProject
                 {
 
                     case Common.PrintLastReceiptFormType.Empty:
-                        Empty _EmptyWeighing = new Empty();
+                        UseCases.Weighing.Empty _EmptyWeighing = new UseCases.Weighing.Empty();
                         var LastEmptyTozin = _EmptyWeighing.GetEmptyListData(printLastReceipt.TozinId);
                         myDataSet = reportHelper.GenerateDsReport(LastEmptyTozin, new DTOs.Responses.Weighing.Empty.EmptyDTO());
                         reportHelper.StartWinFormsReportApp(myDataSet, false, printLastReceipt.ReportId);
                         break;
                     case Common.PrintLastReceiptFormType.Full:
-                        Full _FullWeighing = new Full();
+                        UseCases.Weighing.Full _FullWeighing = new UseCases.Weighing.Full();
                         var LastFullTozin =  _FullWeighing.GetFullListData(printLastReceipt.TozinId);
                         myDataSet = reportHelper.GenerateDsReport(LastFullTozin, new DTOs.Responses.Weighing.Full.FullDTO());
                         reportHelper.StartWinFormsReportApp(myDataSet, false, printLastReceipt.ReportId);
 
                         break;
                     case Common.PrintLastReceiptFormType.FullSpecial:
-                        FullSpecial _FullspecialWeighing = new FullSpecial();
+                        UseCases.Weighing.FullSpecial _FullspecialWeighing = new UseCases.Weighing.FullSpecial();
                         var ff = new DTOs.Responses.Weighing.FullSpecial.FullSpecialFilterDTO()
                         {
                             TozinId = printLastReceipt.TozinId
@@ -801,7 +796,7 @@ namespace TozinProject
 
                         break;
                     case Common.PrintLastReceiptFormType.Beton:
-                        Beton _BetonWeighing = new Beton();
+                        UseCases.Weighing.Beton _BetonWeighing = new UseCases.Weighing.Beton();
                         
                         var dd = new DTOs.Responses.Weighing.Beton.BetonFilterDTO()
                         {

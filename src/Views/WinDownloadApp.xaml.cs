@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Navigation;
-using static System.Runtime.InteropServices.JavaScript.JSType;
 
 namespace TozinProject.Views
 {

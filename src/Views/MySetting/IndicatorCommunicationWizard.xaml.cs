@@ -193,7 +193,7 @@ namespace TozinProject.Views.MySetting
 
                 // A frame is found only when the number appears at least twice; the bytes between
                 // two matches hold the frame's other bytes.
-                for (int i = 0; i < receivedBytes.Count - temp.Count; i++)
+                for (int i = 0; i <= receivedBytes.Count - temp.Count; i++)
                 {
                     success = true;
                     for (int j = 0; j < temp.Count; j++)

@@ -3,7 +3,6 @@ using System.IO.Ports;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using TozinProject.Views.BasicInformation;
 
 namespace TozinProject.Views.MySetting
 {

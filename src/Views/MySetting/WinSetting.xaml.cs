@@ -6,9 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using TozinProject.Classes;
 using TozinProject.Data;
-using TozinProject.Dialogs;
 using TozinProject.Properties;
 
 namespace TozinProject.Views.MySetting
@@ -18,7 +16,8 @@ namespace TozinProject.Views.MySetting
     /// </summary>
     public partial class WinSetting : Window
     {
-        private ApplicationDbContext _dbContext;
+        // Made with the window, so both constructors share it and the JwtHelper gets it.
+        private ApplicationDbContext _dbContext = new ApplicationDbContext();
         private Models.User _User;
         private int UserId;
         Dictionary<string, object> _Setting;
@@ -175,9 +174,6 @@ namespace TozinProject.Views.MySetting
                 TxtCompanyName2.IsEnabled = false;
             }
 
-            // The context is created here, not in the constructors, so both constructors share it.
-            _dbContext = new ApplicationDbContext();
-
             myAfterInitializeComponent();
 
             _Setting = AppConfiguration.GetSetting();
@@ -332,11 +328,11 @@ namespace TozinProject.Views.MySetting
                 // was loaded when the window opened.
                 Dictionary<string, object> _Setting = new Dictionary<string, object>();
 
-                // Only a total below 100 is rejected, and this is checked before anything is
+                // Any total other than 100 is rejected, and this is checked before anything is
                 // collected or written, so a rejected total leaves every stored setting untouched.
-                // Values come from the number helpers, so 40 + 45 + 10 = 95 fails while 40 + 50 +
-                // 10 = 100 passes.
-                if (_TxtPercentWater.getDecimalValue() + _TxtPercentShen.getDecimalValue() + _TxtPercentMaseh.getDecimalValue() < 100)
+                // Values come from the number helpers, so 40 + 45 + 10 = 95 and 40 + 50 + 20 = 110
+                // fail while 40 + 50 + 10 = 100 passes.
+                if (_TxtPercentWater.getDecimalValue() + _TxtPercentShen.getDecimalValue() + _TxtPercentMaseh.getDecimalValue() != 100)
                 {
                     throw new Exception("لطفا در تب بتن مقادیر درصد شن و درصد ماسه و درصد آب باید مجموع آنه 100 شود.");
                 }
