@@ -154,7 +154,7 @@ namespace TozinProject.Controls
                 // Only items whose Content is a string run their action on click.
                 if (listBoxItem.Content is string content)
                 {
-                    MenuListBox.SelectedItem = content;
+                    MenuListBox.SelectedItem = listBoxItem;
 
                     this.HandelAction(listBoxItem);
 

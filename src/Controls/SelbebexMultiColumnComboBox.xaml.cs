@@ -72,7 +72,6 @@ namespace TozinProject.Controls
             filterTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(300) };
             filterTimer.Tick += FilterTimer_Tick;
 
-            txtInput.PreviewKeyDown += TxtInput_PreviewKeyDown;
             dataGrid.KeyDown += DataGrid_KeyDown;
             dataGrid.MouseLeftButtonUp += DataGrid_MouseLeftButtonUp;
 
@@ -275,7 +274,7 @@ namespace TozinProject.Controls
             }
         }
 
-        public object SelectedItem() => selectedItem;
+        public dynamic SelectedItem() => selectedItem;
 
         public string GetText() => txtInput.Text;
 

@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows;
 using TozinProject.Data;
 using TozinProject.Properties;
-using TozinProject.security;
 using Newtonsoft.Json;
 using System.Text.Json;
 using System.Data;

@@ -77,18 +77,21 @@ namespace TozinProject.Views.ExtraView
 
             // Whitespace-only input counts as empty and adds no key. Other text is passed as
             // typed, without trimming.
+            // The keys are the list DTOs' property names: EmptyDTO and FullDTO name the customer
+            // Customers_Name, and FullDTO names the plate Number.
+            bool emptyOrFull = _TozinReportFormType == TozinReportFormType.Empty || _TozinReportFormType == TozinReportFormType.Full;
             if (!string.IsNullOrWhiteSpace(CustomerName.Text))
-                filter["CustomerName"] = CustomerName.Text;
+                filter[emptyOrFull ? "Customers_Name" : "CustomerName"] = CustomerName.Text;
 
             if (!string.IsNullOrWhiteSpace(CustomerCode.Text))
                 filter["CustomerCode"] = CustomerCode.Text;
 
             if (!string.IsNullOrWhiteSpace(MachinNumber.Text))
-                filter["MachinNumber"] = MachinNumber.Text;
+                filter[_TozinReportFormType == TozinReportFormType.Full ? "Number" : "MachinNumber"] = MachinNumber.Text;
 
 
             // The driver key depends on the report type. FullSpecial uses FullSpecialDriver, Full
-            // uses FullDriver, and every other type, Beton included, uses Empties_Driver.
+            // uses FullDriver, Beton uses Driver, and every other type uses Empties_Driver.
             if (!string.IsNullOrWhiteSpace(FullDriver.Text))
             {
                 if (_TozinReportFormType == TozinReportFormType.FullSpecial)
@@ -96,6 +99,8 @@ namespace TozinProject.Views.ExtraView
                 // پر
                 else if (_TozinReportFormType == TozinReportFormType.Full)
                     filter["FullDriver"] = FullDriver.Text;
+                else if (_TozinReportFormType == TozinReportFormType.Beton)
+                    filter["Driver"] = FullDriver.Text;
                 // خالی
                 else
                     filter["Empties_Driver"] = FullDriver.Text;

@@ -147,9 +147,7 @@ public partial class ReportList : Window
                 _dbContext.SaveChanges();
 
                 string currentDirectory = Directory.GetCurrentDirectory();
-                // Deletion looks in Assets\ReportFile, while imports copy into
-                // Assets\ReportFile\Templates.
-                string destinationDirectory = Path.Combine(currentDirectory + "\\Assets\\ReportFile", Path.GetFileName(ReportRow.FileName));
+                string destinationDirectory = Path.Combine(currentDirectory + "\\Assets\\ReportFile\\Templates", Path.GetFileName(ReportRow.FileName));
 
                 // Check if the file exists before attempting to delete it
                 if (File.Exists(destinationDirectory))
@@ -518,7 +516,7 @@ public partial class ReportList : Window
                                 Sequence = sequence,
                                 IsReciept = isreceipt,
                                 Inspection = inspection,
-                                ShowPrintPreview = isInnerOrDownBalanceCount
+                                ShowPrintPreview = !isInnerOrDownBalanceCount
                             };
                             _dbContext.Reports.Add(reportRow);
                         }
