@@ -1,5 +1,3 @@
-using Lanreria;
-using TozinProject.UseCases.Mappings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -127,10 +125,10 @@ namespace TozinProject.UseCases
                     transaction.Commit();
                     return true;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     transaction.Rollback();
-                    throw new Exception("");
+                    throw new Exception(ex.Message);
                 }
             }
         }
@@ -148,7 +146,7 @@ namespace TozinProject.UseCases
             return false; // Invalid credentials
         }
 
-        public async Task<Customer?> LoginChekeBale(string mobile)
+        public async Task<Models.Customer?> LoginChekeBale(string mobile)
         {
             ApplicationDbContext _dbContext = new ApplicationDbContext();
             var customer = await _dbContext.Customers.FirstOrDefaultAsync(u => u.Mobile == mobile);

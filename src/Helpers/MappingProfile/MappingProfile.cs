@@ -1,15 +1,10 @@
 using System;
 using AutoMapper;
-using TozinProject.DTOs.Requests.Beton;
-using TozinProject.DTOs.Requests.Weighing.BetonRequests;
-using TozinProject.DTOs.Requests.Weighing.FullSpecialRequests;
-using TozinProject.DTOs.Responses.Common;
 using TozinProject.DTOs.Responses.Customer;
 using TozinProject.DTOs.Responses.User;
 using TozinProject.DTOs.Responses.Weighing.Beton;
 using TozinProject.DTOs.Responses.Weighing.FullSpecial;
 using TozinProject.Extensions;
-using TozinProject.Helpers.ResponseHelper;
 using TozinProject.Models;
 
 namespace TozinProject.Helpers.MappingProfile

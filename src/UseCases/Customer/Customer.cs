@@ -171,7 +171,7 @@ namespace TozinProject.UseCases.Customer
         /// Shows a message box and returns false when permission is denied; the caller must handle
         /// the false return.
         /// </summary>
-        public async Task<bool> DeleteCustomer(int tozinId)
+        public async Task<bool> DeleteCustomer(int customerId)
         {
             // This if has no body of its own, so it governs the next if statement: the
             // delete-permission check runs only for non-managers.
@@ -187,7 +187,12 @@ namespace TozinProject.UseCases.Customer
             using var transaction = await context.Database.BeginTransactionAsync();
             try
             {
-
+                var customer = await context.Customers.FirstOrDefaultAsync(c => c.Id == customerId);
+                if (customer == null)
+                    throw new Exception("طرف حساب یافت نشد");
+                context.Customers.Remove(customer);
+                await context.SaveChangesAsync();
+                await transaction.CommitAsync();
                 return true;
             }
             catch (Exception ex)

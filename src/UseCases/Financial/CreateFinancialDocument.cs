@@ -6,10 +6,8 @@ using System.Linq.Expressions;
 using TozinProject.Data;
 using TozinProject.DTOs.Responses.Financial;
 using TozinProject.Enums;
-using TozinProject.Exeptions;
 using TozinProject.Models;
 using TozinProject.Models.Financial;
-using TozinProject.Shared.AutoMapper;
 
 namespace TozinProject.UseCases.Financial
 {
@@ -36,7 +34,7 @@ namespace TozinProject.UseCases.Financial
                 try
                 {
                     /// بررسی صحت اطلاعات مشتری
-                    Customer? myCustomer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == CustomerId);
+                    Models.Customer? myCustomer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == CustomerId);
                     // Both lookups run before any row is added, so a bad id throws and the
                     // transaction rolls back with nothing written.
                     if (myCustomer == null)
@@ -135,14 +133,14 @@ namespace TozinProject.UseCases.Financial
                 {
 
                     /// بررسی صحت اطلاعات مشتری
-                    Customer? myCustomer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == CustomerId);
+                    Models.Customer? myCustomer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == CustomerId);
                     if (myCustomer == null)
                     {
                         throw new Exception("شناسه مشتری معتبر نیست");
                     }
 
                     /// بررسی صحت اطلاعات مشتری مقصد کارت به کارت
-                    Customer? myCustomerCard = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == CustomerIdToCard);
+                    Models.Customer? myCustomerCard = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == CustomerIdToCard);
                     if (myCustomerCard == null)
                     {
                         throw new Exception("شناسه مشتری واریز شونده کارت به کارت معتبر نیست");
@@ -276,7 +274,7 @@ namespace TozinProject.UseCases.Financial
                 try
                 {
                     /// بررسی صحت اطلاعات مشتری
-                    Customer? myCustomer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == CustomerId);
+                    Models.Customer? myCustomer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == CustomerId);
                     if (myCustomer == null)
                     {
                         throw new Exception("شناسه مشتری معتبر نیست");

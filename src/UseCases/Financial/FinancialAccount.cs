@@ -45,15 +45,14 @@ namespace TozinProject.UseCases.Financial
                     // Saving assigns the Id that is returned after the commit.
                     _dbContext.SaveChanges();
 
-                    // Every failure rolls back and is rethrown as a new exception with an empty
-                    // message, so the cause is not passed on.
+                    // Every failure rolls back and is rethrown with its message.
                     dbContextTransaction.Commit();
                     return FinancialAccount.Id;
                 }
                 catch (Exception ex)
                 {
                     dbContextTransaction.Rollback();
-                    throw (new Exception($""));
+                    throw (new Exception(ex.Message));
                 }
             }
         }
@@ -92,7 +91,7 @@ namespace TozinProject.UseCases.Financial
                 catch (Exception ex)
                 {
                     dbContextTransaction.Rollback();
-                    throw (new Exception($""));
+                    throw (new Exception(ex.Message));
                 }
             }
         }
@@ -121,8 +120,7 @@ namespace TozinProject.UseCases.Financial
                     }
                     else
                     {
-                        // Thrown inside the try, so it is also replaced by the empty-message
-                        // exception below.
+                        // Thrown inside the try, so it is rolled back and rethrown below.
                         throw new Exception("ای دی حساب اشتباه است");
                     }
 
@@ -133,7 +131,7 @@ namespace TozinProject.UseCases.Financial
                 catch (Exception ex)
                 {
                     dbContextTransaction.Rollback();
-                    throw (new Exception($""));
+                    throw (new Exception(ex.Message));
                 }
             }
 

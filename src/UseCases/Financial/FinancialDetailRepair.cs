@@ -31,7 +31,7 @@ namespace TozinProject.UseCases.Financial
         public async Task<int> GetFinancialDetailsMaxGroupId(ApplicationDbContext _dbContext)
         {
             // Returns 0 when no entry has a GroupId.
-            int MaxGroupId = await _dbContext.FinancialDetails.Select(fd => fd.GroupId).MaxAsync() ?? 0;
+            int MaxGroupId = await _dbContext.FinancialDetails.Select(fd => (int?)fd.GroupId).MaxAsync() ?? 0;
             return MaxGroupId;
         }
 
@@ -349,7 +349,7 @@ SELECT
     Id,
     NULL AS BedAmount,
     NULL AS BesAmount,
-    SUM(Amount) AS Remain,
+    -SUM(Amount) AS Remain,
     IF(FinancialAccountRemain<0,'بستانکار','بدهکار') AS RemainStatus,
     CONCAT('مانده قبل از تاریخ ',DATE_FORMAT(pdate(@FromDate), '%Y/%m/%d')) AS Comment,
     NULL AS DailyRow,
@@ -481,8 +481,8 @@ FROM
         }
 
         /// <summary>
-        /// Runs the customer repair in its own transaction; on failure the original exception is
-        /// replaced by one with an empty message.
+        /// Runs the customer repair in its own transaction; any failure is rolled back and rethrown
+        /// with only the message.
         /// </summary>
         public async Task RepairCustomerRemainAndOppositeRemain(Guid? OppositeUId, DateTime From_Date, DateTime To_Date)
         {
@@ -494,10 +494,10 @@ FROM
                     await BaseFinancialOppositeRepair(_dbContext, OppositeUId, From_Date, To_Date);
                     await transaction.CommitAsync();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     await transaction.RollbackAsync();
-                    throw new Exception("");
+                    throw new Exception(ex.Message);
                 }
             }
 
@@ -527,14 +527,13 @@ FROM
                 // with no accounts stored, no detail rows are touched here.
                 foreach (var fAccount in financialAccountRec)
                 {
-                    // Unlike the single-account query, this one limits rows to the requested date
-                    // span, so the first row in the span restarts the balance at its own amount
-                    // rather than carrying in earlier entries.
+                    // Rows are limited to the requested date span; the balance starts from the
+                    // sum of the account's entries dated before it.
                     Q1 = @"
                            
                                 
-                                SET @b := 0;
-                                SET @ac := null;
+                                SET @b := (SELECT IFNULL(SUM(Amount), 0) FROM financialdetails WHERE IsDeleted = 0 AND DATE(CreatedAt) < @FromDate AND FinancialAccountId = @FinancialAccountId);
+                                SET @ac := @FinancialAccountId;
 
                                 UPDATE financialdetails
                                     JOIN (
@@ -582,11 +581,12 @@ FROM
 
                 // The running balance relies on MySQL user variables evaluated row by row in the
                 // inner ORDER BY FinancialAccountId, Id; the stored remain is the negated
-                // cumulative sum, so amounts 100, -30, 50 give remains -100, -70, -120.
+                // cumulative sum, so amounts 100, -30, 50 give remains -100, -70, -120. As above,
+                // the sum starts from the entries dated before the span.
                 Q1 = @"
                            
-                                SET @b := 0;
-                                SET @ac := null;
+                                SET @b := (SELECT IFNULL(SUM(Amount), 0) FROM financialdetails WHERE IsDeleted = 0 AND DATE(CreatedAt) < @FromDate AND FinancialAccountId = @FinancialAccountId);
+                                SET @ac := @FinancialAccountId;
 
                                 UPDATE financialdetails
                                     JOIN (
@@ -603,7 +603,7 @@ FROM
                                         FROM (
                                             SELECT Id, FinancialAccountId, CreatedAt, Amount
                                             FROM financialdetails
-                                            WHERE IsDeleted = 0 AND DATE(CreatedAt) BETWEEN '2020-01-01' AND '2030-01-01' AND FinancialAccountId = @FinancialAccountId
+                                            WHERE IsDeleted = 0 AND DATE(CreatedAt) BETWEEN @FromDate AND @ToDate AND FinancialAccountId = @FinancialAccountId
                                             ORDER BY FinancialAccountId, Id
                                         ) AS fd
                                     ) AS calc
@@ -614,7 +614,7 @@ FROM
                                     financialdetails.FinancialAccountId = @FinancialAccountId
                             ";
 
-                var q1Parameters = new { FinancialAccountId = id };
+                var q1Parameters = new { FromDate = From_Date.Date, ToDate = To_Date.Date, FinancialAccountId = id };
 
                 await connection.ExecuteAsync(Q1, q1Parameters, transaction);
 
@@ -629,9 +629,8 @@ FROM
             if (FinancialAccountId == null)
                 FinancialAccountId = 0;
             // The account total is the negated sum of non-deleted entries, matching the sign used
-            // for FinancialAccountRemain; SyncedAt is cleared only when the stored Remain changes,
-            // because the SET list is applied left to right and a.Remain already holds the new
-            // value when SyncedAt is evaluated.
+            // for FinancialAccountRemain; only accounts whose stored Remain changes are updated, and
+            // their SyncedAt is cleared.
             var Q2 = @"
                     UPDATE financialaccounts AS a
                     JOIN
@@ -649,9 +648,9 @@ FROM
                         ) AS p ON (a.Id = p.Id)
                     SET 
                         a.Remain = IFNULL(p.sum_amount,0) * -1 ,
-                        a.SyncedAt = IF(a.Remain = (IFNULL(p.sum_amount,0) * -1) , a.SyncedAt , NULL) 
+                        a.SyncedAt = NULL
                     WHERE 
-                        IF(@FinancialAccountId = 0 , 0=0 , a.Id = @FinancialAccountId )";
+                        IF(@FinancialAccountId = 0 , 0=0 , a.Id = @FinancialAccountId ) AND a.Remain <> IFNULL(p.sum_amount,0) * -1";
 
 
 
@@ -783,7 +782,8 @@ FROM
 
             // Customer Remain is the plain sum of non-deleted amounts, without the sign flip used
             // for accounts; the LEFT JOIN sets customers with no entries to zero. Only rows with
-            // CustomerStatus 1 are refreshed.
+            // CustomerStatus 1 are refreshed, and only those whose stored (whole) Remain changes; their
+            // SyncedAt is cleared.
             var query2 = $"UPDATE customers a " +
                             $"LEFT OUTER JOIN(" +
                                             $"SELECT" +
@@ -799,9 +799,9 @@ FROM
 	$"\r\n\t\t" +
 	                    $"\r\n\t\t\t    SET " +
                                 $"a.Remain=IFNULL(p.Amount,0)," +
-                                $"a.SyncedAt = IF(a.Remain = IFNULL(p.Amount,0) ,a.SyncedAt, NULL )" +
+                                $"a.SyncedAt = NULL " +
                             $"WHERE" +
-		$"\r\n\t\t                        a.CustomerStatus = 1";
+		$"\r\n\t\t                        a.CustomerStatus = 1 AND a.Remain <> ROUND(IFNULL(p.Amount,0))";
 
 
 

@@ -1,7 +1,6 @@
 using TozinProject.Models;
 using TozinProject.UseCases.Weighing;
 using TozinProject.Views.MySetting;
-using TozinProject.Views.Sms;
 using TozinProject.Common;
 using TozinProject.Helpers;
 using System.Windows;
@@ -10,6 +9,8 @@ using System.Net;
 using System.Text.Json;
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
+using System.Net.Http;
 using Dapper;
 using TozinProject.DTOs.Requests;
 using TozinProject.DTOs.Responses.Weighing.FullSpecial;
@@ -278,9 +279,9 @@ namespace TozinProject.UseCases.Sms
                 if (CheckSmsSender())
                 {
                     decimal? _Credit = 0;
-                    // The credit and delivery lookups use a fixed gateway host, while sending uses
-                    // ServerURL from settings.
-                    string Url = "https://api2.ippanel.com/api/v1/sms/accounting/credit/show";
+                    // The credit and delivery lookups go to the host of ServerURL, the setting that
+                    // sending uses.
+                    string Url = new Uri(new Uri(SmsSetting.ServerURL), "/api/v1/sms/accounting/credit/show").ToString();
 
                     using (HttpClient client = new HttpClient())
                     {
@@ -335,7 +336,7 @@ namespace TozinProject.UseCases.Sms
                 {
                     // Only the first recipient on the first page is examined, since every queued
                     // message has one recipient.
-                    string Url = "https://api2.ippanel.com/api/v1/sms/message/show-recipient/message-id/" + MessageId + "?page=1&per_page=10";
+                    string Url = new Uri(new Uri(SmsSetting.ServerURL), "/api/v1/sms/message/show-recipient/message-id/" + MessageId + "?page=1&per_page=10").ToString();
 
                     using (HttpClient client = new HttpClient())
                     {

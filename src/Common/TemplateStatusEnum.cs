@@ -1,0 +1,10 @@
+namespace TozinProject.Common
+{
+    /// <summary>
+    /// SmsTemplate.TemplateStatus.
+    /// </summary>
+    public enum TemplateStatusEnum
+    {
+        Active = 1,
+    }
+}
