@@ -5,9 +5,21 @@
 // the apikey that sent it; credit and delivery are answered from the kept messages. Options:
 // --Sms:Credit (starting credit of each apikey, 100000), --Sms:Price (cost of one message, 120),
 // --Sms:DeliverySeconds (after this a sent message counts as delivered, 5).
+// Sync hub (/hub): the SignalR hub that Services/RPCService.cs connects to with ?clientId=. It
+// sends each connecting client a "Request" with a new id and takes the client's "Response"
+// (a ClientResponseDTO); POST /sync/request/{clientId} asks a connected client again and returns
+// its answer, GET /sync/clients lists the connected clients.
+// Update feed: the releases answer that MainWindow.CheckLasteAppVersion and WinDownloadApp read,
+// at /repos/{owner}/{repo}/releases/latest, with one zip asset made from a folder. Options:
+// --Feed:Version (the release, e.g. 1.2.12; without it there is no release) and --Feed:Folder
+// (the files the zip holds).
 using System.Collections.Concurrent;
+using System.IO.Compression;
+using System.Text.Json;
+using Microsoft.AspNetCore.SignalR;
 
 var builder = WebApplication.CreateBuilder(args);
+builder.Services.AddSignalR();
 var app = builder.Build();
 
 var startCredit = app.Configuration.GetValue("Sms:Credit", 100000m);
@@ -58,7 +70,94 @@ sms.MapGet("/message/show-recipient/message-id/{id:long}", (HttpRequest request,
     return Results.Json(new { status = "OK", code = 200, message = "", data = new { deliveries = new[] { delivery } } });
 });
 
+app.MapHub<SyncHub>("/hub");
+
+app.MapGet("/sync/clients", () => SyncHub.ClientIds.Values.Distinct());
+
+app.MapPost("/sync/request/{clientId}", async (string clientId, IHubContext<SyncHub> hub) =>
+{
+    var connection = SyncHub.ClientIds.FirstOrDefault(c => c.Value == clientId).Key;
+    if (connection == null) return Results.NotFound();
+    var answer = await SyncHub.Ask(hub.Clients.Client(connection));
+    return answer is null ? Results.StatusCode(504) : Results.Json(answer);
+});
+
+var feedVersion = app.Configuration["Feed:Version"];
+var feedFolder = app.Configuration["Feed:Folder"];
+
+app.MapGet("/repos/{owner}/{repo}/releases/latest", (HttpRequest request, string owner, string repo) =>
+{
+    if (string.IsNullOrEmpty(feedVersion)) return Results.NotFound();
+    string root = $"{request.Scheme}://{request.Host}";
+    return Results.Json(new
+    {
+        tag_name = "v" + feedVersion,
+        assets = new[] { new { url = $"{root}/repos/{owner}/{repo}/releases/assets/1", browser_download_url = $"{root}/download/TozinProject.zip" } }
+    });
+});
+
+// As the real feed does, the asset's API address redirects to the file.
+app.MapGet("/repos/{owner}/{repo}/releases/assets/1", (HttpRequest request) => Results.Redirect($"{request.Scheme}://{request.Host}/download/TozinProject.zip"));
+
+app.MapGet("/download/TozinProject.zip", () =>
+{
+    if (string.IsNullOrEmpty(feedFolder) || !Directory.Exists(feedFolder)) return Results.NotFound();
+    var zip = new MemoryStream();
+    ZipFile.CreateFromDirectory(feedFolder, zip);
+    return Results.File(zip.ToArray(), "application/zip", "TozinProject.zip");
+});
+
 app.Run();
+
+class SyncHub : Hub
+{
+    public static readonly ConcurrentDictionary<string, string> ClientIds = new();
+    private static readonly ConcurrentDictionary<Guid, TaskCompletionSource<JsonElement>> Pending = new();
+
+    /// <summary>Sends a "Request" with a new id and waits up to ten seconds for its Response.</summary>
+    public static async Task<JsonElement?> Ask(IClientProxy client)
+    {
+        var requestId = Guid.NewGuid();
+        var answer = new TaskCompletionSource<JsonElement>(TaskCreationOptions.RunContinuationsAsynchronously);
+        Pending[requestId] = answer;
+        try
+        {
+            await client.SendAsync("Request", requestId);
+            return await answer.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        }
+        catch (TimeoutException)
+        {
+            return null;
+        }
+        finally
+        {
+            Pending.TryRemove(requestId, out _);
+        }
+    }
+
+    public override Task OnConnectedAsync()
+    {
+        string clientId = Context.GetHttpContext()?.Request.Query["clientId"].ToString() ?? "";
+        ClientIds[Context.ConnectionId] = clientId;
+        var client = Clients.Caller;
+        var logger = Context.GetHttpContext()!.RequestServices.GetRequiredService<ILogger<SyncHub>>();
+        _ = Task.Run(async () => logger.LogInformation("Client {ClientId} answered: {Answer}", clientId, await Ask(client)));
+        return base.OnConnectedAsync();
+    }
+
+    public override Task OnDisconnectedAsync(Exception? exception)
+    {
+        ClientIds.TryRemove(Context.ConnectionId, out _);
+        return base.OnDisconnectedAsync(exception);
+    }
+
+    /// <summary>The client's ClientResponseDTO; it completes the request with the same id.</summary>
+    public void Response(JsonElement response)
+    {
+        if (response.TryGetProperty("requestId", out var id) && Pending.TryGetValue(id.GetGuid(), out var answer))
+            answer.TrySetResult(response);
+    }
+}
 
 record SendRequest(string? pattern_code, string? originator, string? recipient, Dictionary<string, string>? values);
 record KeptSms(long Id, string ApiKey, string PatternCode, string Originator, string Recipient, Dictionary<string, string> Values, decimal Price, DateTime SentAt);
