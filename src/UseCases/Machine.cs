@@ -1,4 +1,3 @@
-using Lanreria;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,15 +1,10 @@
 using System;
 using AutoMapper;
-using TozinProject.DTOs.Requests.Beton;
-using TozinProject.DTOs.Requests.Weighing.BetonRequests;
-using TozinProject.DTOs.Requests.Weighing.FullSpecialRequests;
-using TozinProject.DTOs.Responses.Common;
 using TozinProject.DTOs.Responses.Customer;
 using TozinProject.DTOs.Responses.User;
 using TozinProject.DTOs.Responses.Weighing.Beton;
 using TozinProject.DTOs.Responses.Weighing.FullSpecial;
 using TozinProject.Extensions;
-using TozinProject.Helpers.ResponseHelper;
 using TozinProject.Models;
 
 namespace TozinProject.Helpers.MappingProfile
@@ -175,7 +170,7 @@ namespace TozinProject.Helpers.MappingProfile
                 .ForMember(dest => dest.EmptyDriver, opt => opt.MapFrom(src => src.Empty.Driver))
                 .ForMember(dest => dest.EmptyPrice, opt => opt.MapFrom(src => src.Empty.Price))
                 .ForMember(dest => dest.EmptyOft, opt => opt.MapFrom(src => src.Empty.Oft))
-                .ForMember(dest => dest.EmptyOftPercent, opt => opt.MapFrom(src => Math.Round((100 * src.Empty.Oft) / (src.FullSpecial.Weight - src.Empty.Weight), 2)))
+                .ForMember(dest => dest.EmptyOftPercent, opt => opt.MapFrom(src => src.FullSpecial.Weight == src.Empty.Weight ? (decimal?)null : Math.Round((100 * src.Empty.Oft) / (src.FullSpecial.Weight - src.Empty.Weight), 2)))
                 .ForMember(dest => dest.NetWeight, opt => opt.MapFrom(src => src.EmptyId == null ? 0 : src.FullSpecial.Weight - src.Empty.Weight - src.Empty.Oft))
                 .ForMember(dest => dest.CustomerId, opt => opt.MapFrom(src => src.FullSpecial.Customer.Id))
                 .ForMember(dest => dest.CustomerName, opt => opt.MapFrom(src => src.FullSpecial.Customer.Name))

@@ -31,7 +31,7 @@ namespace TozinProject.UseCases.Financial
         public async Task<int> GetFinancialDetailsMaxGroupId(ApplicationDbContext _dbContext)
         {
             // Returns 0 when no entry has a GroupId.
-            int MaxGroupId = await _dbContext.FinancialDetails.Select(fd => fd.GroupId).MaxAsync() ?? 0;
+            int MaxGroupId = await _dbContext.FinancialDetails.Select(fd => (int?)fd.GroupId).MaxAsync() ?? 0;
             return MaxGroupId;
         }
 

@@ -7,14 +7,12 @@ using TozinProject.Data;
 using TozinProject.DTOs.Requests.Weighing.Beton;
 using TozinProject.DTOs.Responses;
 using TozinProject.DTOs.Responses.Weighing.Beton;
-using TozinProject.DTOs.Responses.Weighing.Tozin;
 using TozinProject.Extensions.Filter;
 using TozinProject.Extensions.Sort;
 using TozinProject.Models;
 using TozinProject.Models.Financial;
 using TozinProject.UseCases.Financial;
 using TozinProject.UseCases.MyLog;
-using TozinProject.UseCases.SMS;
 
 namespace TozinProject.UseCases.Weighing
 {
@@ -119,7 +117,7 @@ namespace TozinProject.UseCases.Weighing
                                 $" عیار بتن {model.Ayar} ردیف توزین بتن {mBeton.BetonRow} ";
 
                             //Insert FinancialDetail
-                            Customer Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
+                            Models.Customer Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
                             Models.Tozin Tozin = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.Id == TozinId);
                             Debit_Desc = " بابت ردیف توزین  " + Tozin.TozinRow;
                             Credit_Desc = " ردیف توزین " + Tozin.TozinRow + " به " + Customer.Name;
@@ -127,6 +125,10 @@ namespace TozinProject.UseCases.Weighing
                             // but CreatedAt below is set to now. A load recorded for an earlier
                             // day gets a row counted against that day while being stamped today.
                             int DailyRow = await _dbContext.FinancialDetails.Where(fd => fd.CreatedAt.Date == model.BetonDateTime.Date).CountAsync() + 1;
+                            FinancialDetailRepair ff = new();
+                            // Each load's entry gets a group of its own, so deleting the load
+                            // deletes only its entry.
+                            int GroupId = await ff.GetFinancialDetailsMaxGroupId(_dbContext) + 1;
                             FinancialDetail mFinancialDetail = new()
                             {
                                 CreatedAt = DateTime.Now,
@@ -137,7 +139,8 @@ namespace TozinProject.UseCases.Weighing
                                 FinancialAccountId = FinancialAccountId,
                                 OppositeUId = Customer.UId,
                                 DailyRow = DailyRow,
-                                UserId = model.UserId
+                                UserId = model.UserId,
+                                GroupId = GroupId
                             };
                             // The entry is saved before the repairs so the remain recalculation
                             // sees it and its Id exists for the tozin link.
@@ -145,7 +148,6 @@ namespace TozinProject.UseCases.Weighing
                             await _dbContext.SaveChangesAsync();
 
                             /////refresh FinancialAccountRemain
-                            FinancialDetailRepair ff = new();
                             // Balances are rebuilt for the load's own date only, from
                             // BetonDateTime to BetonDateTime.
                             await ff.RepairFinancialAccountRemain(_dbContext, mFinancialDetail.FinancialAccountId, model.BetonDateTime, model.BetonDateTime);
@@ -277,7 +279,7 @@ namespace TozinProject.UseCases.Weighing
                                 $" عیار بتن {model.Ayar} ردیف توزین بتن {mBeton.BetonRow} ";
 
                             // Update FinancialDetail
-                            Customer Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
+                            Models.Customer Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
                             FinancialDetail mFinancialDetail = await _dbContext.FinancialDetails.FirstOrDefaultAsync(fd => fd.Id == mTozin.FinancialDetailId);
                             // Only the amount, comment and customer change. CreatedAt, DailyRow
                             // and the descriptions keep their original values.
@@ -286,12 +288,13 @@ namespace TozinProject.UseCases.Weighing
                             mFinancialDetail.OppositeUId = Customer.UId;
                             mFinancialDetail.UpdatedAt = DateTime.Now;
 
+                            // Saved first: the repairs read the amounts from the database.
+                            await _dbContext.SaveChangesAsync();
+
                             /////refresh FinancialAccountRemain
                             FinancialDetailRepair ff = new();
-                            // The repairs run before SaveChangesAsync below. Whether they see the
-                            // new amount depends on how FinancialDetailRepair reads data. The date
-                            // range is the new load date, so a changed date or customer may leave
-                            // the old date's or old customer's balances unrefreshed.
+                            // The date range is the new load date, so a changed date or customer
+                            // may leave the old date's or old customer's balances unrefreshed.
                             await ff.RepairFinancialAccountRemain(_dbContext, mFinancialDetail.FinancialAccountId, model.BetonDateTime, model.BetonDateTime);
 
                             /////refresh RepairCustomerRemainAndOppositeRemain

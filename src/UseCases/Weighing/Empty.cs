@@ -181,8 +181,8 @@ namespace TozinProject.UseCases.Weighing
                 Driver = Driver,
                 EmptyRow = await GetLastEmptyRow(_dbContext),
                 Oft = Oft,
-                Price = Price
-               
+                Price = Price,
+                CreatedAt = EmptyDateTime
             };
             _dbContext.Empties.Add(newModel);
             _dbContext.SaveChanges();

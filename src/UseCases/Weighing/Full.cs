@@ -191,8 +191,9 @@ namespace TozinProject.UseCases.Weighing
             return mFull.Id;
         }
         /// <summary>
-        /// Updates the Full row linked to the Tozin in place. The empty weight is written through
-        /// insertEmpty_Base, and the Tozin is then pointed at the Empty id that call returns.
+        /// Updates the Full row linked to the Tozin in place. The empty weight is written to the
+        /// Tozin's Empty row; a Tozin without one gets a new Empty row through insertEmpty_Base and
+        /// is then pointed at the Empty id that call returns.
         /// </summary>
         public async Task<int> EditFull(FullForEditDTO model)
         {
@@ -216,16 +217,6 @@ namespace TozinProject.UseCases.Weighing
 
                 Empty mEmpty = new Empty();
 
-                // The Empty row is written before the Tozin is loaded, so when the Tozin has no
-                // FullId the exception below rolls it back together with the machine update.
-                int EmptyId = (int)await mEmpty.insertEmpty_Base(_dbContext,
-                                                       machineId,
-                                                       model.EmptyWeight,        //Empty_Weight
-                                                       null,                     //Empty_Weight_Ezhar      
-                                                       0,                        //OfT
-                                                       MachineTypes.Price,
-                                                       model.FullDateTime
-                                                       );
                 // 2. بروزرسانی Tozin
 
                 var mTozin = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.Id == model.TozinId);
@@ -234,6 +225,26 @@ namespace TozinProject.UseCases.Weighing
                 if (mTozin.FullId is null)
                 {
                     throw new Exception("FullId Not Found");
+                }
+
+                int? EmptyId = mTozin.EmptyId;
+                if (EmptyId != null)
+                {
+                    await mEmpty.editEmpty_Base(_dbContext, EmptyId.Value, model.EmptyWeight, null, null, null);
+                }
+                else if (model.EmptyWeight > 0)
+                {
+                    EmptyId = await mEmpty.insertEmpty_Base(_dbContext,
+                                                           machineId,
+                                                           model.EmptyWeight,        //Empty_Weight
+                                                           null,                     //Empty_Weight_Ezhar      
+                                                           0,                        //OfT
+                                                           MachineTypes.Price,
+                                                           model.FullDateTime
+                                                           );
+                    // Saved with the Full row below, so InsertOrUpdateTozin finds this Tozin by
+                    // the new pair.
+                    mTozin.EmptyId = EmptyId;
                 }
 
                 var mFull = await _dbContext.Fulls.FirstOrDefaultAsync(t => t.Id == mTozin.FullId);

@@ -12,7 +12,6 @@ using TozinProject.Extensions.Filter;
 using TozinProject.Extensions.Sort;
 using TozinProject.Models;
 using TozinProject.Models.Financial;
-using TozinProject.Models.Senf;
 using TozinProject.UseCases.Financial;
 using TozinProject.UseCases.MyLog;
 using Customer = TozinProject.Models.Customer;
@@ -144,7 +143,7 @@ namespace TozinProject.UseCases.Weighing
                             xAmount = xAmount * -1; //منفی کردن مقدار فاکتور
                         }
 
-                        Customer? Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
+                        Models.Customer? Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
 
                         Models.Tozin? Tozin = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.Id == TozinId);
 
@@ -160,7 +159,7 @@ namespace TozinProject.UseCases.Weighing
                         // it a fresh group id is fetched.
                         if (model.FinancialDetailGroupId == null)
                         {
-                            int NextGroupId = await ff.GetFinancialDetailsMaxGroupId(_dbContext);
+                            int NextGroupId = await ff.GetFinancialDetailsMaxGroupId(_dbContext) + 1;
                             FinancialDetailGroupId = NextGroupId;
                         }
 
@@ -245,7 +244,7 @@ namespace TozinProject.UseCases.Weighing
                 Empty _Empty = new();
                 // The existing empty row is edited in place; EmptyId.Value assumes every full
                 // special tozin has an empty.
-                int EmptyId = await _Empty.editEmpty_Base(_dbContext, mTozin.EmptyId.Value, model.EmptyWeight, null, null);
+                int EmptyId = await _Empty.editEmpty_Base(_dbContext, mTozin.EmptyId.Value, model.EmptyWeight, null, null, null);
 
                 decimal myVATAmount = 0;// مالیات ارزش افزوده
                 if (!string.IsNullOrEmpty(AppConfiguration.mySetting.TxtVATPercentFullSpecial))
@@ -300,7 +299,7 @@ namespace TozinProject.UseCases.Weighing
                             desc_comment = " ویرایش شده - خرید - توزین ویژه " + weightTozin + " " + AppConfiguration.mySetting.TxtUnit + " " + Product.Name + " ردیف توزین پر " + mFullSpecial.FullSpecialRow;
                             xAmount = xAmount * -1;
                         }
-                        Customer? Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
+                        Models.Customer? Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
                         // The debit text uses the tozin id, while the insert path uses the tozin
                         // row number, so the two texts can differ for the same weighing.
                         string Debit_Desc = " بابت ردیف توزین  " + TozinId; string Credit_Desc = " ردیف توزین " + mTozin.TozinRow + " به " + Customer.Name;

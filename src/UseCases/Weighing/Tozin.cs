@@ -158,7 +158,7 @@ public class Tozin
     private async Task<int> GetLastTozinRow(ApplicationDbContext _dbContext)
     {
         var returnRow = 0;
-        var lastrow = await _dbContext.Tozins.MaxAsync(e => e.TozinRow);
+        var lastrow = await _dbContext.Tozins.MaxAsync(e => (int?)e.TozinRow);
         if (lastrow != null)
         {
             returnRow = lastrow.Value;

@@ -7,7 +7,7 @@ namespace TozinProject.DTOs.Responses.Weighing.Empty;
 public record EmptyDTO
 {
     public int Id { get; set; }
-    public int Workshop { get; set; } //  کارگاه
+    public string? Workshop { get; set; } //  کارگاه
     public int TozinMyFullId { get; set; }  //3  شماره پر 
     public int TozinMyFullType { get; set; } //3  نوع پر 
     public int EmptyId { get; set; }  // 3 خالی

@@ -8,7 +8,7 @@ namespace TozinProject.DTOs.Responses.Weighing.Full
     public record FullDTO
     {
         public int Id { get; set; }
-        public int Workshop { get; set; }
+        public string? Workshop { get; set; }
         public int TozinMyFullId { get; set; }
         public int TozinMyFullType { get; set; }
         public int EmptyId { get; set; }
