@@ -32,9 +32,11 @@ public partial class App : Application
         // OnStartup returns.
         Mapper = config.CreateMapper();
         var culture = new CultureInfo("en-US");
-        // Only this thread's culture changes; threads started elsewhere keep their defaults.
+        // This thread and every thread started later use the same culture.
         Thread.CurrentThread.CurrentCulture = culture;
         Thread.CurrentThread.CurrentUICulture = culture;
+        CultureInfo.DefaultThreadCurrentCulture = culture;
+        CultureInfo.DefaultThreadCurrentUICulture = culture;
     }
 
     ////////////////////کمک میکند که در یک بازه زمانی مشخص فیلتر کنم
