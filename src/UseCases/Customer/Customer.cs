@@ -208,10 +208,10 @@ namespace TozinProject.UseCases.Customer
             ApplicationDbContext context = new ApplicationDbContext();
             List<object> dcc = new List<object>()
               {
-                  new  { Name="Name",              Header="نام طرف حساب",       Width="2*"},
-                  new  { Name="CustomerCode",       Header="کد ",                 Width="*"},
-                  new  { Name="Remain",             Header="مانده",                  Width="*" , StringFormat="N0"},
-                  new  { Name="RemainStatus",      Header="وضعیت",                Width="*"},
+                  new  { FieldName="Name",              Header="نام طرف حساب",       Width="2*"},
+                  new  { FieldName="CustomerCode",       Header="کد ",                 Width="*"},
+                  new  { FieldName="Remain",             Header="مانده",                  Width="*" , Format="N0"},
+                  new  { FieldName="RemainStatus",      Header="وضعیت",                Width="*"},
               };
             // Only customers with CustomerStatus 1 are offered in the picker.
             var query = context.Customers.AsNoTracking().Where(c => c.CustomerStatus == 1);
@@ -232,7 +232,7 @@ namespace TozinProject.UseCases.Customer
                     break;
             }
 
-            // Projected to an anonymous type; the column Name values in dcc and DisplayMemberPath
+            // Projected to an anonymous type; the column FieldName values in dcc and DisplayMemberPath
             // must match these property names.
             var customers = await query
          .Select(c => new { c.Id, c.Name, c.CustomerCode, c.Remain, c.IsSendSms, c.Mobile, c.Credit, c.BankCardNumber, c.RemainStatus }).ToListAsync();

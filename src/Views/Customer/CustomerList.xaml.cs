@@ -190,8 +190,26 @@ namespace TozinProject.Views.Customer
                 MessageBox.Show("لطفا یک رکورد را برای ویرایش انتخاب کنید");
             }
         }
-        private void BtnDelete_Click(object sender, RoutedEventArgs e)
+        private async void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
+            if (CustomerDataGrid.SelectedItem == null)
+            {
+                MessageBox.Show("لطفا یک رکورد را برای حذف انتخاب کنید");
+                return;
+            }
+            if (MessageBox.Show("آیا از حذف ایتم انتخاب شده مطمئن هستید؟", "تایید عملیات", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes) != MessageBoxResult.Yes)
+                return;
+            try
+            {
+                var customer = (DTOs.Responses.Customer.CustomerDTO)CustomerDataGrid.SelectedItem;
+                // False means the user lacks the delete right; the use case has already said so.
+                if (await new UseCases.Customer.Customer().DeleteCustomer(customer.Id))
+                    LoadData(null);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
         private void BtnRefresh_Click(object sender, RoutedEventArgs e)
         {

@@ -24,8 +24,7 @@ using System.Collections.Generic;
 
 using System.Threading.Tasks;
 using System.Windows.Media;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
-
+using FinancialAccount = TozinProject.Models.Financial.FinancialAccount;
 
 namespace TozinProject.Views.Customer
 {
@@ -225,7 +224,7 @@ namespace TozinProject.Views.Customer
                 // entry of this receipt joins one group. The first call gets the constructor's
                 // groupId, which may be null.
                 _GroupId = result.GroupId;
-                financialDetailIds = result.FinancialDetailIds;
+                financialDetailIds.AddRange(result.FinancialDetailIds);
             }
 
             if (_TxtAmountCash.getDecimalValue() != 0)
@@ -242,12 +241,12 @@ namespace TozinProject.Views.Customer
                               _TxtAmountCash.getDecimalValue(),
                               currentDateTime,
                               TxtComment.Text,
-                              json,
+                              null,
                               _user_id,
                               _GroupId
                               );
                 _GroupId = result.GroupId;
-                financialDetailIds = result.FinancialDetailIds;
+                financialDetailIds.AddRange(result.FinancialDetailIds);
             }
 
             if(_TxtAmountCardToCard.getDecimalValue() != 0)
@@ -272,7 +271,7 @@ namespace TozinProject.Views.Customer
                     _GroupId
                     );
                 _GroupId = result.GroupId;
-                financialDetailIds = result.FinancialDetailIds;
+                financialDetailIds.AddRange(result.FinancialDetailIds);
             }
 
             return financialDetailIds;

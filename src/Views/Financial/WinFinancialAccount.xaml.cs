@@ -47,19 +47,21 @@ namespace TozinProject.Views.Financial
             TxtName.Focus();
             List<FinancialAccountType> financialAccountTypes = new List<FinancialAccountType>()
             {
-                new FinancialAccountType(){ Name = "صندوق" , Value = 0 }
+                new FinancialAccountType(){ Name = "صندوق" , Value = 0 },
+                new FinancialAccountType(){ Name = "بانک نقدی" , Value = 2 },
+                new FinancialAccountType(){ Name = "بانک غیر نقدی" , Value = 5 },
+                new FinancialAccountType(){ Name = "صندوق غیر نقدی" , Value = 7 },
+                new FinancialAccountType(){ Name = "کارت به کارت (کش لس)" , Value = 8 }
             };
             CmbAccountType.ItemsSource = financialAccountTypes;
-            // With a single account type it is preselected, so the accept handler's (int) cast on
-            // SelectedValue gets a value instead of null.
-            if (financialAccountTypes.Count == 1)
-            {
-                CmbAccountType.SelectedIndex = 0;
-            }
-            List<User> users = _dbContext.Users.ToList();
+            // The cash box is preselected, so the accept handler's (int) cast on SelectedValue
+            // gets a value instead of null; an edit selects the account's own type below.
+            CmbAccountType.SelectedIndex = 0;
+            List<Models.User> users = _dbContext.Users.ToList();
             CmbUser.ItemsSource = users;
             if (WindowsMod == Mod.Edit)
             {
+                CmbAccountType.SelectedValue = (int)_FinancialAccount.AccountType;
                 // SelectedValue matches against each user's Id through SelectedValuePath; a null
                 // UserId leaves no user selected, which the (int?) cast on accept passes on as
                 // null.

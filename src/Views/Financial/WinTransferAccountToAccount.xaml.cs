@@ -11,6 +11,7 @@ using TozinProject.UseCases.Financial;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using TozinProject.Properties;
+using FinancialAccount = TozinProject.Models.Financial.FinancialAccount;
 
 namespace TozinProject.Views.Financial
 {
@@ -41,7 +42,7 @@ namespace TozinProject.Views.Financial
             TxtPriceUnit.Text = $" {AppConfiguration.mySetting.TxtMoneyUnit} ";
             // BtnAccept_Click reads the amount through this helper rather than TxtAmount.Text, so
             // the helper must exist before Accept can be clicked.
-            _TxtAmount = new TextBoxFormatNumberHelper(TxtAmount, delimiter: ",", maxDigitsBefore: 3, maxDigitsAfter: 0);
+            _TxtAmount = new TextBoxFormatNumberHelper(TxtAmount, ",", 3, 0);
             // Both lists start with every account. An account is left out of one side only after
             // it is picked on the other.
             await FillCmbFromAccount(null);

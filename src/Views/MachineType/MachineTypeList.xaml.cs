@@ -136,4 +136,14 @@ public partial class MachineTypeList : Window
     {
         AppConfiguration.SaveGridConfig(MachineTypeDataGrid, Properties.Settings.Default.CurrentUserId);
     }
+
+    private void BtnSetFontGrid_Click(object sender, RoutedEventArgs e)
+    {
+        var dialog = new Views.ExtraView.FontSelectionDialog(MachineTypeDataGrid.FontFamily, MachineTypeDataGrid.FontSize);
+        if (dialog.ShowDialog() == true)
+        {
+            MachineTypeDataGrid.FontFamily = new System.Windows.Media.FontFamily(dialog.SelectedFontFamily);
+            MachineTypeDataGrid.FontSize = dialog.SelectedFontSize;
+        }
+    }
 }

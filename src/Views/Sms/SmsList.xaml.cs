@@ -14,7 +14,6 @@ using TozinProject.Common;
 using TozinProject.Data;
 using TozinProject.Helpers;
 using TozinProject.UseCases.Sms;
-using TozinProject.ViewModels;
 
 namespace TozinProject.Views.Sms
 {

@@ -55,12 +55,39 @@ namespace TozinProject.Views.Sms
         }
         private void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
+            if (new WinSmsTemplate().ShowDialog() == true)
+                LoadData();
         }
         private void BtnEdit_Click(object sender, RoutedEventArgs e)
         {
+            if (SmsTemplateListDataGrid.SelectedItem is SmsTemplate smsTemplate)
+            {
+                if (new WinSmsTemplate(smsTemplate).ShowDialog() == true)
+                    LoadData();
+            }
+            else
+                MessageBox.Show("لطفا یک رکورد را برای ویرایش انتخاب کنید");
         }
         private void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
+            if (SmsTemplateListDataGrid.SelectedItem is not SmsTemplate smsTemplate)
+            {
+                MessageBox.Show("لطفا یک رکورد را برای حذف انتخاب کنید");
+                return;
+            }
+            if (MessageBox.Show("آیا از حذف ایتم انتخاب شده مطمئن هستید؟", "تایید عملیات", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.Yes) != MessageBoxResult.Yes)
+                return;
+            try
+            {
+                // The row comes from this window's context, which LoadData made, so it is removed as is.
+                _dbContext.SmsTemplates.Remove(smsTemplate);
+                _dbContext.SaveChanges();
+            }
+            catch (System.Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+            LoadData();
         }
         private void BtnRefresh_Click(object sender, RoutedEventArgs e)
         {
@@ -69,6 +96,15 @@ namespace TozinProject.Views.Sms
         private void BtnSaveGridConfig_Click(object sender, RoutedEventArgs e)
         {
             AppConfiguration.SaveGridConfig(SmsTemplateListDataGrid, Properties.Settings.Default.CurrentUserId);
+        }
+        private void BtnSetFontGrid_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new Views.ExtraView.FontSelectionDialog(SmsTemplateListDataGrid.FontFamily, SmsTemplateListDataGrid.FontSize);
+            if (dialog.ShowDialog() == true)
+            {
+                SmsTemplateListDataGrid.FontFamily = new System.Windows.Media.FontFamily(dialog.SelectedFontFamily);
+                SmsTemplateListDataGrid.FontSize = dialog.SelectedFontSize;
+            }
         }
     }
 }

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
-using TozinProject.Configuration;
 using TozinProject.Data;
 using TozinProject.Models;
 
@@ -56,9 +55,9 @@ namespace TozinProject.Views.User
             var focusedElement = Keyboard.FocusedElement as UIElement;
             switch (e.Key)
             {
-                // Tab is handled here only when MoveFocus succeeds; otherwise WPF's default tab
-                // handling runs. Buttons and grids keep their own handling.
-                case Key.Tab:
+                // As in the other dialogs, Enter moves focus like Tab; it is handled here only when
+                // MoveFocus succeeds. Buttons and grids keep their own handling.
+                case Key.Enter:
                     if (focusedElement != null)
                     {
                         if (focusedElement is Button || focusedElement is DataGrid)
@@ -84,8 +83,8 @@ namespace TozinProject.Views.User
                         }
                     }
                     break;
-                // Enter closes the dialog as a cancel, without saving.
-                case Key.Enter:
+                // Escape closes the dialog as a cancel, without saving.
+                case Key.Escape:
                     this.DialogResult = false;
                     this.Close();
                     break;

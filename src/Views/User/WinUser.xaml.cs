@@ -61,7 +61,8 @@ namespace TozinProject.Views.User;
             var focusedElement = Keyboard.FocusedElement as UIElement;
             switch (e.Key)
             {
-                case System.Windows.Input.Key.Tab:
+                // As in the other dialogs, Enter moves to the next field and Shift+Enter back.
+                case Key.Enter:
                     if (focusedElement != null)
                     {
                         if (focusedElement is System.Windows.Controls.Button || focusedElement is System.Windows.Controls.DataGrid)
@@ -87,9 +88,8 @@ namespace TozinProject.Views.User;
                         }
                     }
                     break;
-                // As in the permissions dialog, Enter cancels rather than accepts, so pressing it
-                // in a field throws away the edits.
-                case Key.Enter:
+                // Escape cancels without saving.
+                case Key.Escape:
                     this.DialogResult = false;
                     this.Close();
                     break;

@@ -2,9 +2,6 @@ using Microsoft.EntityFrameworkCore.Storage;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using TozinProject.Clases.Chiper;
-using TozinProject.Clases.FormHelpers;
-using TozinProject.Clases.System;
 using TozinProject.Data;
 using TozinProject.Helpers;
 using TozinProject.Models;
@@ -46,7 +43,7 @@ public partial class WinProduct : Window
     }
     private void myAfterInitializeComponent()
     {
-        _TxtFee = new TextBoxFormatNumberHelper(TxtFee, textAfterNumberStr: ",", iBackReturnToShowMode_Length: 3, iAfterReturnToShowMode_Length: 2);
+        _TxtFee = new TextBoxFormatNumberHelper(TxtFee, ",", 3, 2);
     }
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
@@ -131,10 +128,9 @@ public partial class WinProduct : Window
                     if (TxtName.Text.Length == 0)
                         throw new Exception("ناک کالا را وارد کنید");
 
-                    // The duplicate check compares the untrimmed text, while the saved values are
-                    // trimmed below; a name or code that differs only by surrounding spaces is not
-                    // caught as a repeat.
-                    record = _dbContext.Products.FirstOrDefault(c => c.Name == TxtName.Text || c.ProductCode == TxtCode.Text);
+                    // The duplicate check compares the trimmed text, the same form that is saved
+                    // below, so the unique index on Name is never the one to refuse a repeat.
+                    record = _dbContext.Products.FirstOrDefault(c => c.Name == TxtName.Text.Trim() || c.ProductCode == TxtCode.Text.Trim());
                     if (record != null)
                         throw new Exception("نام یا کد کالا تکراری است");
 
