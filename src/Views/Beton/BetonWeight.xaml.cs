@@ -100,7 +100,8 @@ namespace TozinProject.Views.Beton
 				_TxtTonajErsali = new TextBoxFormatNumberHelper(TxtTonajErsali, "'", 3);
 				_TxtMetrajErsali = new TextBoxFormatNumberHelper(TxtMetrajErsali, "'", 3, 2);
 
-				this.Background = App.ConvertStringToBrush(AppConfiguration.mySetting.ColorPickerBackColorBeton);
+				if (!string.IsNullOrEmpty(AppConfiguration.mySetting.ColorPickerBackColorBeton))
+					this.Background = App.ConvertStringToBrush(AppConfiguration.mySetting.ColorPickerBackColorBeton);
 
                 TxtBetonRow.IsEnabled = AppConfiguration.mySetting.ChkBetonRow;
                 TxtBetonDate.IsEnabled = AppConfiguration.mySetting.ChkBetonDateTime;
@@ -120,9 +121,9 @@ namespace TozinProject.Views.Beton
                 //Fill cmb
                 var fullyqualifiedname = new List<object>
                 {
-                    new { Name = "Name", ColumnTitle = "نام نوع ماشین"},//0
-                    new { Name = "Price", ColumnTitle = "حق توزین"},//1
-                    new { Name = "Code", ColumnTitle = "کد"},//2
+                    new { FieldName = "Name", Header = "نام نوع ماشین"},//0
+                    new { FieldName = "Price", Header = "حق توزین"},//1
+                    new { FieldName = "Code", Header = "کد"},//2
                 };
                 var result = await _dbContext.MachineTypes
                 .Select(mt => new { mt.Id, mt.Name, mt.Price, mt.Code })
@@ -141,7 +142,7 @@ namespace TozinProject.Views.Beton
 
                 var fullyqualifiedname1 = new List<object>
                 {
-                    new { Name = "TakhliehAddress", ColumnTitle = "آدرس تخلیه"},//0
+                    new { FieldName = "TakhliehAddress", Header = "آدرس تخلیه"},//0
                 };
                 var result1 = await _dbContext.Betons.Where(mt => mt.TakhliehAddress != null && mt.TakhliehAddress != "").Select(mt => new { mt.TakhliehAddress })
                .Distinct().ToListAsync();

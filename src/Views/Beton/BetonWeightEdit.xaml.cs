@@ -1,4 +1,3 @@
-using MaterialDesignThemes.Wpf;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -24,11 +23,9 @@ using TozinProject.Controls;
 using TozinProject.Data;
 using TozinProject.DTOs;
 using TozinProject.DTOs.Requests;
-using TozinProject.DTOs.Requests.Weighting;
 using TozinProject.DTOs.Responses.Weighing.Beton;
 using TozinProject.Helpers;
 using TozinProject.Models;
-using TozinProject.UseCases.Report;
 using TozinProject.UseCases.Weighing;
 using TozinProject.Views.Customer;
 
@@ -46,11 +43,11 @@ public partial class BetonWeightEdit : Window
     public int _TozinId;
     int _TozinEmptyId;
     /// <summary>
-    /// Set only by Mohasebi and zero until it runs; it caps TxtWater and TxtAfzoodani.
+    /// Set by Mohasebi, and on load from the stored water and afzoodani; it caps TxtWater and TxtAfzoodani.
     /// </summary>
     int liquid;
     /// <summary>
-    /// Set only by Mohasebi and zero until it runs; it caps TxtShen and TxtMaseh.
+    /// Set by Mohasebi, and on load from the stored shen and maseh; it caps TxtShen and TxtMaseh.
     /// </summary>
     int shenomaseh;
     List<(string RadehMoghavemati, int Ayar, decimal Price)>? listRadehMoghavematiAndAyarAndPrice;
@@ -120,7 +117,8 @@ public partial class BetonWeightEdit : Window
             _TxtTonajErsali = new TextBoxFormatNumberHelper(TxtTonajErsali, "'", 3, 0);
             _TxtMetrajErsali = new TextBoxFormatNumberHelper(TxtMetrajErsali, "'", 3, 2);
 
-            this.Background = App.ConvertStringToBrush(AppConfiguration.mySetting.ColorPickerBackColorBeton);
+            if (!string.IsNullOrEmpty(AppConfiguration.mySetting.ColorPickerBackColorBeton))
+                this.Background = App.ConvertStringToBrush(AppConfiguration.mySetting.ColorPickerBackColorBeton);
 
             TxtBetonRow.IsEnabled = AppConfiguration.mySetting.ChkBetonRow;
             TxtBetonDate.IsEnabled = AppConfiguration.mySetting.ChkBetonDateTime;
@@ -141,9 +139,9 @@ public partial class BetonWeightEdit : Window
             //بارگزاری اولیه جدول نوع ماشین ها
             List<object> displayColumnsForMachineType = new List<object>
             {
-                new {Name="Name", Title="نام نوع ماشین"},
-                                new {Name="Price", Title="حق توزین"},
-                new {Name="Code", Title="کد"}
+                new {FieldName="Name", Header="نام نوع ماشین"},
+                                new {FieldName="Price", Header="حق توزین"},
+                new {FieldName="Code", Header="کد"}
             };
             var MachineTypeInDb = await _dbContext.MachineTypes.Select(mt => new { mt.Id, mt.Name, mt.Price, mt.Code }).ToListAsync();
 
@@ -161,7 +159,7 @@ public partial class BetonWeightEdit : Window
             //بارگزاری اولیه جدول آدرس تخلیه
             List<object> displayColumnsForTakhlieh = new List<object>
                 {
-                    new {Name="TakhliehAddress", Title="آدرس تخلیه"}
+                    new {FieldName="TakhliehAddress", Header="آدرس تخلیه"}
                 };
             var betonInDb = await _dbContext.Betons.Where(b => b.TakhliehAddress != null && b.TakhliehAddress != "").Select(t => new { t.TakhliehAddress }).Distinct().ToListAsync();
             CmbTakhlieh.isSelectedFirstRow = false;
@@ -192,7 +190,7 @@ public partial class BetonWeightEdit : Window
 
             // Lists only reports with GroupName 4 that are marked as receipts. Each item runs
             // Report_Clicked with its own report id.
-            var reportlist = await _dbContext.Reports.Where(r => r.GroupName == 4 && r.IsReciept == true).ToListAsync();
+            var reportlist = await _dbContext.Reports.Where(r => (int)r.GroupName == 4 && r.IsReciept == true).ToListAsync();
             reportlist.ForEach(r =>
             {
                 SelbebexDropDownButton.Items.Add(
@@ -232,7 +230,7 @@ public partial class BetonWeightEdit : Window
             TxtBetonDate.setCurrentDateTime(beton.CreatedAt);
             TxtDriver.Text = beton.Driver;
 
-            _TxtMachineNumber.setValue(Convert.ToInt32(machin.Number));
+            TxtMachineNumber.Text = machin.Number;
             _TxtFullWeight.setValue(beton.Weight);
 
             _TxtEmptyWeight.setValue(curempty.Weight);
@@ -250,6 +248,9 @@ public partial class BetonWeightEdit : Window
             _TxtMaseh.setValue(beton.Maseh);
             _TxtWater.setValue(beton.Water);
             _TxtAfzoodani.setValue(beton.Afzoodani);
+            // The totals the water/afzoodani and shen/maseh boxes split, as stored.
+            liquid = beton.Water + beton.Afzoodani;
+            shenomaseh = beton.Shen + beton.Maseh;
 
             CmbSefareshType.Text = beton.SefareshType;
             CmbSharayetMohiti.Text = beton.SharayetMohiti;

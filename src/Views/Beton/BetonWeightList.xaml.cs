@@ -7,7 +7,6 @@ using System.Windows.Input;
 using TozinProject.Common;
 using TozinProject.Controls;
 using TozinProject.Data;
-using TozinProject.DTOs.Responses.Address;
 using TozinProject.DTOs.Responses.Weighing.Beton;
 using TozinProject.Enums;
 using TozinProject.Helpers;
@@ -108,7 +107,7 @@ namespace TozinProject.Views.Beton
             // The report is built only from the selected rows, so an empty selection gives it no
             // rows.
             var reportDs = reportHelper.GenerateDsReport(BetonWeightListDataGrid.SelectedItems, new BetonDTO());
-            reportHelper.StartWinFormsReportApp(reportDs, fastReport: false, reportId: ReportId);
+            reportHelper.StartWinFormsReportApp(reportDs, OpenDesign: false, ReportId: ReportId);
         }
 
         private void ManageReport_Clicked(GroupNameReport GroupName)
@@ -215,13 +214,16 @@ namespace TozinProject.Views.Beton
                 if (MessageBox.Show("آیا از حذف رکورد مطمئن هستید؟", "تایید عملیات", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     TozinProject.UseCases.Weighing.Tozin tozinUseCases = new TozinProject.UseCases.Weighing.Tozin();
-                    // The delete is awaited before the success message and the reload.
-                    await tozinUseCases.DeleteTozin(tozinId);
-                    MessageBox.Show("حذف رکورد با موفقیت انجام شد");
-                    LoadData(FromDate, ToDate);
-                    // This reapplies the current search text so the list stays filtered after the
-                    // reload.
-                    MDG.ApplyFilterAllColumns(TxtAllSearch.Text);
+                    // The delete is awaited before the success message and the reload. False means
+                    // the user may not delete; DeleteTozin has said so itself.
+                    if (await tozinUseCases.DeleteTozin(tozinId))
+                    {
+                        MessageBox.Show("حذف رکورد با موفقیت انجام شد");
+                        LoadData(FromDate, ToDate);
+                        // This reapplies the current search text so the list stays filtered after the
+                        // reload.
+                        MDG.ApplyFilterAllColumns(TxtAllSearch.Text);
+                    }
                 }
             }
             else
@@ -245,10 +247,10 @@ namespace TozinProject.Views.Beton
             TozinProject.UseCases.Weighing.Tozin tozinCases = new TozinProject.UseCases.Weighing.Tozin();
             var dataRows = await tozinCases.GetLogTozin(tozinId);
 
-            // Holding either Ctrl key while clicking opens the log with the fast report engine.
+            // Holding either Ctrl key while clicking opens the log report in the designer.
             bool fastReport = Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl);
             // The log report is found by this fixed id rather than by the list's report group.
-            reportHelper.StartWinFormsReportApp(dataRows, fastReport: fastReport, reportId: Guid.Parse("00000000-1111-2222-3333-444444444444"));
+            reportHelper.StartWinFormsReportApp(dataRows, OpenDesign: fastReport, ReportId: Guid.Parse("00000000-1111-2222-3333-444444444444"));
 
         }
         #endregion

@@ -17,7 +17,6 @@ using TozinProject.DTOs.Requests.Weighing.Empty;
 using TozinProject.DTOs.Responses.Weighing.Empty;
 using TozinProject.Enums;
 using TozinProject.Helpers;
-using TozinProject.Log;
 using TozinProject.Models;
 using TozinProject.UseCases.Weighing;
 using UserControl = System.Windows.Controls.UserControl;
@@ -68,14 +67,15 @@ namespace TozinProject.Views.Empty
                 }
                 // The second argument is the group separator. The machine number gets none, so it
                 // is not split into digit groups.
-                _TxtEmptyWeight = new TextBoxFormatNumberHelper(TxtEmptyWeight, "'", unmask: 3, mantis: 0);
-                _TxtMachineNumber = new TextBoxFormatNumberHelper(TxtMachineNumber, "", unmask: 3, mantis: 0);
-                _TxtFullWeight = new TextBoxFormatNumberHelper(TxtFullWeight, "'", unmask: 3, mantis: 0);
-                _TxtNetWeight = new TextBoxFormatNumberHelper(TxtNetWeight, "'", unmask: 3, mantis: 0);
-                _TxtOft = new TextBoxFormatNumberHelper(TxtOft, ",", unmask: 3, mantis: 0);
+                _TxtEmptyWeight = new TextBoxFormatNumberHelper(TxtEmptyWeight, "'", GroupSize: 3, DecimalPlaces: 0);
+                _TxtMachineNumber = new TextBoxFormatNumberHelper(TxtMachineNumber, "", GroupSize: 3, DecimalPlaces: 0);
+                _TxtFullWeight = new TextBoxFormatNumberHelper(TxtFullWeight, "'", GroupSize: 3, DecimalPlaces: 0);
+                _TxtNetWeight = new TextBoxFormatNumberHelper(TxtNetWeight, "'", GroupSize: 3, DecimalPlaces: 0);
+                _TxtOft = new TextBoxFormatNumberHelper(TxtOft, ",", GroupSize: 3, DecimalPlaces: 0);
 
                 //رنگ صفحه
-                this.Background = App.ConvertStringToBrush(AppConfiguration.mySetting.ColorPickerBackColorEmpty);
+                if (!string.IsNullOrEmpty(AppConfiguration.mySetting.ColorPickerBackColorEmpty))
+                    this.Background = App.ConvertStringToBrush(AppConfiguration.mySetting.ColorPickerBackColorEmpty);
 
                 //فعال بودن
                 TxtEmptyRow.IsEnabled = AppConfiguration.mySetting.ChkEmptyRow;
@@ -97,9 +97,9 @@ namespace TozinProject.Views.Empty
                 //پر شدن لیست نوع دستگاه
                 List<object> data = new List<object>
                             {
-                                new { Header = "Name", DisplayText = "نام نوع ماشین" },
-                                new { Header = "Price", DisplayText = "حق توزین" },
-                                new { Header = "Code", DisplayText = "کد" }
+                                new { FieldName = "Name", Header = "نام نوع ماشین" },
+                                new { FieldName = "Price", Header = "حق توزین" },
+                                new { FieldName = "Code", Header = "کد" }
                             };
 
                 var mt = _dbContext.MachineTypes.Select(mt => new
@@ -148,7 +148,7 @@ namespace TozinProject.Views.Empty
 
         }
 
-        void AddReportItem(Report r)
+        void AddReportItem(Models.Report r)
         {
             // The returned task is not awaited, so any error is shown by the catch inside
             // Report_ClickedAsync rather than here.
@@ -372,7 +372,7 @@ namespace TozinProject.Views.Empty
                 // instead of offering it again.
                 if (AppConfiguration.mySetting.ChkFullOnce)
                 {
-                    Tozin FirstTozin = null;
+                    Models.Tozin FirstTozin = null;
                     // Cases 1 and 2 match the constant TozinMyFullType column in the query. Any
                     // other value leaves FirstTozin null, so the link is kept.
                     switch (tozinFull.TozinMyFullType)

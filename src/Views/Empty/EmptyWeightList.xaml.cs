@@ -1,4 +1,3 @@
-using MaterialDesignThemes.Wpf;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -94,7 +93,7 @@ namespace TozinProject.Views.Empty
             ReportHelper reportHelper = new();
             var dsReport = reportHelper.GenerateDsReport(EmptyWeightListDataGrid.SelectedItems, new EmptyDTO());
 
-            new ReportList(dsReport, GroupName, fromDate: PersianDate.Parse(FromDate).ToString("yyyy-MM-dd"), toDate: PersianDate.Parse(ToDate).ToString("yyyy-MM-dd"), isDemo: null).ShowDialog();
+            new ReportList(dsReport, GroupName, fromDate: PersianDate.Parse(FromDate).ToString("yyyy-MM-dd"), toDate: PersianDate.Parse(ToDate).ToString("yyyy-MM-dd")).ShowDialog();
         }
 
 

@@ -16,7 +16,6 @@ using TozinProject.UseCases.Weighing;
 using TozinProject.Views.ExtraView;
 using System.Windows.Controls.Primitives;
 using System.Threading.Tasks;
-using TozinProject.DTOs.Responses.Weighing.Desktop;
 namespace TozinProject.Views.FullSpecial
 {
     /// <summary>
@@ -172,10 +171,13 @@ namespace TozinProject.Views.FullSpecial
                 if (MessageBox.Show("آیا از حذف رکورد مطمئن هستید؟", "تایید عملیات", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                 {
                     Tozin tozin = new Tozin();
-                    await tozin.DeleteTozin(tozinId);
-                    MessageBox.Show("حذف رکورد با موفقیت انجام شد");
-                    LoadData(FromDate, ToDate);
-                    MDG.ApplyFilterAllColumns(TxtAllSearch.Text);
+                    // False means the user may not delete; DeleteTozin has said so itself.
+                    if (await tozin.DeleteTozin(tozinId))
+                    {
+                        MessageBox.Show("حذف رکورد با موفقیت انجام شد");
+                        LoadData(FromDate, ToDate);
+                        MDG.ApplyFilterAllColumns(TxtAllSearch.Text);
+                    }
                 }
             }
             else

@@ -12,12 +12,9 @@ using System.Windows.Input;
 using TozinProject.Controls;
 using TozinProject.Data;
 using TozinProject.DTOs.Requests.Customer;
-using TozinProject.DTOs.Requests.Product;
 using TozinProject.DTOs.Requests.Weighing.Full;
 using TozinProject.DTOs.Responses.Weighing.Full;
-using TozinProject.DTOs.Responses.Weighing.TozinEmpty;
 using TozinProject.Helpers;
-using TozinProject.UseCases.Admin.Product;
 using TozinProject.UseCases.Customer;
 using TozinProject.UseCases.Weighing;
 
@@ -71,7 +68,8 @@ public partial class WinFullweight
             _TxtMachineNumber = new TextBoxFormatNumberHelper(TxtMachineNumber, "", 3, 0);
             _TxtNetWeight = new TextBoxFormatNumberHelper(TxtNetWeight, "'", 3, 0);
 
-            this.Background = App.ConvertStringToBrush(AppConfiguration.mySetting.ColorPickerBackColorFull);
+            if (!string.IsNullOrEmpty(AppConfiguration.mySetting.ColorPickerBackColorFull))
+                this.Background = App.ConvertStringToBrush(AppConfiguration.mySetting.ColorPickerBackColorFull);
 
             // Each field is editable only when its setting allows it.
             TxtFullRow.IsEnabled = AppConfiguration.mySetting.ChkFullRow;
@@ -92,9 +90,9 @@ public partial class WinFullweight
             //Load MachineType List
             List<object> MachineTypeColumns = new()
             {
-                new { Header = "نام نوع ماشین", Binding = "Name" },
-                new { Header = "حق توزین", Binding = "Price" },
-                new { Header = "کد", Binding = "Code" }
+                new { Header = "نام نوع ماشین", FieldName = "Name" },
+                new { Header = "حق توزین", FieldName = "Price" },
+                new { Header = "کد", FieldName = "Code" }
             };
 
             var ListDataMachineType = await _dbContext.MachineTypes
@@ -117,9 +115,9 @@ public partial class WinFullweight
             //Load Customer List
             List<object> CustomerColumns = new()
             {
-                new { Header = "نام طرف حساب", Binding = "Name" },
-                new { Header = "کد ", Binding = "CustomerCode" },
-                new { Header = "مانده", Binding = "Remain" }
+                new { Header = "نام طرف حساب", FieldName = "Name" },
+                new { Header = "کد ", FieldName = "CustomerCode" },
+                new { Header = "مانده", FieldName = "Remain" }
             };
 
             // Only customers with status 1 are listed.
@@ -143,9 +141,9 @@ public partial class WinFullweight
             //Load Product List
             List<object> ProductColumns = new()
             {
-                new { Header = "نام کالا", Binding = "Name" },
-                new { Header = "کد ", Binding = "ProductCode" },
-                new { Header = "فی کالا", Binding = "Price" }
+                new { Header = "نام کالا", FieldName = "Name" },
+                new { Header = "کد ", FieldName = "ProductCode" },
+                new { Header = "فی کالا", FieldName = "Price" }
             };
 
             // Only products with status 1 are listed.
@@ -169,7 +167,7 @@ public partial class WinFullweight
             // Load Takhlieh List
             List<object> TakhliehColumns = new()
             {
-                new { Header = "آدرس تخلیه", Binding = "TakhliehAddress" }
+                new { Header = "آدرس تخلیه", FieldName = "TakhliehAddress" }
             };
 
             // Offers each distinct non-empty address from earlier full weighings. Nothing is

@@ -10,10 +10,6 @@ using TozinProject.Models;
 using TozinProject.Helpers;
 using TozinProject.UseCases.Weighing;
 using TozinProject.DTOs.Responses.Weighing.Full;
-using TozinProject.DTOs.Responses.Weighing.SingleDraw;
-using DataColumn = TozinProject.Models.DataColumn;
-using ComboboxItem = TozinProject.Models.ComboboxItem;
-using DataTable = TozinProject.Models.DataTable;
 using TozinProject.Common;
 using TozinProject.Views.ExtraView;
 
@@ -38,7 +34,7 @@ namespace TozinProject.Views.Fullweight
 
         public void LoadData(DateTime fromDate, DateTime toDate)
         {
-            Full UCFull = new Full();
+            UseCases.Weighing.Full UCFull = new UseCases.Weighing.Full();
             List<FullDTO> data = UCFull.GetFullListData(fromDate, toDate);
             // Every load builds a new helper, re-applies the user's saved column layout and
             // attaches the search box again. The constructor, Refresh and a confirmed edit all
@@ -93,10 +89,10 @@ namespace TozinProject.Views.Fullweight
             var ds = RH.GenerateDsReport<FullDTO>(FullWeightListDataGrid.SelectedItems, new FullDTO());
             // The Persian-calendar date range sent here matches the range shown in the title.
             var RL = new Report.ReportList(ds: ds,
-                                           GroupName: GroupName,
-                                           FromPCDate: PersianDate.Parse(FromDate).ToString("yyyy-MM-dd"),
-                                           ToPCDate: PersianDate.Parse(ToDate).ToString("yyyy-MM-dd"),
-                                           td: null);
+                                           groupName: GroupName,
+                                           fromDate: PersianDate.Parse(FromDate).ToString("yyyy-MM-dd"),
+                                           toDate: PersianDate.Parse(ToDate).ToString("yyyy-MM-dd"),
+                                           myExtraVariables: null);
             RL.ShowDialog();
         }
 
@@ -133,7 +129,7 @@ namespace TozinProject.Views.Fullweight
             // message instead.
             if (FullWeightListDataGrid.SelectedItems.Count == 1)
             {
-                FullweightEdit fullweightEdit = new FullweightEdit(Id: ((FullDTO)FullWeightListDataGrid.SelectedItems[0]).Id);
+                FullweightEdit fullweightEdit = new FullweightEdit(tozinId: ((FullDTO)FullWeightListDataGrid.SelectedItems[0]).Id);
                 fullweightEdit.ShowDialog();
                 // A null DialogResult counts as false, so the list reloads only when the edit
                 // dialog reports true.

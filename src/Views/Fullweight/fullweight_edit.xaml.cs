@@ -1,6 +1,5 @@
 using AutoMapper;
 using TozinProject.Data;
-using TozinProject.Projections;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -55,7 +54,8 @@ namespace TozinProject.Views.Fullweight
             _TxtFullWeight = new TextBoxFormatNumberHelper(TxtFullWeight, "'", 3, 0);
             _TxtMachineNumber = new TextBoxFormatNumberHelper(TxtMachineNumber, "", 3, 0);
             _TxtNetWeight = new TextBoxFormatNumberHelper(TxtNetWeight, "'", 3, 0);
-            this.Background = App.ConvertStringToBrush(AppConfiguration.mySetting.ColorPickerBackColorFull);
+            if (!string.IsNullOrEmpty(AppConfiguration.mySetting.ColorPickerBackColorFull))
+                this.Background = App.ConvertStringToBrush(AppConfiguration.mySetting.ColorPickerBackColorFull);
             // Each field is editable only when its matching setting is on. The customer and
             // product settings also decide whether EditFulls requires a selection.
             TxtFullRow.IsEnabled = AppConfiguration.mySetting.ChkFullRow;
@@ -68,13 +68,13 @@ namespace TozinProject.Views.Fullweight
             CmbCustomer.IsEnabled = AppConfiguration.mySetting.ChkFullCustomer;
             CmbTakhlieh.IsEnabled = AppConfiguration.mySetting.ChkFull_Takhlieh_Address;
 
-            // The Binding names must match the property names of the anonymous projection below,
+            // The FieldName values must match the property names of the anonymous projection below,
             // or the column shows nothing.
             var data = new List<object>
     {
-        new { Binding = "Name", Header = "نام نوع ماشین" },
-        new { Binding = "Price", Header = "حق توزین" },
-        new { Binding = "Code", Header = "کد" }
+        new { FieldName = "Name", Header = "نام نوع ماشین" },
+        new { FieldName = "Price", Header = "حق توزین" },
+        new { FieldName = "Code", Header = "کد" }
     };
 
             // Id is projected though not displayed, because setSelectedItem works from it and
@@ -91,9 +91,9 @@ namespace TozinProject.Views.Fullweight
 
             var data1 = new List<object>
     {
-        new { Binding = "Name", Header = "نام طرف حساب" },
-        new { Binding = "CustomerCode", Header = "کد " },
-        new { Binding = "Remain", Header = "مانده" }
+        new { FieldName = "Name", Header = "نام طرف حساب" },
+        new { FieldName = "CustomerCode", Header = "کد " },
+        new { FieldName = "Remain", Header = "مانده" }
     };
             var customer =
                             _dbContext.Customers.Where(mt => mt.CustomerStatus == 1)
@@ -109,9 +109,9 @@ namespace TozinProject.Views.Fullweight
 
             var data2 = new List<object>
     {
-        new { Binding = "Name", Header = "نام کالا" },
-        new { Binding = "ProductCode", Header = "کد " },
-        new { Binding = "Price", Header = "فی کالا" }
+        new { FieldName = "Name", Header = "نام کالا" },
+        new { FieldName = "ProductCode", Header = "کد " },
+        new { FieldName = "Price", Header = "فی کالا" }
     };
             var products = _dbContext.Products.Where(mt => mt.ProductStatus == 1)
                 .Select(mt => new { mt.Id, mt.Name, mt.ProductCode, mt.Price })
@@ -125,7 +125,7 @@ namespace TozinProject.Views.Fullweight
 
             var data3 = new List<object>
     {
-        new { Binding = "TakhliehAddress", Header = "آدرس تخلیه" }
+        new { FieldName = "TakhliehAddress", Header = "آدرس تخلیه" }
     };
             // Suggests every distinct unloading address already saved on a full weighing, skipping
             // null and empty ones. No row is preselected, so the saved address is put in as text
@@ -159,11 +159,12 @@ namespace TozinProject.Views.Fullweight
             TxtFullRow.Text = full.FullRow.ToString();
             TxtFullDate.setCurrentDateTime(full.CreatedAt);
             TxtDriver.Text = full.Driver;
-            // The machine number is stored as text. Convert.ToInt32 throws unless it is all digits
-            // within int range, and null gives 0.
-            _TxtMachineNumber.setValue(Convert.ToInt32(machin.Number));
+            // The machine number is stored as text and shown as it is, letters included.
+            TxtMachineNumber.Text = machin.Number;
             _TxtFullWeight.setValue(full.Weight);
-            _TxtEmptyWeight.setValue(empty.Weight);
+            // A full weighing saved without an empty weight has no empty row.
+            if (empty != null)
+                _TxtEmptyWeight.setValue(empty.Weight);
             TxtComment.Text = tozin.Comment;
 
             // Only receipt reports of group 2 are offered. Each item's Tag holds the action that
