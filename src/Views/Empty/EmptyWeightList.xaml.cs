@@ -125,17 +125,44 @@ namespace TozinProject.Views.Empty
 
         private void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
-
+            if (new WinEmptyWeight().ShowDialog() == true)
+                LoadData(FromDate, ToDate);
         }
 
         private void BtnEdit_Click(object sender, RoutedEventArgs e)
         {
-
+            if (EmptyWeightListDataGrid.SelectedItems.Count != 1)
+            {
+                MessageBox.Show("لطفا یک رکورد را برای ویرایش انتخاب کنید");
+                return;
+            }
+            if (new WinEmptyWeightEdit(((EmptyDTO)EmptyWeightListDataGrid.SelectedItems[0]).EmptyId).ShowDialog() == true)
+                LoadData(FromDate, ToDate);
         }
 
-        private void BtnDelete_Click(object sender, RoutedEventArgs e)
+        private async void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
+            if (EmptyWeightListDataGrid.SelectedItems.Count != 1)
+            {
+                MessageBox.Show("لطفا یک رکورد را برای حذف انتخاب کنید");
+                return;
+            }
+            if (MessageBox.Show("آیا از حذف رکورد مطمئن هستید؟", "تایید عملیات", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes
+                && await new UseCases.Weighing.Tozin().DeleteTozin(((EmptyDTO)EmptyWeightListDataGrid.SelectedItems[0]).Id))
+            {
+                MessageBox.Show("حذف رکورد با موفقیت انجام شد");
+                LoadData(FromDate, ToDate);
+            }
+        }
 
+        private void BtnSetFontGrid_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new Views.ExtraView.FontSelectionDialog(EmptyWeightListDataGrid.FontFamily, EmptyWeightListDataGrid.FontSize);
+            if (dialog.ShowDialog() == true)
+            {
+                EmptyWeightListDataGrid.FontFamily = new System.Windows.Media.FontFamily(dialog.SelectedFontFamily);
+                EmptyWeightListDataGrid.FontSize = dialog.SelectedFontSize;
+            }
         }
 
         private void BtnRefresh_Click(object sender, RoutedEventArgs e)

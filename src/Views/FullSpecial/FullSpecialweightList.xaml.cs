@@ -126,8 +126,20 @@ namespace TozinProject.Views.FullSpecial
             reportList.ShowDialog();
         }
 
-        private void BtnAdd_Click(object sender, RoutedEventArgs e)
+        private async void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
+            // As from the main window, but without a live reading: the weight is typed in.
+            var win = new WinFullSpecial(0);
+            if (win.ShowDialog() == true)
+            {
+                if (win.SendSMS)
+                {
+                    var _sms = new TozinProject.UseCases.Sms.Sms();
+                    await _sms.InsertSmsAsyncFullSpecial(win.tozinId);
+                    await _sms.RunAsyncSendSMS();
+                }
+                await LoadData(FromDate, ToDate);
+            }
         }
 
         private async void BtnEdit_Click(object sender, RoutedEventArgs e)

@@ -121,6 +121,8 @@ namespace TozinProject.Views.Fullweight
 
         private void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
+            if (new WinFullweight().ShowDialog() == true)
+                LoadData(FromDate, ToDate);
         }
 
         private void BtnEdit_Click(object sender, RoutedEventArgs e)
@@ -145,8 +147,19 @@ namespace TozinProject.Views.Fullweight
             }
         }
 
-        private void BtnDelete_Click(object sender, RoutedEventArgs e)
+        private async void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
+            if (FullWeightListDataGrid.SelectedItems.Count != 1)
+            {
+                MessageBox.Show("لطفا یک رکورد را برای حذف انتخاب کنید");
+                return;
+            }
+            if (MessageBox.Show("آیا از حذف رکورد مطمئن هستید؟", "تایید عملیات", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes
+                && await new UseCases.Weighing.Tozin().DeleteTozin(((FullDTO)FullWeightListDataGrid.SelectedItems[0]).Id))
+            {
+                MessageBox.Show("حذف رکورد با موفقیت انجام شد");
+                LoadData(FromDate, ToDate);
+            }
         }
 
         private void BtnRefresh_Click(object sender, RoutedEventArgs e)
