@@ -172,6 +172,16 @@ namespace TozinProject.Views.Sms
                 MessageBox.Show(ex.Message);
             }
         }
+
+        private void BtnSetFontGrid_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new Views.ExtraView.FontSelectionDialog(SmsListDataGrid.FontFamily, SmsListDataGrid.FontSize);
+            if (dialog.ShowDialog() == true)
+            {
+                SmsListDataGrid.FontFamily = new System.Windows.Media.FontFamily(dialog.SelectedFontFamily);
+                SmsListDataGrid.FontSize = dialog.SelectedFontSize;
+            }
+        }
     }
     public class SmsListModel
     {
