@@ -8,15 +8,12 @@ namespace TozinProject.Helpers;
 /// </summary>
 public class ActivateHelper
 {
-    private readonly long _eserial;
-    private readonly string _tempSerial;
     private readonly string _maxTozinRecord;
     private readonly uint _tozinCount;
 
     public ActivateHelper(long Eserial, string TempSerial, string MaxTozinRecord, uint TozinCount)
     {
-        _eserial = Eserial;
-        _tempSerial = TempSerial;
+        // Eserial and TempSerial are not kept: no serial can be checked here.
         _maxTozinRecord = MaxTozinRecord;
         _tozinCount = TozinCount;
     }

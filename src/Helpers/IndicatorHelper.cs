@@ -13,14 +13,11 @@ public class IndicatorHelper
 {
     private const double StartAngle = 135;
     private const double SweepAngle = 270;
-    private readonly Canvas _canvas;
     private readonly int _maximumWeight;
-    private readonly Line _needle;
     private readonly RotateTransform _needleRotation = new RotateTransform(StartAngle);
 
     public IndicatorHelper(Canvas canvas, int maximumWeight, int divisions)
     {
-        _canvas = canvas;
         _maximumWeight = Math.Max(1, maximumWeight);
         divisions = Math.Max(1, divisions);
         double size = Math.Min(canvas.Width, canvas.Height);
@@ -44,10 +41,10 @@ public class IndicatorHelper
                 center + (radius - 40) * Math.Sin(angle) - label.DesiredSize.Height / 2));
         }
 
-        _needle = new Line { X1 = center, Y1 = center, X2 = center + radius - 20, Y2 = center, Stroke = Brushes.OrangeRed, StrokeThickness = 4, RenderTransform = _needleRotation };
+        var needle = new Line { X1 = center, Y1 = center, X2 = center + radius - 20, Y2 = center, Stroke = Brushes.OrangeRed, StrokeThickness = 4, RenderTransform = _needleRotation };
         _needleRotation.CenterX = center;
         _needleRotation.CenterY = center;
-        canvas.Children.Add(_needle);
+        canvas.Children.Add(needle);
         canvas.Children.Add(Place(new Ellipse { Width = 16, Height = 16, Fill = Brushes.Gray }, center - 8, center - 8));
     }
 
