@@ -285,6 +285,18 @@ namespace TozinProject
                 return;
             }
 
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyBeton))
+            {
+                Mnu_Beton_Click(sender, e);
+                return;
+            }
+
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyBetonReport))
+            {
+                Mnu_BetonReport_Click(sender, e);
+                return;
+            }
+
         }
 
         /// <summary>
