@@ -126,7 +126,7 @@ namespace TozinProject
             // Port falls back to 3306 only when the key is absent from all three files.
             string port = GetSetting<string>("Database:Port", "3306");
 
-            return $"Server={server};Database={database};User Id={username};Password={password};Port={port};Allow User Variables=True;SslMode=None;";
+            return $"Server={server};Database={database};User Id={username};Password={password};Port={port};Allow User Variables=True;SslMode=None;AllowPublicKeyRetrieval=True;";
         }
         public static bool CheckAppVersion()
         {
@@ -666,7 +666,8 @@ namespace TozinProject
                     var exitingRecord = dbContext.MyConfigs.FirstOrDefault(c => c.TypeConfig == "Setting");
                     if (exitingRecord != null)
                     {
-                        mySetting = JsonConvert.DeserializeObject<SettingHelper>(exitingRecord.ValueJson);
+                        // An empty number box reads as null and is skipped, so the field keeps its default.
+                        mySetting = JsonConvert.DeserializeObject<SettingHelper>(exitingRecord.ValueJson, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                     }
 
                 }

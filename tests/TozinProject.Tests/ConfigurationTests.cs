@@ -20,6 +20,8 @@ public class ConfigurationTests
         // usersettings.json overrides the database that localsettings.json names.
         Assert.Contains($"Database={DatabaseFixture.TestDatabase};", connectionString);
         Assert.Contains("Port=3306;", connectionString);
+        // MySQL 8's default login (caching_sha2_password) over SslMode=None needs it.
+        Assert.True(new MySqlConnector.MySqlConnectionStringBuilder(connectionString).AllowPublicKeyRetrieval);
 
         AppConfiguration.SaveSetting(SettingsFile.User, "Database:Server", "");
         try
@@ -89,6 +91,16 @@ public class ConfigurationTests
         Assert.Equal("باسکول", AppConfiguration.myCompanyInfo.Name);
         Assert.Equal("http://127.0.0.1:5005/send", AppConfiguration.mySmsSetting.ServerURL);
         Assert.Equal("http://127.0.0.1:5005/hub", AppConfiguration.myServerSetting.ServerURL);
+    }
+
+    [Fact]
+    public void EmptyNumberInTheSettingRowReadsAsItsDefault()
+    {
+        // WinSetting stores an empty number box as its empty text.
+        AppConfiguration.SaveSetting(JsonConvert.SerializeObject(new { Txtworkshop = "کارگاه", TxtTozinValidDays = "" }));
+        AppConfiguration.InitializeSetting(1);
+        Assert.Equal(0, AppConfiguration.mySetting.TxtTozinValidDays);
+        Assert.Equal("کارگاه", AppConfiguration.mySetting.Txtworkshop);
     }
 
     [Fact]
