@@ -122,20 +122,20 @@ namespace TozinProject.Services
         }
 
         /// <summary>
-        /// Turns a column value into an SQL literal. DateTime is written to the second and bool as
-        /// 1 or 0.
+        /// Turns a column value into an SQL literal. DateTime is written to the microsecond and bool
+        /// as 1 or 0.
         /// </summary>
         private string FormatValue(object value)
         {
             if (value == null) return "NULL";
 
             if (value is DateTime dt)
-                return $"'{dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}'";
+                return $"'{dt.ToString("yyyy-MM-dd HH:mm:ss.ffffff", CultureInfo.InvariantCulture)}'";
 
             // Backslashes are doubled first so that doubling the quotes afterwards adds no escapes
-            // of its own.
+            // of its own; CR and LF are escaped so the mysql client keeps them.
             if (value is string s)
-                return $"'{s.Replace("\\", "\\\\").Replace("'", "''")}'";
+                return $"'{s.Replace("\\", "\\\\").Replace("'", "''").Replace("\r", "\\r").Replace("\n", "\\n")}'";
 
 
             // MySqlConnector reads CHAR(36) columns as Guid.

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using MySqlConnector;
 using TozinProject.Data;
 using TozinProject.Models;
@@ -21,11 +22,11 @@ public class BackupTests
     {
         using (var db = new ApplicationDbContext())
         {
-            var customer = new Customer { Name = "مشتری پشتیبان", Credit = 0, NationalCode = "1", ExtraCode = "x'y\\z" };
+            var customer = new Customer { Name = "مشتری پشتیبان", Credit = 0, NationalCode = "1", ExtraCode = "x'y\\z\r\n" };
             db.Customers.Add(customer);
             db.SaveChanges();
             db.FinancialDetails.Add(new FinancialDetail { FinancialAccountId = 3, OppositeUId = customer.UId, Amount = 12.5m, UserId = 1, GroupId = 1, DailyRow = 1 });
-            db.MyLogs.Add(new MyLog { UserId = 1, Data = "{}" });
+            db.MyLogs.Add(new MyLog { UserId = 1, Data = "{}", CreatedAt = new DateTime(2026, 1, 2, 3, 4, 5).AddTicks(1234560) });
             db.SaveChanges();
         }
 
@@ -42,10 +43,12 @@ public class BackupTests
             connection.Open();
             new MySqlCommand($"DROP DATABASE IF EXISTS {restoreDatabase}; CREATE DATABASE {restoreDatabase} CHARACTER SET utf8mb4;", connection).ExecuteNonQuery();
         }
-        using (var connection = new MySqlConnection(restoreConnection))
+        // Restored with the mysql client, as the README says.
+        var b = new MySqlConnectionStringBuilder(restoreConnection);
+        using (var mysql = Process.Start("sh", new[] { "-c", $"mysql --default-character-set=utf8mb4 -h{b.Server} -P{b.Port} -u{b.UserID} -p{b.Password} {b.Database} < {file}" }))
         {
-            connection.Open();
-            new MySqlCommand(File.ReadAllText(file), connection).ExecuteNonQuery();
+            mysql.WaitForExit();
+            Assert.Equal(0, mysql.ExitCode);
         }
 
         foreach (var table in Tables)
