@@ -1,6 +1,7 @@
 // Stand-in for the program's updater, which is not in the tree. WinDownloadApp starts it as
 // Updater.exe "<zip>" "<program folder>" "TozinProject.exe" and closes the program; it waits for
-// the program to exit, unpacks the zip over the program folder and starts the program again.
+// the program to exit, unpacks the zip over the program folder (all but its own files) and
+// starts the program again.
 using System.Diagnostics;
 using System.IO.Compression;
 
@@ -22,7 +23,17 @@ for (int attempt = 1; ; attempt++)
 {
     try
     {
-        ZipFile.ExtractToDirectory(zip, folder, overwriteFiles: true);
+        // The updater's own files (Assets\Updater) are locked while it runs, so they are skipped.
+        using (var archive = ZipFile.OpenRead(zip))
+            foreach (var entry in archive.Entries)
+            {
+                string target = Path.GetFullPath(Path.Combine(folder, entry.FullName));
+                if (target.StartsWith(AppContext.BaseDirectory, StringComparison.OrdinalIgnoreCase))
+                    continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+                if (entry.Name != "")
+                    entry.ExtractToFile(target, overwrite: true);
+            }
         break;
     }
     catch (IOException) when (attempt < 10)
