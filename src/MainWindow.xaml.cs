@@ -239,7 +239,6 @@ namespace TozinProject
             var signalRService = new RPCService(LEDSendDataToServer);
             // Connect to the SignalR Hub
             await signalRService.Connect();
-            await signalRService.listen();
         }
         
         

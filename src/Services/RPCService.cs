@@ -33,6 +33,8 @@ namespace TozinProject.Services
                 _connection.Reconnecting += ex => { ShowState(false, "اتصال به سرور قطع شد : " + ex?.Message); return Task.CompletedTask; };
                 _connection.Reconnected += id => { ShowState(true, null); return Task.CompletedTask; };
                 _connection.Closed += ex => { ShowState(false, "اتصال به سرور بسته شد : " + ex?.Message); return Task.CompletedTask; };
+                // The hub asks as soon as the client connects, so the handler must exist first.
+                await listen();
                 await _connection.StartAsync();
                 ShowState(true, null);
             }
