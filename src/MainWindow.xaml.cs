@@ -570,10 +570,21 @@ namespace TozinProject
             {
                 Radius = 15
             };
+            // The wizard scans the indicator port, so it must not stay open here.
+            ClosePort();
             WinIndicator nd = new WinIndicator();
 
             nd.ShowDialog();
             MainWin.Effect = null;
+            // Reopened with the settings the window may have saved, as at start.
+            NoIndicator = AppConfiguration.GetSetting<bool>("Indicator:NoIndicator", false);
+            StartWord = AppConfiguration.GetSetting("Indicator:StartWord", "0A");
+            TxtWordCount = int.Parse(AppConfiguration.GetSetting("Indicator:WordCount", "0"));
+            TxtDivide = int.Parse(AppConfiguration.GetSetting("Indicator:Divide", "0"));
+            ReverseData = AppConfiguration.GetSetting<bool>("Indicator:ReverseData", false);
+            DataType = AppConfiguration.GetSetting("Indicator:DataType", "Text");
+            PortName = AppConfiguration.GetSetting("Indicator:Port", "");
+            SetGauge();
         }
 
         private void Mnu_RepairRemain_Click(object sender, RoutedEventArgs e)
