@@ -194,8 +194,8 @@ public partial class ReportList : Window
             _dbContext.ChangeTracker.Clear();
 
             string currentDirectory = Directory.GetCurrentDirectory() + "\\Assets\\ReportFile\\Templates";
-            // GetFiles throws DirectoryNotFoundException if the Templates folder is missing. The
-            // catch below then shows that message.
+            // The build creates the Templates folder; were it missing, GetFiles would throw
+            // DirectoryNotFoundException and the catch below would show that message.
             var files = Directory.GetFiles(currentDirectory, "*.mrt");
             List<Models.Report> NewReports = new();
             foreach (var filePath in files)
@@ -686,9 +686,9 @@ public partial class ReportList : Window
                 rp.setExtraVariables(extraVariables);
             }
 
-            // The whole DataSet given to this window goes to the designer, together with the
-            // selected report's Id.
-            rp.StartWinFormsReportApp(myDs, true, selectedReport.Id);
+            // A copy of the DataSet given to this window goes to the designer, together with the
+            // selected report's Id, so the tables the report adds are not kept for the next run.
+            rp.StartWinFormsReportApp(myDs.Copy(), true, selectedReport.Id);
         }
         else
         {
