@@ -209,13 +209,7 @@ namespace TozinProject
 
             // All indicator settings must be read before SetGauge, because OpenPort and the frame
             // parser use these fields.
-            NoIndicator = AppConfiguration.GetSetting<bool>("Indicator:NoIndicator", false);
-            StartWord = AppConfiguration.GetSetting("Indicator:StartWord", "0A");
-            TxtWordCount = int.Parse(AppConfiguration.GetSetting("Indicator:WordCount", "0"));
-            TxtDivide = int.Parse(AppConfiguration.GetSetting("Indicator:Divide", "0"));
-            ReverseData = AppConfiguration.GetSetting<bool>("Indicator:ReverseData", false);
-            DataType = AppConfiguration.GetSetting("Indicator:DataType", "Text");
-            PortName = AppConfiguration.GetSetting("Indicator:Port", "");
+            ReadIndicatorSettings();
             brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(AppConfiguration.GetSetting("Indicator:IndicatorColor", "#FF008000")));
             TxtWeight.Foreground = brush;
 
@@ -577,13 +571,7 @@ namespace TozinProject
             nd.ShowDialog();
             MainWin.Effect = null;
             // Reopened with the settings the window may have saved, as at start.
-            NoIndicator = AppConfiguration.GetSetting<bool>("Indicator:NoIndicator", false);
-            StartWord = AppConfiguration.GetSetting("Indicator:StartWord", "0A");
-            TxtWordCount = int.Parse(AppConfiguration.GetSetting("Indicator:WordCount", "0"));
-            TxtDivide = int.Parse(AppConfiguration.GetSetting("Indicator:Divide", "0"));
-            ReverseData = AppConfiguration.GetSetting<bool>("Indicator:ReverseData", false);
-            DataType = AppConfiguration.GetSetting("Indicator:DataType", "Text");
-            PortName = AppConfiguration.GetSetting("Indicator:Port", "");
+            ReadIndicatorSettings();
             SetGauge();
         }
 
@@ -1087,6 +1075,16 @@ namespace TozinProject
             // "N0" adds group separators and no decimals, so 12345 shows as "12,345" in cultures
             // that use a comma.
             this.TxtWeight.Text = text.ToString("N0");
+        }
+        private void ReadIndicatorSettings()
+        {
+            NoIndicator = AppConfiguration.GetSetting<bool>("Indicator:NoIndicator", false);
+            StartWord = AppConfiguration.GetSetting("Indicator:StartWord", "0A");
+            TxtWordCount = int.Parse(AppConfiguration.GetSetting("Indicator:WordCount", "0"));
+            TxtDivide = int.Parse(AppConfiguration.GetSetting("Indicator:Divide", "0"));
+            ReverseData = AppConfiguration.GetSetting<bool>("Indicator:ReverseData", false);
+            DataType = AppConfiguration.GetSetting("Indicator:DataType", "Text");
+            PortName = AppConfiguration.GetSetting("Indicator:Port", "");
         }
         private void SetGauge()
         {
