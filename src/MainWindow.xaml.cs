@@ -209,13 +209,7 @@ namespace TozinProject
 
             // All indicator settings must be read before SetGauge, because OpenPort and the frame
             // parser use these fields.
-            NoIndicator = AppConfiguration.GetSetting<bool>("Indicator:NoIndicator", false);
-            StartWord = AppConfiguration.GetSetting("Indicator:StartWord", "0A");
-            TxtWordCount = int.Parse(AppConfiguration.GetSetting("Indicator:WordCount", "0"));
-            TxtDivide = int.Parse(AppConfiguration.GetSetting("Indicator:Divide", "0"));
-            ReverseData = AppConfiguration.GetSetting<bool>("Indicator:ReverseData", false);
-            DataType = AppConfiguration.GetSetting("Indicator:DataType", "Text");
-            PortName = AppConfiguration.GetSetting("Indicator:Port", "");
+            ReadIndicatorSettings();
             brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(AppConfiguration.GetSetting("Indicator:IndicatorColor", "#FF008000")));
             TxtWeight.Foreground = brush;
 
@@ -239,7 +233,6 @@ namespace TozinProject
             var signalRService = new RPCService(LEDSendDataToServer);
             // Connect to the SignalR Hub
             await signalRService.Connect();
-            await signalRService.listen();
         }
         
         
@@ -583,10 +576,15 @@ namespace TozinProject
             {
                 Radius = 15
             };
+            // The wizard scans the indicator port, so it must not stay open here.
+            ClosePort();
             WinIndicator nd = new WinIndicator();
 
             nd.ShowDialog();
             MainWin.Effect = null;
+            // Reopened with the settings the window may have saved, as at start.
+            ReadIndicatorSettings();
+            SetGauge();
         }
 
         private void Mnu_RepairRemain_Click(object sender, RoutedEventArgs e)
@@ -1089,6 +1087,16 @@ namespace TozinProject
             // "N0" adds group separators and no decimals, so 12345 shows as "12,345" in cultures
             // that use a comma.
             this.TxtWeight.Text = text.ToString("N0");
+        }
+        private void ReadIndicatorSettings()
+        {
+            NoIndicator = AppConfiguration.GetSetting<bool>("Indicator:NoIndicator", false);
+            StartWord = AppConfiguration.GetSetting("Indicator:StartWord", "0A");
+            TxtWordCount = int.Parse(AppConfiguration.GetSetting("Indicator:WordCount", "0"));
+            TxtDivide = int.Parse(AppConfiguration.GetSetting("Indicator:Divide", "0"));
+            ReverseData = AppConfiguration.GetSetting<bool>("Indicator:ReverseData", false);
+            DataType = AppConfiguration.GetSetting("Indicator:DataType", "Text");
+            PortName = AppConfiguration.GetSetting("Indicator:Port", "");
         }
         private void SetGauge()
         {
