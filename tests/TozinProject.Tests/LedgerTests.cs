@@ -176,7 +176,8 @@ public class LedgerTests
         var customer = NewCustomer();
         var box = NewCashBox();
         var day = new DateTime(2023, 4, 5);
-        await _documents.ReceiveCustomerCash(customer.Id, box.Id, 400, day.AddDays(-4), "", null, 1, null);
+        await _documents.PayToCustomer(customer.Id, box.Id, 100, day.AddDays(-5), "", 1);
+        await _documents.ReceiveCustomerCash(customer.Id, box.Id, 500, day.AddDays(-4), "", null, 1, null);
         await _documents.ReceiveCustomerCash(customer.Id, box.Id, 1000, day.AddHours(10), "", null, 1, null);
         await _documents.PayToCustomer(customer.Id, box.Id, 300, day.AddHours(11), "", 1);
         var repair = new FinancialDetailRepair();
@@ -185,13 +186,26 @@ public class LedgerTests
         var ofAccount = (await repair.GetFinancialDetailList(new FinancialDetailFilterDTO { FinancialAccountId = box.Id, FromDate = day, ToDate = day })).Data;
 
         Assert.Equal(3, ofCustomer.Count);
-        Assert.Equal((-400m, "مانده قبل از تاریخ 1402/01/16", "", ""), (ofCustomer[0].Remain, ofCustomer[0].Comment, ofCustomer[0].FinancialAccountId, ofCustomer[0].OppositeUId));
+        Assert.Equal((-400m, "بستانکار", "مانده قبل از تاریخ 1402/01/16", "", ""), (ofCustomer[0].Remain, ofCustomer[0].RemainStatus, ofCustomer[0].Comment, ofCustomer[0].FinancialAccountId, ofCustomer[0].OppositeUId));
         Assert.Equal((null, 1000m, -1400m, "بستانکار"), (ofCustomer[1].BedAmount, ofCustomer[1].BesAmount, ofCustomer[1].Remain, ofCustomer[1].RemainStatus));
         Assert.Equal((300m, null, -1100m, box.Id.ToString()), (ofCustomer[2].BedAmount, ofCustomer[2].BesAmount, ofCustomer[2].Remain, ofCustomer[2].FinancialAccountId));
         Assert.Equal(3, ofAccount.Count);
-        Assert.Equal(400m, ofAccount[0].Remain);
+        Assert.Equal((400m, "بدهکار"), (ofAccount[0].Remain, ofAccount[0].RemainStatus));
         Assert.Equal((1000m, 1400m, " دریافت از " + customer.Name + "\n"), (ofAccount[1].BedAmount, ofAccount[1].Remain, ofAccount[1].Comment));
         Assert.Equal((300m, 1100m, "بدهکار"), (ofAccount[2].BesAmount, ofAccount[2].Remain, ofAccount[2].RemainStatus));
+    }
+
+    [Fact]
+    public async Task DeletingTheOnlyEntriesOfAnAccount_BringsItBackToZero()
+    {
+        var customer = NewCustomer();
+        var box = NewCashBox();
+        var receipt = await _documents.ReceiveCustomerCash(customer.Id, box.Id, 1000, new DateTime(2023, 6, 1, 10, 0, 0), "", null, 1, null);
+
+        using (var db = new ApplicationDbContext())
+            await new FinancialDetailRepair().DeleteFinancialDetailsByGroupId(db, receipt.GroupId);
+
+        Assert.Equal((0m, 0m), (AccountRemain(box.Id), CustomerRemain(customer.Id)));
     }
 
     [Fact]
@@ -203,6 +217,9 @@ public class LedgerTests
         var early = await _documents.ReceiveCustomerCash(customer.Id, box.Id, 400, day.AddDays(-1), "", null, 1, null);
         var first = await _documents.ReceiveCustomerCash(customer.Id, box.Id, 1000, day.AddHours(10), "", null, 1, null);
         int second = await _documents.PayToCustomer(customer.Id, box.Id, 300, day.AddHours(11), "", 1);
+        // A transfer that day has no customer and stays out of the customers' running sums.
+        var transfer = await _documents.TransferAccountToAccount(NewCashBox().Id, NewCashBox().Id, 200, "", 1);
+        DatabaseFixture.Scalar("UPDATE financialdetails SET CreatedAt=@d WHERE GroupId=@g", ("@d", day.AddHours(9)), ("@g", transfer.GroupId));
         DatabaseFixture.Scalar("UPDATE financialdetails SET FinancialAccountRemain=0, OppositeRemain=0 WHERE FinancialAccountId=@a", ("@a", box.Id));
         DatabaseFixture.Scalar("UPDATE financialaccounts SET Remain=0, SyncedAt='2024-01-01' WHERE Id=@a", ("@a", box.Id));
         DatabaseFixture.Scalar("UPDATE customers SET Remain=0, SyncedAt='2024-01-01' WHERE Id=@c", ("@c", customer.Id));

@@ -237,9 +237,9 @@ SELECT
     NULL AS BesAmount,
     SUM(Amount) AS Remain,
     CASE
-        WHEN OppositeRemain = 0 THEN ''
-        WHEN OppositeRemain < 0 THEN 'بستانکار'
-        WHEN OppositeRemain > 0 THEN 'بدهکار'
+        WHEN SUM(Amount) = 0 THEN ''
+        WHEN SUM(Amount) < 0 THEN 'بستانکار'
+        WHEN SUM(Amount) > 0 THEN 'بدهکار'
     END AS RemainStatus,
     CONCAT('مانده قبل از تاریخ ',DATE_FORMAT(pdate(@FromDate), '%Y/%m/%d')) AS Comment,
     NULL AS DailyRow,
@@ -350,7 +350,7 @@ SELECT
     NULL AS BedAmount,
     NULL AS BesAmount,
     -SUM(Amount) AS Remain,
-    IF(FinancialAccountRemain<0,'بستانکار','بدهکار') AS RemainStatus,
+    IF(-SUM(Amount)<0,'بستانکار','بدهکار') AS RemainStatus,
     CONCAT('مانده قبل از تاریخ ',DATE_FORMAT(pdate(@FromDate), '%Y/%m/%d')) AS Comment,
     NULL AS DailyRow,
     '-' AS CreatedAt,
@@ -640,9 +640,7 @@ FROM
                                 financialaccounts.Id
                             FROM
                                 financialaccounts
-                                INNER JOIN financialdetails ON (financialaccounts.Id = financialdetails.FinancialAccountId)
-                            WHERE 
-		                        financialdetails.IsDeleted = 0
+                                LEFT JOIN financialdetails ON (financialaccounts.Id = financialdetails.FinancialAccountId AND financialdetails.IsDeleted = 0)
                             GROUP BY
                                 financialaccounts.Id
                         ) AS p ON (a.Id = p.Id)
@@ -709,7 +707,7 @@ FROM
                                       (SELECT
                                         @b := 0,
                                         @ac := '') c
-                                        WHERE DATE(pprr.CreatedAt) >= @FromDate AND DATE(pprr.CreatedAt) <= @ToDate AND pprr.IsDeleted = 0
+                                        WHERE DATE(pprr.CreatedAt) >= @FromDate AND DATE(pprr.CreatedAt) <= @ToDate AND pprr.IsDeleted = 0 AND pprr.OppositeUId IS NOT NULL
                                         ORDER BY pprr.OppositeUId,pprr.CreatedAt,pprr.Id
                                     ) a
                                     ON (a.Id = financialdetails.Id) 
