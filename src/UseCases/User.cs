@@ -115,6 +115,7 @@ namespace TozinProject.UseCases
                     var user = _dbContext.Users.FirstOrDefault(c => c.Id == Id);
                     if (user != null)
                     {
+                        _dbContext.MyConfigs.RemoveRange(_dbContext.MyConfigs.Where(c => c.UserId == Id));
                         _dbContext.Users.Remove(user);
                         _dbContext.SaveChanges();
                     }
@@ -138,7 +139,7 @@ namespace TozinProject.UseCases
             ApplicationDbContext _dbContext = new ApplicationDbContext();
             var user = await _dbContext.Users.FirstOrDefaultAsync(u => u.UserName == username);
 
-            if (user != null && PasswordHasher.VerifyPassword(password, user.Password))
+            if (user != null && user.UserStatus != 0 && PasswordHasher.VerifyPassword(password, user.Password))
             {
                 return true; // Authentication successful
             }

@@ -92,13 +92,17 @@ public class RecordTests
         Assert.Equal("این نام یا نام کاربری قبلا وجود دارد", Assert.Throws<Exception>(() => users.CreateUser("دیگر", "", "", "", userName, "p", 1)).Message);
         Assert.Equal(rows, Count("users"));
 
-        // A blank password keeps the old one.
+        // A blank password keeps the old one; an inactive user is refused like a wrong password.
         users.UpdateUser(user.Id, "کاربر " + userName, "", "", "قم", userName, "", 0);
+        Assert.False(await users.LoginCheke(userName, "secret"));
+        users.UpdateUser(user.Id, "کاربر " + userName, "", "", "قم", userName, "", 1);
         Assert.True(await users.LoginCheke(userName, "secret"));
-        users.UpdateUser(user.Id, "کاربر " + userName, "", "", "قم", userName, "new", 0);
+        users.UpdateUser(user.Id, "کاربر " + userName, "", "", "قم", userName, "new", 1);
         Assert.False(await users.LoginCheke(userName, "secret"));
         Assert.True(await users.LoginCheke(userName, "new"));
 
+        // His saved permissions go with him.
+        AppConfiguration.SavePermissionConfig("{}", user.Id);
         Assert.True(users.DeleteUser(user.Id));
         Assert.Equal(rows - 1, Count("users"));
         Assert.Equal("ای دی حساب اشتباه است", Assert.Throws<Exception>(() => users.DeleteUser(user.Id)).Message);
