@@ -27,6 +27,7 @@ namespace TozinProject.Helpers
         public MyDataGridHelper(DataGrid grid, List<T> data)
         {
             _grid = grid;
+            _grid.IsReadOnly = true;
             // A grid without columns of its own gets one per property, headed and bound by the
             // property name, so the saved layouts and the search window's keys find them.
             if (_grid.Columns.Count == 0)
