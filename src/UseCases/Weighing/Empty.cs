@@ -274,13 +274,13 @@ namespace TozinProject.UseCases.Weighing
             #region View1
             // getQ1 already ends with a WHERE clause, so its filter is appended with AND. getQ2
             // and getQ3 have no WHERE, so their filters start one.
-            string Q1 = getQ1() + " AND tozins.Id=@TozinId";
+            string Q1 = getQ1() + " AND tozins.Id=@TozinId AND tozins.IsDeleted = 0";
             #endregion
             #region View2
-            string Q2 = getQ2() + " WHERE tozins.Id=@TozinId";
+            string Q2 = getQ2() + " WHERE tozins.Id=@TozinId AND tozins.IsDeleted = 0";
             #endregion
             #region View3
-            string Q3 = getQ3() + " WHERE tozins.Id=@TozinId";
+            string Q3 = getQ3() + " WHERE tozins.Id=@TozinId AND tozins.IsDeleted = 0";
             #endregion
             #region Union
             // UNION ALL requires the three SELECTs to keep the same column count and order. Any
@@ -312,13 +312,13 @@ namespace TozinProject.UseCases.Weighing
             string f = fromDate.ToString("yyyy-MM-dd HH:mm:ss");
             string t = toDate.ToString("yyyy-MM-dd HH:mm:ss");
             #region View1
-            string Q1 = getQ1() + " AND empties.CreatedAt BETWEEN  @FromDate AND  @ToDate ";
+            string Q1 = getQ1() + " AND empties.CreatedAt BETWEEN  @FromDate AND  @ToDate AND tozins.IsDeleted = 0";
             #endregion
             #region View2
-            string Q2 = getQ2() + " WHERE empties.CreatedAt BETWEEN  @FromDate AND  @ToDate ";
+            string Q2 = getQ2() + " WHERE empties.CreatedAt BETWEEN  @FromDate AND  @ToDate AND tozins.IsDeleted = 0";
             #endregion
             #region View3
-            string Q3 = getQ3() + " WHERE empties.CreatedAt BETWEEN  @FromDate AND  @ToDate ";
+            string Q3 = getQ3() + " WHERE empties.CreatedAt BETWEEN  @FromDate AND  @ToDate AND tozins.IsDeleted = 0";
             #endregion
             #region Union
             string Q = Q1 + " UNION ALL " + Q2 + " UNION ALL " + Q3;

@@ -383,7 +383,7 @@ namespace TozinProject.UseCases.Weighing
             ApplicationDbContext _ApplicationDbContext = new ApplicationDbContext();
             string query = getMainQueryListData();
 
-            query += " WHERE tozins.Id=@TozinId";
+            query += " WHERE tozins.Id=@TozinId AND tozins.IsDeleted = 0";
 
             List<FullDTO> mFullDTO = null;
 
@@ -410,7 +410,7 @@ namespace TozinProject.UseCases.Weighing
             string fromDateForDB = fromDate.ToString("yyyy-MM-dd HH:mm:ss");
             string toDateForDB = toDate.ToString("yyyy-MM-dd HH:mm:ss");
 
-            query += " WHERE fulls.CreatedAt BETWEEN  @fromDateForDB AND  @toDateForDB ";
+            query += " WHERE fulls.CreatedAt BETWEEN  @fromDateForDB AND  @toDateForDB AND tozins.IsDeleted = 0";
 
             List<FullDTO> mFullDTO = null;
 
@@ -437,7 +437,8 @@ namespace TozinProject.UseCases.Weighing
                         @"SELECT
 					tozins.Workshop,
 					tozins.Id, 
-					tozins.FullId,
+					tozins.FullId AS TozinMyFullId,
+					1 AS TozinMyFullType,
 					tozins.EmptyId, 
 					tozins.TozinRow,  
 					tozins.Comment, 
@@ -463,6 +464,7 @@ namespace TozinProject.UseCases.Weighing
                 IF(fulls.CreatedAt IS NOT NULL ,DATE_FORMAT(TIME(fulls.CreatedAt), '%H:%i') , NULL) AS Fulls_Time,
 					fulls.Weight  AS Fulls_Weight, 
 					fulls.Driver AS FullDriver, 
+					fulls.TakhliehAddress,
 					fulls.Price AS FullPrice, 
 					NULL AS FullEzhar,  
 					     

@@ -38,6 +38,7 @@ namespace TozinProject.DTOs.Responses.Weighing.Full
         public string Fulls_Time { get; set; }
         public decimal Fulls_Weight { get; set; }
         public string FullDriver { get; set; }
+        public string TakhliehAddress { get; set; }
         public decimal FullPrice { get; set; }
         public string FullEzhar { get; set; }
         public int NetWeight { get; set; }
