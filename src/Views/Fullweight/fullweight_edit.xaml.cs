@@ -351,8 +351,8 @@ namespace TozinProject.Views.Fullweight
                 TakhliehAddress = TakhliehAddress,
                 SendSms = Convert.ToBoolean(ChkSendSms.IsChecked),
                 TozinEmptyId = this.TozinEmptyId,
-                CustomerId = selectedColumn5.Id,
-                ProductId = selectedColumn3.Id,
+                CustomerId = selectedColumn5?.Id,
+                ProductId = selectedColumn3?.Id,
                 WorkShop = AppConfiguration.mySetting.Txtworkshop,
                 UserId = Properties.Settings.Default.CurrentUserId,
                 ReportId = ReportId

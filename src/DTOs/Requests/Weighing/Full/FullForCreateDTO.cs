@@ -14,8 +14,7 @@ namespace TozinProject.DTOs.Requests.Weighing.Full
         public string WorkShop { get; set; }
         public int UserId { get; set; }
         /// <summary>
-        /// Customer and product are optional on create. The edit record makes both plain ints,
-        /// which default to 0 when unset.
+        /// Customer and product are optional, as on the edit record.
         /// </summary>
         public int? CustomerId { get; set; }
         public int? ProductId { get; set; }

@@ -17,11 +17,8 @@ namespace TozinProject.DTOs.Requests.Weighing.Full
         public string Comment { get; set; }
         public string WorkShop { get; set; }
         public int UserId { get; set; }
-        /// <summary>
-        /// Non-nullable here, so an omitted customer or product reads as 0 rather than null.
-        /// </summary>
-        public int CustomerId { get; set; }
-        public int ProductId { get; set; }
+        public int? CustomerId { get; set; }
+        public int? ProductId { get; set; }
         public string TakhliehAddress { get; set; }
         public Guid? ReportId { get; set; }
     }
