@@ -375,7 +375,7 @@ namespace TozinProject.Views.Empty
                     Models.Tozin FirstTozin = null;
                     // Cases 1 and 2 match the constant TozinMyFullType column in the query. Any
                     // other value leaves FirstTozin null, so the link is kept.
-                    switch (tozinFull.TozinMyFullType)
+                    switch ((int)tozinFull.TozinMyFullType)
                     {
                         case 1:
                             // Copied into a typed local because tozinFull is dynamic, and a lambda
