@@ -136,7 +136,16 @@ namespace TozinProject.Views.Empty
                 MessageBox.Show("لطفا یک رکورد را برای ویرایش انتخاب کنید");
                 return;
             }
-            if (new WinEmptyWeightEdit(((EmptyDTO)EmptyWeightListDataGrid.SelectedItems[0]).EmptyId).ShowDialog() == true)
+            var row = (EmptyDTO)EmptyWeightListDataGrid.SelectedItems[0];
+            // The empty of a full-special or concrete weighing is edited in that weighing's own
+            // window, as its list does, so its ledger entry and history follow the change.
+            Window edit = (TozinMyFullType)row.TozinMyFullType switch
+            {
+                TozinMyFullType.FullSpecial => new Views.FullSpecial.WinFullSpecialEdit(row.Id),
+                TozinMyFullType.Beton => new Views.Beton.BetonWeightEdit(row.Id),
+                _ => new WinEmptyWeightEdit(row.EmptyId)
+            };
+            if (edit.ShowDialog() == true)
                 LoadData(FromDate, ToDate);
         }
 
