@@ -306,6 +306,7 @@ namespace TozinProject.UseCases.Weighing
 
 
                         FinancialDetail FinancialDetail = await _dbContext.FinancialDetails.FirstOrDefaultAsync(f => f.Id == mTozin.FinancialDetailId);
+                        int oldFinancialAccountId = FinancialDetail.FinancialAccountId;
 
                         // Date, daily row and group id are kept as they were; only amount, texts,
                         // account, opposite party and user change. Switching InOut moves the entry
@@ -314,9 +315,12 @@ namespace TozinProject.UseCases.Weighing
                         _dbContext.FinancialDetails.Update(FinancialDetail); await _dbContext.SaveChangesAsync();
 
                         FinancialDetailRepair ff = new FinancialDetailRepair();
-                        // Repairs run only for the new account and customer; if the edit changed
-                        // the account or the customer, the old ones are not recalculated here.
+                        // The old account is repaired too when the edit moved the entry between
+                        // sale and purchase; a changed customer's old entries are not recalculated
+                        // here.
                         await ff.RepairFinancialAccountRemain(_dbContext, FinancialDetail.FinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                        if (oldFinancialAccountId != FinancialDetail.FinancialAccountId)
+                            await ff.RepairFinancialAccountRemain(_dbContext, oldFinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
                         await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.FullSpecialDateTime, model.FullSpecialDateTime);
                     }
                 }
