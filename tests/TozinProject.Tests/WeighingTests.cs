@@ -108,13 +108,17 @@ public class WeighingTests : IDisposable
         }
         var listed = Assert.Single(full.GetFullListData(Day.Date, Day.Date.AddDays(1)));
         Assert.Equal(fullTozin, listed.Id);
+        Assert.Equal(1, listed.TozinMyFullType);
+        using (var db = new ApplicationDbContext())
+            Assert.Equal(db.Fulls.Single().Id, listed.TozinMyFullId);
         Assert.Equal("کارگاه", listed.Workshop);
         Assert.Equal(18000, listed.NetWeight);
 
         int edited = await full.EditFull(new FullForEditDTO
         {
             TozinId = fullTozin, FullDateTime = Day.AddHours(2), FullWeight = 31000, EmptyWeight = 12500, MachineNumber = "P-1",
-            MachinetypeId = 3, Driver = "راننده", WorkShop = "کارگاه", UserId = 1, CustomerId = customer.Id, ProductId = product.Id
+            MachinetypeId = 3, Driver = "راننده", WorkShop = "کارگاه", UserId = 1, CustomerId = customer.Id, ProductId = product.Id,
+            TakhliehAddress = "انبار شرق"
         });
         Assert.Equal(fullTozin, edited);
         using (var db = new ApplicationDbContext())
@@ -126,6 +130,31 @@ public class WeighingTests : IDisposable
         Assert.Equal(31000, again.Fulls_Weight);
         Assert.Equal(18500, again.NetWeight);
         Assert.Equal(customer.Name, again.Customers_Name);
+        Assert.Equal("انبار شرق", again.TakhliehAddress);
+    }
+
+    [Fact]
+    public async Task DeletedWeighingsLeaveTheEmptyAndFullLists()
+    {
+        var (customer, product) = CustomerAndProduct();
+        int emptyOnly = await new Empty().InsertEmpty(new EmptyForCreateDTO
+        {
+            EmptyDateTime = Day, EmptyWeight = 10000, MachineNumber = "D-1", MachinetypeId = 3, Driver = "راننده", WorkShop = "کارگاه", UserId = 1
+        });
+        int full = await new Full().InsertFull(new FullForCreateDTO
+        {
+            FullDateTime = Day, FullWeight = 30000, EmptyWeight = 12000, MachineNumber = "D-2", MachinetypeId = 3, Driver = "راننده", WorkShop = "کارگاه", UserId = 1
+        });
+        int special = await new FullSpecial().InsertFullSpecial(FullSpecialModel(customer, product, Day));
+        var empty = new Empty();
+        Assert.Equal(3, empty.GetEmptyListData(Day.Date, Day.Date.AddDays(1)).Count);
+
+        // What Tozin.DeleteTozin writes; it names MessageBox, so the test cannot call it.
+        DatabaseFixture.Scalar("UPDATE tozins SET IsDeleted=1");
+        Assert.Empty(empty.GetEmptyListData(Day.Date, Day.Date.AddDays(1)));
+        Assert.All(new[] { emptyOnly, full, special }, id => Assert.Empty(empty.GetEmptyListData(id)));
+        Assert.Empty(new Full().GetFullListData(Day.Date, Day.Date.AddDays(1)));
+        Assert.Empty(new Full().GetFullListData(full));
     }
 
     [Fact]
@@ -153,12 +182,13 @@ public class WeighingTests : IDisposable
         Assert.Equal(44000m, CustomerRemain(customer));
 
         var edit = FullSpecialModel(customer, product, Day);
-        Assert.Equal(posted, await fullSpecial.EditFullSpecial(new FullSpecialForEditDTO
+        var editModel = new FullSpecialForEditDTO
         {
             TozinId = posted, FullSpecialDateTime = edit.FullSpecialDateTime, FullWeight = 14000, EmptyWeight = edit.EmptyWeight,
             MachineNumber = edit.MachineNumber, MachinetypeId = 3, Driver = edit.Driver, UserId = 1, CustomerId = customer.Id,
             ProductId = product.Id, Fee = 5, Tariff = 500, Transport = 2000, DiscountAmount = 100, InOut = InOut.Out
-        }));
+        };
+        Assert.Equal(posted, await fullSpecial.EditFullSpecial(editModel));
         using (var db = new ApplicationDbContext())
         {
             Assert.Equal(2, db.Tozins.Count());
@@ -182,6 +212,11 @@ public class WeighingTests : IDisposable
             Assert.Equal(new[] { posted }, all.FilterFullSpecial(new FullSpecialFilterDTO { ToDate = Day }).Select(t => t.Id).ToArray());
             Assert.Equal(new[] { plain }, all.FilterFullSpecial(new FullSpecialFilterDTO { TozinId = plain }).Select(t => t.Id).ToArray());
         }
+
+        // Turned from sale to purchase, the entry leaves the sale account, which keeps another entry.
+        await fullSpecial.InsertFullSpecial(FullSpecialModel(customer, product, Day));
+        await fullSpecial.EditFullSpecial(editModel with { InOut = InOut.In });
+        AssertAccountRemainIsItsEntries(1);
     }
 
     [Fact]
