@@ -161,6 +161,11 @@ namespace TozinProject.Views.Beton
                .OrderBy(p => p)
                .ToListAsync();
                 CmbPomp.ItemsSource = result2;
+                // WinSetting keeps each list as one line of text, its entries separated by commas.
+                CmbCimentType.ItemsSource = AppConfiguration.mySetting.TxtCimentType?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                CmbBetonType.ItemsSource = AppConfiguration.mySetting.TxtBetonType?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                CmbSefareshType.ItemsSource = AppConfiguration.mySetting.TxtSefareshType?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                CmbSharayetMohiti.ItemsSource = AppConfiguration.mySetting.TxtSharayetMohiti?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
                 // Ayar, pump and pour location are prefilled from the ticket with the highest Id.
                 var b = await _dbContext.Betons

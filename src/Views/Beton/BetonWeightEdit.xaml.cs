@@ -172,6 +172,11 @@ public partial class BetonWeightEdit : Window
             //بارگزاری اولیه پمپ
             var pompFromBeton = await _dbContext.Betons.Where(b => b.Pomp != null && b.Pomp != "").Select(b => b.Pomp).Distinct().OrderBy(p => p).ToListAsync();
             CmbPomp.ItemsSource = pompFromBeton;
+            // WinSetting keeps each list as one line of text, its entries separated by commas.
+            CmbCimentType.ItemsSource = AppConfiguration.mySetting.TxtCimentType?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            CmbBetonType.ItemsSource = AppConfiguration.mySetting.TxtBetonType?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            CmbSefareshType.ItemsSource = AppConfiguration.mySetting.TxtSefareshType?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            CmbSharayetMohiti.ItemsSource = AppConfiguration.mySetting.TxtSharayetMohiti?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             //---------------------------------------------------------------------------------------------------------------
 
             var lastBetonWithAyarAndMahalPompAndMahalBetonRizi = await _dbContext.Betons.OrderByDescending(b => b.Id).Select(b => new { b.Ayar, b.MahalBetonRizi, b.Pomp }).FirstOrDefaultAsync();
