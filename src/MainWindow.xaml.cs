@@ -386,7 +386,7 @@ namespace TozinProject
                 {
                     var _sms = new TozinProject.UseCases.Sms.Sms();
 
-                    await _sms.InsertSmsAsyncFullSpecial(win.tozinId);
+                    await _sms.InsertSmsAsyncBeton(win.tozinId);
                     await _sms.RunAsyncSendSMS();
                 }
             }

@@ -6,5 +6,6 @@ namespace TozinProject.Common
     public enum TemplateCategory
     {
         فروش_خشک = 3,
+        بتن = 4,
     }
 }

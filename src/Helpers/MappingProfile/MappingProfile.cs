@@ -68,6 +68,7 @@ namespace TozinProject.Helpers.MappingProfile
                 .ForMember(dest => dest.CustomerRemain, opt => opt.MapFrom(src => src.Beton.Customer.Remain))
                 .ForMember(dest => dest.CustomerRemainStatus, opt => opt.MapFrom(src => src.Beton.Customer.RemainStatus))
                 .ForMember(dest => dest.CustomerNationalCode, opt => opt.MapFrom(src => src.Beton.Customer.NationalCode))
+                .ForMember(dest => dest.CustomerMobile, opt => opt.MapFrom(src => src.Beton.Customer.Mobile))
                 .ForMember(dest => dest.EmptyRow, opt => opt.MapFrom(src => src.Empty.EmptyRow))
                 .ForMember(dest => dest.EmptyCreatedAt, opt => opt.MapFrom(src => src.Empty.CreatedAt))
                 .ForMember(dest => dest.EmptyDate, opt => opt.MapFrom(src => PersianDate.Parse(src.Empty.CreatedAt).ToString("yyyy-MM-dd")))

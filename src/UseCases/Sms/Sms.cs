@@ -14,6 +14,7 @@ using System.Net.Http;
 using Dapper;
 using TozinProject.DTOs.Requests;
 using TozinProject.DTOs.Responses.Weighing.FullSpecial;
+using TozinProject.DTOs.Responses.Weighing.Beton;
 
 namespace TozinProject.UseCases.Sms
 {
@@ -38,11 +39,69 @@ namespace TozinProject.UseCases.Sms
             return true;
         }
 
+        public Task<bool> InsertSmsAsyncFullSpecial(int tozinId)
+        {
+            return InsertSmsAsync(tozinId, TemplateCategory.فروش_خشک, async () =>
+            {
+                Weighing.FullSpecial myFullSpecial = new Weighing.FullSpecial();
+                FullSpecialFilterDTO filter = new FullSpecialFilterDTO()
+                {
+                    TozinId = tozinId
+                };
+
+                // The ticket is loaded through FullSpecial, outside this context and its
+                // transaction. Only the first matching row is used.
+                var query = await myFullSpecial.GetFullSpecialListData(filter);
+
+                if (query == null || query.Data.Count == 0)
+                    return null;
+
+                FullSpecialDTO Tozin = query.Data[0];
+                Dictionary<string, string> values = new Dictionary<string, string>();
+                values.Add("row", Convert.ToString(Tozin.FullSpecialRow));
+                values.Add("date", Tozin.FullSpecialDate.Replace('-', '/'));
+                values.Add("name", Tozin.CustomerName);
+                values.Add("plate", Tozin.MachinNumber);
+                values.Add("driver_name", Tozin.FullSpecialDriver);
+                values.Add("netweight", Convert.ToString(Tozin.NetWeight));
+                values.Add("product_name", Tozin.ProductName);
+                // Formatted with the shared ThousandSeparator helper at 2, so the
+                // customer sees the same grouping as the app.
+                values.Add("total_price", Tozin.FullTotal.ThousandSeparator(2));
+                return (Tozin.CustomerMobile, values);
+            });
+        }
+
+        /// <summary>
+        /// The concrete twin of InsertSmsAsyncFullSpecial: the ticket is loaded through Beton.
+        /// </summary>
+        public Task<bool> InsertSmsAsyncBeton(int tozinId)
+        {
+            return InsertSmsAsyncBeton(tozinId, async () => (await new Weighing.Beton().GetBetonListData(new BetonFilterDTO { TozinId = tozinId })).Data.FirstOrDefault());
+        }
+
+        /// <summary>
+        /// Uses the concrete category's template and the full-special values the concrete row has;
+        /// it has no product and no total price.
+        /// </summary>
+        internal Task<bool> InsertSmsAsyncBeton(int tozinId, Func<Task<BetonDTO?>> readTicket)
+        {
+            return InsertSmsAsync(tozinId, TemplateCategory.بتن, async () => await readTicket() is BetonDTO Tozin ? (Tozin.CustomerMobile, new Dictionary<string, string>
+            {
+                { "row", Convert.ToString(Tozin.BetonRow) },
+                { "date", Tozin.BetonDate.Replace('-', '/') },
+                { "name", Tozin.CustomerName },
+                { "plate", Tozin.MachinNumber },
+                { "driver_name", Tozin.Driver },
+                { "netweight", Convert.ToString(Tozin.NetWeight) },
+            }) : null);
+        }
+
         /// <summary>
         /// Returns true once the transaction commits, even when no ticket or no active template is
         /// found and nothing is queued. Returns false only when the sender settings are empty.
         /// </summary>
-        public async Task<bool> InsertSmsAsyncFullSpecial(int tozinId)
+        private async Task<bool> InsertSmsAsync(int tozinId, TemplateCategory category, Func<Task<(string? PhoneNumber, Dictionary<string, string> Values)?>> readTicket)
         {
             if (CheckSmsSender())
             {
@@ -51,38 +110,19 @@ namespace TozinProject.UseCases.Sms
 
                 try
                 {
-                    Weighing.FullSpecial myFullSpecial = new Weighing.FullSpecial();
-                    FullSpecialFilterDTO filter = new FullSpecialFilterDTO()
-                    {
-                        TozinId = tozinId
-                    };
+                    var ticket = await readTicket();
 
-                    // The ticket is loaded through FullSpecial, outside this context and its
-                    // transaction. Only the first matching row is used.
-                    var query = await myFullSpecial.GetFullSpecialListData(filter);
-
-                    if (query != null && query.Data.Count > 0)
+                    if (ticket != null)
                     {
-                        FullSpecialDTO Tozin = query.Data[0];
-                        // Uses the first active template in the dry-sale category. With none
+                        // Uses the first active template in the weighing's category. With none
                         // active, the weighing gets no message and no error.
                         var smsTemplate = await _dbContext.SmsTemplates.FirstOrDefaultAsync(t =>
-                            t.Category == (int)TemplateCategory.فروش_خشک &&
+                            t.Category == (int)category &&
                             t.TemplateStatus == (int)TemplateStatusEnum.Active);
 
                         if (smsTemplate != null)
                         {
-                            Dictionary<string, string> values = new Dictionary<string, string>();
-                            values.Add("row", Convert.ToString(Tozin.FullSpecialRow));
-                            values.Add("date", Tozin.FullSpecialDate.Replace('-', '/'));
-                            values.Add("name", Tozin.CustomerName);
-                            values.Add("plate", Tozin.MachinNumber);
-                            values.Add("driver_name", Tozin.FullSpecialDriver);
-                            values.Add("netweight", Convert.ToString(Tozin.NetWeight));
-                            values.Add("product_name", Tozin.ProductName);
-                            // Formatted with the shared ThousandSeparator helper at 2, so the
-                            // customer sees the same grouping as the app.
-                            values.Add("total_price", Tozin.FullTotal.ThousandSeparator(2));
+                            Dictionary<string, string> values = ticket.Value.Values;
                             values.Add("company_name", myCompanyInfo.Name);
 
                             // The same values feed both the stored readable text and the pattern
@@ -93,15 +133,16 @@ namespace TozinProject.UseCases.Sms
                             string SmsMessage = "بارنامه: " + values["row"] + Environment.NewLine;
                             SmsMessage += "در تاریخ: " + values["date"] + " به نام " + values["name"] + " با شماره پلاک: " + values["plate"] + " ،راننده:" + values["driver_name"] +
                             Environment.NewLine;
-                            SmsMessage += "خالص " + values["netweight"] + " ،کالا : " + values["product_name"] + Environment.NewLine;
-                            SmsMessage += "به مبلغ : " + values["total_price"] + " صادر شد" + Environment.NewLine;
+                            SmsMessage += "خالص " + values["netweight"] + (values.ContainsKey("product_name") ? " ،کالا : " + values["product_name"] : "") + Environment.NewLine;
+                            if (values.ContainsKey("total_price"))
+                                SmsMessage += "به مبلغ : " + values["total_price"] + " صادر شد" + Environment.NewLine;
                             SmsMessage += values["company_name"] + Environment.NewLine;
                             SmsMessage += "نرم افزار نوا";
 
                             Models.Sms sms = new Models.Sms()
                             {
                                 SmsMessage = SmsMessage,
-                                PhoneNumber = Tozin.CustomerMobile,
+                                PhoneNumber = ticket.Value.PhoneNumber,
                                 JsonParams = JsonParams,
                                 PatternCode = smsTemplate.TemplateCode
                             };

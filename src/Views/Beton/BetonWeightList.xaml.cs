@@ -212,7 +212,7 @@ namespace TozinProject.Views.Beton
                 if (win.SendSMS)
                 {
                     var _sms = new TozinProject.UseCases.Sms.Sms();
-                    await _sms.InsertSmsAsyncFullSpecial(win.tozinId);
+                    await _sms.InsertSmsAsyncBeton(win.tozinId);
                     await _sms.RunAsyncSendSMS();
                 }
                 await LoadData(FromDate, ToDate);

@@ -81,6 +81,7 @@ public record BetonDTO {
     public decimal CustomerRemain { get; set; }
     public string CustomerRemainStatus { get; set; }
     public string? CustomerNationalCode { get; set; }
+    public string? CustomerMobile { get; set; }
     public string? CustomerExtraCode { get; set; }
     
     public string? ReportName { get; set; }
