@@ -72,6 +72,10 @@ namespace TozinProject.Controls
             filterTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(300) };
             filterTimer.Tick += FilterTimer_Tick;
 
+            // Wired here as well as in XAML on purpose, so one Enter runs the handler twice: the
+            // first timer highlights row 0 and the second commits it. The windows move focus on
+            // Enter, so a second Enter never reaches this box.
+            txtInput.PreviewKeyDown += TxtInput_PreviewKeyDown;
             dataGrid.KeyDown += DataGrid_KeyDown;
             dataGrid.MouseLeftButtonUp += DataGrid_MouseLeftButtonUp;
 
@@ -244,9 +248,9 @@ namespace TozinProject.Controls
 
             if (e.Key == Key.Enter)
             {
-                // Enter is handled once after a 100 ms delay, and the timer stops itself. With no
-                // highlighted row, isSelectedFirstRow only highlights row 0 without committing, so
-                // a second Enter commits it.
+                // Enter is handled after a 100 ms delay, and the timer stops itself. With no
+                // highlighted row, isSelectedFirstRow only highlights row 0 without committing;
+                // the second run of this handler (see the constructor) then commits it.
                 var timer = new DispatcherTimer();
                 timer.Interval = TimeSpan.FromMilliseconds(100);
 
