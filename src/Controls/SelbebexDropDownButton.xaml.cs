@@ -61,8 +61,6 @@ namespace TozinProject.Controls
 
         public object myListItemFontFamily { get; set; }
 
-        public int myTabIndex { get; set; }
-
         #endregion CustomProperty
 
         /// <summary>
@@ -78,8 +76,8 @@ namespace TozinProject.Controls
             this.MenuListBox.ItemsSource = this.Items;
             this.myButtonContent = "انتخاب ایتم";
             // DataContext is set to the control itself so the XAML bindings to myButtonContent,
-            // myTabIndex and the font properties resolve here; these are plain properties, so
-            // changes after load do not reach the UI.
+            // the control's own TabIndex and the font properties resolve here; all but TabIndex
+            // are plain properties, so their changes after load do not reach the UI.
             this.DataContext = this;
         }
 
