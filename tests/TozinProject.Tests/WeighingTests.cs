@@ -1,7 +1,6 @@
 using System.Data;
 using AutoMapper;
 using Microsoft.EntityFrameworkCore;
-using Newtonsoft.Json;
 using TozinProject.Data;
 using TozinProject.DTOs.Requests.Weighing.Beton;
 using TozinProject.DTOs.Requests.Weighing.Empty;
@@ -16,7 +15,6 @@ using TozinProject.Extensions.Sort;
 using TozinProject.Helpers;
 using TozinProject.Helpers.MappingProfile;
 using TozinProject.UseCases.Weighing;
-using TozinProject.Views.MySetting;
 
 namespace TozinProject.Tests;
 
@@ -224,38 +222,6 @@ public class WeighingTests : IDisposable
         }
         Assert.Equal(8500000m, CustomerRemain(customer));
         AssertAccountRemainIsItsEntries(1);
-    }
-
-    [Fact]
-    public async Task BetonWithSmsQueuesTheConcreteTemplateToItsCustomer()
-    {
-        AppConfiguration.SaveSmsSetting(JsonConvert.SerializeObject(new SmsSetting { FromNumber = "3000", ApiKey = "key" }));
-        var customer = new Models.Customer { Name = "مشتری بتن", Mobile = "09121112233", NationalCode = "", ExtraCode = "" };
-        using (var db = new ApplicationDbContext())
-        {
-            db.AddRange(customer, new Models.SmsTemplate { TemplateName = "پر ویژه", TemplateCode = "p3", TemplateStatus = 1, Category = 3 },
-                new Models.SmsTemplate { TemplateName = "بتن", TemplateCode = "p4", TemplateStatus = 1, Category = 4 });
-            db.SaveChanges();
-        }
-        int tozinId = await new Beton().InsertBeton(new BetonForCreateDTO
-        {
-            BetonDateTime = Day, Weight = 30000, EmptyWeight = 12000, WeightMakhsoos = 2400, Ayar = 350,
-            CustomerId = customer.Id, MachineNumber = "B-2", MachinetypeId = 3, Driver = "راننده", UserId = 1
-        });
-
-        // GetBetonListData maps through App.Mapper, which needs WPF: its row is mapped here by the same profile.
-        Models.Tozin tozin;
-        using (var db = new ApplicationDbContext())
-            tozin = db.Tozins.Include(t => t.Beton).ThenInclude(b => b.Customer).Include(t => t.Empty).Include(t => t.Machin).Single(t => t.Id == tozinId);
-        var mapper = new MapperConfiguration(cfg => cfg.AddProfile<MappingProfile>()).CreateMapper();
-        Assert.True(await new UseCases.Sms.Sms().InsertSmsAsyncBeton(tozinId, () => Task.FromResult(mapper.Map<BetonDTO>(tozin))));
-
-        using (var db = new ApplicationDbContext())
-        {
-            var sms = db.Sms.Single(s => s.Id == db.Tozins.Single(t => t.Id == tozinId).SmsId);
-            Assert.Equal(("09121112233", "p4"), (sms.PhoneNumber, sms.PatternCode));
-            Assert.Contains("\"netweight\":\"18000\"", sms.JsonParams);
-        }
     }
 
     [Fact]

@@ -73,28 +73,29 @@ namespace TozinProject.UseCases.Sms
         }
 
         /// <summary>
-        /// The concrete twin of InsertSmsAsyncFullSpecial: the ticket is loaded through Beton.
+        /// The concrete twin of InsertSmsAsyncFullSpecial: the ticket is loaded through Beton and
+        /// sent with the concrete category's template and the values the concrete row has (no
+        /// product and no total price).
         /// </summary>
         public Task<bool> InsertSmsAsyncBeton(int tozinId)
         {
-            return InsertSmsAsyncBeton(tozinId, async () => (await new Weighing.Beton().GetBetonListData(new BetonFilterDTO { TozinId = tozinId })).Data.FirstOrDefault());
-        }
-
-        /// <summary>
-        /// Uses the concrete category's template and the full-special values the concrete row has;
-        /// it has no product and no total price.
-        /// </summary>
-        internal Task<bool> InsertSmsAsyncBeton(int tozinId, Func<Task<BetonDTO?>> readTicket)
-        {
-            return InsertSmsAsync(tozinId, TemplateCategory.بتن, async () => await readTicket() is BetonDTO Tozin ? (Tozin.CustomerMobile, new Dictionary<string, string>
+            return InsertSmsAsync(tozinId, TemplateCategory.بتن, async () =>
             {
-                { "row", Convert.ToString(Tozin.BetonRow) },
-                { "date", Tozin.BetonDate.Replace('-', '/') },
-                { "name", Tozin.CustomerName },
-                { "plate", Tozin.MachinNumber },
-                { "driver_name", Tozin.Driver },
-                { "netweight", Convert.ToString(Tozin.NetWeight) },
-            }) : null);
+                var query = await new Weighing.Beton().GetBetonListData(new BetonFilterDTO() { TozinId = tozinId });
+
+                if (query == null || query.Data.Count == 0)
+                    return null;
+
+                BetonDTO Tozin = query.Data[0];
+                Dictionary<string, string> values = new Dictionary<string, string>();
+                values.Add("row", Convert.ToString(Tozin.BetonRow));
+                values.Add("date", Tozin.BetonDate.Replace('-', '/'));
+                values.Add("name", Tozin.CustomerName);
+                values.Add("plate", Tozin.MachinNumber);
+                values.Add("driver_name", Tozin.Driver);
+                values.Add("netweight", Convert.ToString(Tozin.NetWeight));
+                return (Tozin.CustomerMobile, values);
+            });
         }
 
         /// <summary>
