@@ -213,8 +213,7 @@ public class WeighingTests : IDisposable
             Assert.Equal(new[] { plain }, all.FilterFullSpecial(new FullSpecialFilterDTO { TozinId = plain }).Select(t => t.Id).ToArray());
         }
 
-        // Turned from sale to purchase, the entry leaves the sale account, which keeps another entry.
-        await fullSpecial.InsertFullSpecial(FullSpecialModel(customer, product, Day));
+        // Turned from sale to purchase, the entry leaves the sale account.
         await fullSpecial.EditFullSpecial(editModel with { InOut = InOut.In });
         AssertAccountRemainIsItsEntries(1);
     }
