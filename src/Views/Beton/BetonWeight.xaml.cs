@@ -354,27 +354,29 @@ namespace TozinProject.Views.Beton
 
         private async void TxtMachineNumber_LostFocus(object sender, RoutedEventArgs e)
         {
-            DateTime fromDate = TxtBetonDate.getMiladiDateTime();
+            try
+            {
+                DateTime fromDate = TxtBetonDate.getMiladiDateTime();
 
-            // The driver and machine type come from the machine record. An unknown number clears
-            // both.
-            var emp = await _dbContext.Machines.FirstOrDefaultAsync(e => e.Number == TxtMachineNumber.Text);
-            if (emp != null)
-            {
-                TxtDriver.Text = emp.Driver;
-                CmbMachineType.setSelectedItem(emp.MachineTypeId);
-            }
-            else
-            {
-                TxtDriver.Text = "";
-                CmbMachineType.setSelectedItem(null);
-            }
+                // The driver and machine type come from the machine record. An unknown number clears
+                // both.
+                var emp = await _dbContext.Machines.FirstOrDefaultAsync(e => e.Number == TxtMachineNumber.Text);
+                if (emp != null)
+                {
+                    TxtDriver.Text = emp.Driver;
+                    CmbMachineType.setSelectedItem(emp.MachineTypeId);
+                }
+                else
+                {
+                    TxtDriver.Text = "";
+                    CmbMachineType.setSelectedItem(null);
+                }
 
             
 
-            var connection = _dbContext.Database.GetDbConnection();
+                var connection = _dbContext.Database.GetDbConnection();
 
-            string sqlNew = @"SELECT
+                string sqlNew = @"SELECT
                                         empties.Id AS EmptyId,
 			                            empties.Weight AS EmptyWeight,
 			                            pdate(empties.CreatedAt) AS fa_CreatedAt,
@@ -391,36 +393,41 @@ namespace TozinProject.Views.Beton
 	                                    empties.CreatedAt DESC
                                     LIMIT 1";
 
-            // The valid-days window is counted back from the ticket date, not from now. The bound
-            // is passed as a "yyyy-MM-dd HH:mm:ss" string.
-            var result = connection.QueryFirstOrDefault(sqlNew, new { MachineNumber = TxtMachineNumber.Text, TozinValidDays = fromDate.AddDays(-AppConfiguration.mySetting.TxtTozinValidDays).ToString("yyyy-MM-dd HH:mm:ss") });
+                // The valid-days window is counted back from the ticket date, not from now. The bound
+                // is passed as a "yyyy-MM-dd HH:mm:ss" string.
+                var result = connection.QueryFirstOrDefault(sqlNew, new { MachineNumber = TxtMachineNumber.Text, TozinValidDays = fromDate.AddDays(-AppConfiguration.mySetting.TxtTozinValidDays).ToString("yyyy-MM-dd HH:mm:ss") });
 
-            if (result != null)
-            {
-                _TxtEmptyWeight.setValue(Convert.ToDecimal(result.EmptyWeight));
-                LblEmptyWeightSpecification.Text = "تاریخ: " + result.fa_CreatedAt + "\r\n" +
-                                                    "ردیف توزین خالی : " + " " +
-                                                    result.EmptyRow;
-                // Net weight is recomputed here, but the mix split is not. The split updates only
-                // when TxtAyar or TxtWeightSpecial loses focus.
-                _TxtNetWeight.setValue(_TxtFullWeight.getDecimalValue() - _TxtEmptyWeight.getDecimalValue());
-
-
-
-                // With ChkEmptyOnce, an empty weighing already linked to a full, full-special or
-                // beton record is treated as used. Its weight and the net weight are cleared
-                // again.
-                if (AppConfiguration.mySetting.ChkEmptyOnce)
+                if (result != null)
                 {
-                    var emptyId = (int)result.EmptyId;
-                    var t = await _dbContext.Tozins.Where(t => t.EmptyId == emptyId && ((t.FullId != null || t.FullSpecialId != null || t.BetonId != null))).Select(t => new { t.Id, t.EmptyId }).FirstOrDefaultAsync();
+                    _TxtEmptyWeight.setValue(Convert.ToDecimal(result.EmptyWeight));
+                    LblEmptyWeightSpecification.Text = "تاریخ: " + result.fa_CreatedAt + "\r\n" +
+                                                        "ردیف توزین خالی : " + " " +
+                                                        result.EmptyRow;
+                    // Net weight is recomputed here, but the mix split is not. The split updates only
+                    // when TxtAyar or TxtWeightSpecial loses focus.
+                    _TxtNetWeight.setValue(_TxtFullWeight.getDecimalValue() - _TxtEmptyWeight.getDecimalValue());
 
-                    if (t != null)
+
+
+                    // With ChkEmptyOnce, an empty weighing already linked to a full, full-special or
+                    // beton record is treated as used. Its weight and the net weight are cleared
+                    // again.
+                    if (AppConfiguration.mySetting.ChkEmptyOnce)
                     {
-                        LblEmptyWeightSpecification.Text = "";
-                        TxtEmptyWeight.Text = "";
-                        TxtNetWeight.Text = "";
-                        TozinEmptyId = null;
+                        var emptyId = (int)result.EmptyId;
+                        var t = await _dbContext.Tozins.Where(t => t.EmptyId == emptyId && ((t.FullId != null || t.FullSpecialId != null || t.BetonId != null))).Select(t => new { t.Id, t.EmptyId }).FirstOrDefaultAsync();
+
+                        if (t != null)
+                        {
+                            LblEmptyWeightSpecification.Text = "";
+                            TxtEmptyWeight.Text = "";
+                            TxtNetWeight.Text = "";
+                            TozinEmptyId = null;
+                        }
+                        else
+                        {
+                            TozinEmptyId = (int?)result.EmptyId;
+                        }
                     }
                     else
                     {
@@ -429,17 +436,17 @@ namespace TozinProject.Views.Beton
                 }
                 else
                 {
-                    TozinEmptyId = (int?)result.EmptyId;
+                    // No recent empty weighing was found, so the empty weight is left for the user to
+                    // type. TxtEmptyWeight_LostFocus then recomputes the net weight.
+                    TozinEmptyId = null;
+                    TxtEmptyWeight.Text = "";
+                    TxtNetWeight.Text = "";
+                    LblEmptyWeightSpecification.Text = "طبق اظهار راننده";
                 }
             }
-            else
+            catch (Exception ex)
             {
-                // No recent empty weighing was found, so the empty weight is left for the user to
-                // type. TxtEmptyWeight_LostFocus then recomputes the net weight.
-                TozinEmptyId = null;
-                TxtEmptyWeight.Text = "";
-                TxtNetWeight.Text = "";
-                LblEmptyWeightSpecification.Text = "طبق اظهار راننده";
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -581,60 +588,67 @@ namespace TozinProject.Views.Beton
 
         private async void CmbCustomer_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (CmbTakhlieh.GetText() != string.Empty)
+            try
             {
-                // The history covers the last TxtMetrajHistoryHours hours from now. It is limited
-                // to the same discharge address and excludes deleted weighings.
-                DateTime fromDate = DateTime.Now.AddHours(Convert.ToInt16(AppConfiguration.mySetting.TxtMetrajHistoryHours) * -1);
-
-                // Grouping on a constant sums all matches in one query. When nothing matches, the
-                // result is null and both totals show 0.
-                var data1 = await _dbContext.Tozins.Where(t => t.Beton != null &&
-                                                    t.Beton.TakhliehAddress == CmbTakhlieh.GetText() && 
-                                                    !t.IsDeleted && 
-                                                    t.Beton.CreatedAt >= fromDate 
-								                    ).GroupBy(t => 1).Select(g =>
-                                             new
-                                             {
-                                                 TotalMetraj = g.Sum(x => x.Beton.Metraj),
-											     TotalTonaj = g.Sum(x => x.Beton.Weight - x.Empty.Weight),
-										     }).FirstOrDefaultAsync();
-                decimal totalMetraj = data1?.TotalMetraj ?? 0;
-                decimal totalTonaj = data1 != null ? data1.TotalTonaj : 0;
-                TxtTonajErsali.Text = totalTonaj.ToString();
-                TxtMetrajErsali.Text = totalMetraj.ToString();
-
-			    var result = await _dbContext.Tozins.Where(t => t.Beton != null &&
-													    t.Beton.TakhliehAddress == CmbTakhlieh.GetText() &&
-													    !t.IsDeleted &&
-													    t.Beton.CreatedAt >= fromDate
-								                    ).Select(t => new MetrajHistoryItem
-                                                {
-                                                    BetonRow = t.Beton.BetonRow,
-                                                    CreatedAt = t.Beton.CreatedAt,
-                                                    Metraj = t.Beton.Metraj
-                                                }).ToListAsync();
-
-                DataGrid dataGrid = new DataGrid
+                if (CmbTakhlieh.GetText() != string.Empty)
                 {
-                    AutoGenerateColumns = false,
-                    IsReadOnly = true,
-                    HeadersVisibility = DataGridHeadersVisibility.Column,
-                    Width = 300,
-                    Height = 200,
-                    FlowDirection = System.Windows.FlowDirection.RightToLeft
-                };
+                    // The history covers the last TxtMetrajHistoryHours hours from now. It is limited
+                    // to the same discharge address and excludes deleted weighings.
+                    DateTime fromDate = DateTime.Now.AddHours(Convert.ToInt16(AppConfiguration.mySetting.TxtMetrajHistoryHours) * -1);
 
-                // Define columns
-                dataGrid.Columns.Add(new DataGridTextColumn { Header = "ردیف بتن", Binding = new System.Windows.Data.Binding("BetonRow") });
-			    dataGrid.Columns.Add(new DataGridTextColumn { Header = "تاریخ", Binding = new System.Windows.Data.Binding("PersianCreatedAt") });
-			    dataGrid.Columns.Add(new DataGridTextColumn { Header = "ساعت", Binding = new System.Windows.Data.Binding("Time") });
-			    dataGrid.Columns.Add(new DataGridTextColumn { Header = "متراژ", Binding = new System.Windows.Data.Binding("Metraj") });
+                    // Grouping on a constant sums all matches in one query. When nothing matches, the
+                    // result is null and both totals show 0.
+                    var data1 = await _dbContext.Tozins.Where(t => t.Beton != null &&
+                                                        t.Beton.TakhliehAddress == CmbTakhlieh.GetText() && 
+                                                        !t.IsDeleted && 
+                                                        t.Beton.CreatedAt >= fromDate 
+    								                    ).GroupBy(t => 1).Select(g =>
+                                                 new
+                                                 {
+                                                     TotalMetraj = g.Sum(x => x.Beton.Metraj),
+    											     TotalTonaj = g.Sum(x => x.Beton.Weight - x.Empty.Weight),
+    										     }).FirstOrDefaultAsync();
+                    decimal totalMetraj = data1?.TotalMetraj ?? 0;
+                    decimal totalTonaj = data1 != null ? data1.TotalTonaj : 0;
+                    TxtTonajErsali.Text = totalTonaj.ToString();
+                    TxtMetrajErsali.Text = totalMetraj.ToString();
+
+    			    var result = await _dbContext.Tozins.Where(t => t.Beton != null &&
+    													    t.Beton.TakhliehAddress == CmbTakhlieh.GetText() &&
+    													    !t.IsDeleted &&
+    													    t.Beton.CreatedAt >= fromDate
+    								                    ).Select(t => new MetrajHistoryItem
+                                                    {
+                                                        BetonRow = t.Beton.BetonRow,
+                                                        CreatedAt = t.Beton.CreatedAt,
+                                                        Metraj = t.Beton.Metraj
+                                                    }).ToListAsync();
+
+                    DataGrid dataGrid = new DataGrid
+                    {
+                        AutoGenerateColumns = false,
+                        IsReadOnly = true,
+                        HeadersVisibility = DataGridHeadersVisibility.Column,
+                        Width = 300,
+                        Height = 200,
+                        FlowDirection = System.Windows.FlowDirection.RightToLeft
+                    };
+
+                    // Define columns
+                    dataGrid.Columns.Add(new DataGridTextColumn { Header = "ردیف بتن", Binding = new System.Windows.Data.Binding("BetonRow") });
+    			    dataGrid.Columns.Add(new DataGridTextColumn { Header = "تاریخ", Binding = new System.Windows.Data.Binding("PersianCreatedAt") });
+    			    dataGrid.Columns.Add(new DataGridTextColumn { Header = "ساعت", Binding = new System.Windows.Data.Binding("Time") });
+    			    dataGrid.Columns.Add(new DataGridTextColumn { Header = "متراژ", Binding = new System.Windows.Data.Binding("Metraj") });
            
-                dataGrid.ItemsSource = result;
+                    dataGrid.ItemsSource = result;
 
-                // The tooltip on the sent-metraj box lists the rows behind the total.
-                TxtMetrajErsali.ToolTip = dataGrid;
+                    // The tooltip on the sent-metraj box lists the rows behind the total.
+                    TxtMetrajErsali.ToolTip = dataGrid;
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
             }
         }
 

@@ -637,75 +637,82 @@ public partial class BetonWeightEdit : Window
 
     private async void CmbCustomer_GotFocus(object sender, RoutedEventArgs e)
     {
-        if (CmbTakhlieh.GetText() != string.Empty)
+        try
         {
-            var betonDate = TxtBetonDate.getMiladiDateTime();
-            // The window looks back TxtMetrajHistoryHours hours from the delivery time. Example:
-            // 24 hours and 10:00 give 10:00 on the previous day.
-            var fromDate = betonDate.AddHours(Convert.ToInt16(AppConfiguration.mySetting.TxtMetrajHistoryHours) * -1);
+            if (CmbTakhlieh.GetText() != string.Empty)
+            {
+                var betonDate = TxtBetonDate.getMiladiDateTime();
+                // The window looks back TxtMetrajHistoryHours hours from the delivery time. Example:
+                // 24 hours and 10:00 give 10:00 on the previous day.
+                var fromDate = betonDate.AddHours(Convert.ToInt16(AppConfiguration.mySetting.TxtMetrajHistoryHours) * -1);
 
-            // The end bound is exclusive, so deliveries at or after this delivery's time are left
-            // out, and deleted records are skipped.
-            var result = await _dbContext.Tozins.Where(t =>
-                t.Beton != null &&
-                t.Beton.TakhliehAddress == CmbTakhlieh.GetText() &&
-                !t.IsDeleted &&
-                t.Beton.CreatedAt >= fromDate &&
-                t.Beton.CreatedAt < betonDate
-            ).GroupBy(g => 1)
-            .Select(g =>
-                new
-                {
-                    TotalMetraj = g.Sum(x => x.Beton.Metraj),
-                    TotalTonaj = g.Sum(x => x.Beton.Weight - x.Empty.Weight)
-                }
-            ).FirstOrDefaultAsync();
-
-            decimal totalMetraj = result?.TotalMetraj ?? 0;
-            decimal totalTonaj = result?.TotalTonaj ?? 0;
-
-            TxtTonajErsali.Text = totalTonaj.ToString();
-            TxtMetrajErsali.Text = totalMetraj.ToString();
-
-            // Uses the same filter as the totals above, so the tooltip rows are the deliveries
-            // that were summed.
-            var modelData = await _dbContext.Tozins
-                .Where(t =>
+                // The end bound is exclusive, so deliveries at or after this delivery's time are left
+                // out, and deleted records are skipped.
+                var result = await _dbContext.Tozins.Where(t =>
                     t.Beton != null &&
                     t.Beton.TakhliehAddress == CmbTakhlieh.GetText() &&
                     !t.IsDeleted &&
                     t.Beton.CreatedAt >= fromDate &&
                     t.Beton.CreatedAt < betonDate
-                )
-                .Select(t => new MetrajHistoryItem
+                ).GroupBy(g => 1)
+                .Select(g =>
+                    new
+                    {
+                        TotalMetraj = g.Sum(x => x.Beton.Metraj),
+                        TotalTonaj = g.Sum(x => x.Beton.Weight - x.Empty.Weight)
+                    }
+                ).FirstOrDefaultAsync();
+
+                decimal totalMetraj = result?.TotalMetraj ?? 0;
+                decimal totalTonaj = result?.TotalTonaj ?? 0;
+
+                TxtTonajErsali.Text = totalTonaj.ToString();
+                TxtMetrajErsali.Text = totalMetraj.ToString();
+
+                // Uses the same filter as the totals above, so the tooltip rows are the deliveries
+                // that were summed.
+                var modelData = await _dbContext.Tozins
+                    .Where(t =>
+                        t.Beton != null &&
+                        t.Beton.TakhliehAddress == CmbTakhlieh.GetText() &&
+                        !t.IsDeleted &&
+                        t.Beton.CreatedAt >= fromDate &&
+                        t.Beton.CreatedAt < betonDate
+                    )
+                    .Select(t => new MetrajHistoryItem
+                    {
+                        BetonRow = t.Beton.BetonRow,
+                        CreatedAt = t.Beton.CreatedAt,
+                        Metraj = t.Beton.Metraj
+                    }).ToListAsync();
+
+
+                // The DataGrid is used as the tooltip, which shows the listed deliveries when the
+                // pointer is over TxtMetrajErsali.
+                var dataGrid = new DataGrid
                 {
-                    BetonRow = t.Beton.BetonRow,
-                    CreatedAt = t.Beton.CreatedAt,
-                    Metraj = t.Beton.Metraj
-                }).ToListAsync();
+                    AutoGenerateColumns = false,
+                    IsReadOnly = true,
+                    HeadersVisibility = DataGridHeadersVisibility.Column,
+                    Width = 300,
+                    Height = 200,
+                    FlowDirection = FlowDirection.RightToLeft
+                };
 
+                dataGrid.Columns.Add(new DataGridTextColumn { Header = "ردیف بتن", Binding = new Binding("BetonRow") });
+                dataGrid.Columns.Add(new DataGridTextColumn { Header = "تاریخ", Binding = new Binding("PersianCreatedAt") });
+                dataGrid.Columns.Add(new DataGridTextColumn { Header = "ساعت", Binding = new Binding("Time") });
+                dataGrid.Columns.Add(new DataGridTextColumn { Header = "متراژ", Binding = new Binding("Metraj") });
 
-            // The DataGrid is used as the tooltip, which shows the listed deliveries when the
-            // pointer is over TxtMetrajErsali.
-            var dataGrid = new DataGrid
-            {
-                AutoGenerateColumns = false,
-                IsReadOnly = true,
-                HeadersVisibility = DataGridHeadersVisibility.Column,
-                Width = 300,
-                Height = 200,
-                FlowDirection = FlowDirection.RightToLeft
-            };
+                dataGrid.ItemsSource = modelData;
 
-            dataGrid.Columns.Add(new DataGridTextColumn { Header = "ردیف بتن", Binding = new Binding("BetonRow") });
-            dataGrid.Columns.Add(new DataGridTextColumn { Header = "تاریخ", Binding = new Binding("PersianCreatedAt") });
-            dataGrid.Columns.Add(new DataGridTextColumn { Header = "ساعت", Binding = new Binding("Time") });
-            dataGrid.Columns.Add(new DataGridTextColumn { Header = "متراژ", Binding = new Binding("Metraj") });
-
-            dataGrid.ItemsSource = modelData;
-
-            // تنظیم به عنوان Tooltip
-            TxtMetrajErsali.ToolTip = dataGrid;
+                // تنظیم به عنوان Tooltip
+                TxtMetrajErsali.ToolTip = dataGrid;
+            }
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(ex.Message);
         }
     }
 

@@ -264,31 +264,33 @@ namespace TozinProject.Views.Empty
 
         private async void TxtMachineNumber_LostFocus(object sender, RoutedEventArgs e)
         {
-            //دریافت داده آخرین توزین پر یا توزین پر ویژه 
-            //----جدول فول پر و فول پر ویژه
-            DateTime miladiDate = TxtEmptyDate.getMiladiDateTime();
-
-            //-------------------------
-            var machin = _dbContext.Machines.FirstOrDefault(e => e.Number == TxtMachineNumber.Text);
-            // An unknown machine number clears driver and type, so values from a previously typed
-            // number do not carry over.
-            if (machin is not null)
+            try
             {
-                TxtDriver.Text = machin.Driver;
-                CmbMachineType.setSelectedItem(machin.MachineTypeId);
-            }
-            else
-            {
-                TxtDriver.Text = "";
-                CmbMachineType.setSelectedItem(null);
-            }
+                //دریافت داده آخرین توزین پر یا توزین پر ویژه 
+                //----جدول فول پر و فول پر ویژه
+                DateTime miladiDate = TxtEmptyDate.getMiladiDateTime();
 
-            //--------------------
+                //-------------------------
+                var machin = _dbContext.Machines.FirstOrDefault(e => e.Number == TxtMachineNumber.Text);
+                // An unknown machine number clears driver and type, so values from a previously typed
+                // number do not carry over.
+                if (machin is not null)
+                {
+                    TxtDriver.Text = machin.Driver;
+                    CmbMachineType.setSelectedItem(machin.MachineTypeId);
+                }
+                else
+                {
+                    TxtDriver.Text = "";
+                    CmbMachineType.setSelectedItem(null);
+                }
 
-            var dbConnection = _dbContext.Database.GetDbConnection();
-            // Normal full weighings (type 1) and special full weighings (type 2) are merged, and
-            // only the newest one inside the validity window is taken.
-            string sp = @"
+                //--------------------
+
+                var dbConnection = _dbContext.Database.GetDbConnection();
+                // Normal full weighings (type 1) and special full weighings (type 2) are merged, and
+                // only the newest one inside the validity window is taken.
+                string sp = @"
                             
                                     SELECT  
                                            a.`Comment`,
@@ -341,91 +343,96 @@ namespace TozinProject.Views.Empty
 	                                            a.CreatedAt DESC
                                             LIMIT 1";
 
-            // The cutoff is the empty date minus TxtTozinValidDays, passed as a formatted string.
-            // A date of the 10th at 08:00 with 7 days admits full weighings from the 3rd at 08:00
-            // onward.
-            var tozinFull = dbConnection.QueryFirstOrDefault(sp,
-                                                                               new
-                                                                               {
-                                                                                   MachineNumber = TxtMachineNumber.Text,
-                                                                                   TozinValidDays = miladiDate.AddDays(-AppConfiguration.mySetting.TxtTozinValidDays).ToString("yyyy-MM-dd HH:mm:ss"),
-                                                                               });
-            if (tozinFull != null)
-            {
-                LblFullWeightSpecification.Text = "تاریخ: " + tozinFull.fa_CreatedAt + "\r\n" + tozinFull.DescriptionFullRow + " " + tozinFull.FullRow;
-
-                _TxtFullWeight.setValue(tozinFull.FullWeight);
-
-                // Net uses the empty weight as currently typed. TxtEmptyWeight has no LostFocus
-                // handler, so changing it later does not recompute net until full weight or oft
-                // loses focus.
-                _TxtNetWeight.setValue(_TxtFullWeight.getDecimalValue() - _TxtEmptyWeight.getDecimalValue());
-
-                TxtComment.Text = tozinFull.Comment;
-
-                // Keeps the looked-up full weight so Calculate_NetWeight_Oft can tell whether the
-                // user has overwritten it.
-                FullWeight = _TxtFullWeight.getDecimalValue();
-
-                // With ChkFullOnce, a full weighing that already has a tozin with an EmptyId
-                // counts as paired. The form then drops the link and clears the filled-in fields
-                // instead of offering it again.
-                if (AppConfiguration.mySetting.ChkFullOnce)
+                // The cutoff is the empty date minus TxtTozinValidDays, passed as a formatted string.
+                // A date of the 10th at 08:00 with 7 days admits full weighings from the 3rd at 08:00
+                // onward.
+                var tozinFull = dbConnection.QueryFirstOrDefault(sp,
+                                                                                   new
+                                                                                   {
+                                                                                       MachineNumber = TxtMachineNumber.Text,
+                                                                                       TozinValidDays = miladiDate.AddDays(-AppConfiguration.mySetting.TxtTozinValidDays).ToString("yyyy-MM-dd HH:mm:ss"),
+                                                                                   });
+                if (tozinFull != null)
                 {
-                    Models.Tozin FirstTozin = null;
-                    // Cases 1 and 2 match the constant TozinMyFullType column in the query. Any
-                    // other value leaves FirstTozin null, so the link is kept.
-                    switch ((int)tozinFull.TozinMyFullType)
+                    LblFullWeightSpecification.Text = "تاریخ: " + tozinFull.fa_CreatedAt + "\r\n" + tozinFull.DescriptionFullRow + " " + tozinFull.FullRow;
+
+                    _TxtFullWeight.setValue(tozinFull.FullWeight);
+
+                    // Net uses the empty weight as currently typed. TxtEmptyWeight has no LostFocus
+                    // handler, so changing it later does not recompute net until full weight or oft
+                    // loses focus.
+                    _TxtNetWeight.setValue(_TxtFullWeight.getDecimalValue() - _TxtEmptyWeight.getDecimalValue());
+
+                    TxtComment.Text = tozinFull.Comment;
+
+                    // Keeps the looked-up full weight so Calculate_NetWeight_Oft can tell whether the
+                    // user has overwritten it.
+                    FullWeight = _TxtFullWeight.getDecimalValue();
+
+                    // With ChkFullOnce, a full weighing that already has a tozin with an EmptyId
+                    // counts as paired. The form then drops the link and clears the filled-in fields
+                    // instead of offering it again.
+                    if (AppConfiguration.mySetting.ChkFullOnce)
                     {
-                        case 1:
-                            // Copied into a typed local because tozinFull is dynamic, and a lambda
-                            // that becomes an EF expression tree cannot contain a dynamic
-                            // operation. The same applies to FullSpecialId below.
-                            int FullId = tozinFull.TozinFullId;
-                            FirstTozin = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.FullId == FullId && t.EmptyId != null);
-                            break;
-                        case 2:
-                            int FullSpecialId = tozinFull.TozinFullId;
-                            FirstTozin = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.FullSpecialId == FullSpecialId && t.EmptyId != null);
-                            break;
-                    }
+                        Models.Tozin FirstTozin = null;
+                        // Cases 1 and 2 match the constant TozinMyFullType column in the query. Any
+                        // other value leaves FirstTozin null, so the link is kept.
+                        switch ((int)tozinFull.TozinMyFullType)
+                        {
+                            case 1:
+                                // Copied into a typed local because tozinFull is dynamic, and a lambda
+                                // that becomes an EF expression tree cannot contain a dynamic
+                                // operation. The same applies to FullSpecialId below.
+                                int FullId = tozinFull.TozinFullId;
+                                FirstTozin = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.FullId == FullId && t.EmptyId != null);
+                                break;
+                            case 2:
+                                int FullSpecialId = tozinFull.TozinFullId;
+                                FirstTozin = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.FullSpecialId == FullSpecialId && t.EmptyId != null);
+                                break;
+                        }
 
 
-                    if (FirstTozin != null)
-                    {
-                        TozinFullId = null;
-                        tozinMyFullType = null;
-                        TxtFullWeight.Text = "";
-                        TxtNetWeight.Text = "";
-                        LblFullWeightSpecification.Text = "";
-                        TxtComment.Text = "";
+                        if (FirstTozin != null)
+                        {
+                            TozinFullId = null;
+                            tozinMyFullType = null;
+                            TxtFullWeight.Text = "";
+                            TxtNetWeight.Text = "";
+                            LblFullWeightSpecification.Text = "";
+                            TxtComment.Text = "";
 
-                        return;
+                            return;
+                        }
+                        else
+                        {
+                            TozinFullId = tozinFull.TozinFullId;
+                            tozinMyFullType = (TozinMyFullType?)tozinFull.TozinMyFullType;
+
+                            return;
+                        }
                     }
                     else
                     {
                         TozinFullId = tozinFull.TozinFullId;
                         tozinMyFullType = (TozinMyFullType?)tozinFull.TozinMyFullType;
-
-                        return;
                     }
                 }
                 else
                 {
-                    TozinFullId = tozinFull.TozinFullId;
-                    tozinMyFullType = (TozinMyFullType?)tozinFull.TozinMyFullType;
+                    // No full weighing within the validity window. The full weight then stands as the
+                    // driver declares it, so any link from an earlier lookup is cleared.
+                    TozinFullId = null;
+                    tozinMyFullType = null;
+
+                    TxtFullWeight.Text = "";
+                    TxtNetWeight.Text = "";
+                    LblFullWeightSpecification.Text = "طبق اظهار راننده";
                 }
             }
-            else
+            catch (Exception ex)
             {
-                // No full weighing within the validity window. The full weight then stands as the
-                // driver declares it, so any link from an earlier lookup is cleared.
-                TozinFullId = null;
-                tozinMyFullType = null;
-
-                TxtFullWeight.Text = "";
-                TxtNetWeight.Text = "";
-                LblFullWeightSpecification.Text = "طبق اظهار راننده";
+                MessageBox.Show(ex.Message);
             }
         }
 

@@ -40,145 +40,152 @@ namespace TozinProject.Views.Fullweight
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            _dbContext = new ApplicationDbContext();
-
-            // Only users with either the manager permission or the full-weight edit permission may
-            // use this screen.
-            if (!AppConfiguration.myPermissions.ChkManager && !AppConfiguration.myPermissions.ChkFullWeightEdit)
+            try
             {
-                System.Windows.MessageBox.Show("شما دسترسی به این صفحه را ندارید");
-                this.Close();
+                _dbContext = new ApplicationDbContext();
+
+                // Only users with either the manager permission or the full-weight edit permission may
+                // use this screen.
+                if (!AppConfiguration.myPermissions.ChkManager && !AppConfiguration.myPermissions.ChkFullWeightEdit)
+                {
+                    System.Windows.MessageBox.Show("شما دسترسی به این صفحه را ندارید");
+                    this.Close();
+                }
+
+                _TxtEmptyWeight = new TextBoxFormatNumberHelper(TxtEmptyWeight, "'", 3, 0);
+                _TxtFullWeight = new TextBoxFormatNumberHelper(TxtFullWeight, "'", 3, 0);
+                _TxtMachineNumber = new TextBoxFormatNumberHelper(TxtMachineNumber, "", 3, 0);
+                _TxtNetWeight = new TextBoxFormatNumberHelper(TxtNetWeight, "'", 3, 0);
+                if (!string.IsNullOrEmpty(AppConfiguration.mySetting.ColorPickerBackColorFull))
+                    this.Background = App.ConvertStringToBrush(AppConfiguration.mySetting.ColorPickerBackColorFull);
+                // Each field is editable only when its matching setting is on. The customer and
+                // product settings also decide whether EditFulls requires a selection.
+                TxtFullRow.IsEnabled = AppConfiguration.mySetting.ChkFullRow;
+                TxtFullDate.IsEnabled = AppConfiguration.mySetting.ChkFullDateTime;
+                TxtDriver.IsEnabled = AppConfiguration.mySetting.ChkFullDriver;
+                TxtFullWeight.IsEnabled = AppConfiguration.mySetting.ChkFullWeight;
+                TxtComment.IsEnabled = AppConfiguration.mySetting.ChkFullComment;
+                ChkSendSms.IsEnabled = AppConfiguration.mySetting.ChkFullSendSms;
+                CmbProduct.IsEnabled = AppConfiguration.mySetting.ChkFullProduct;
+                CmbCustomer.IsEnabled = AppConfiguration.mySetting.ChkFullCustomer;
+                CmbTakhlieh.IsEnabled = AppConfiguration.mySetting.ChkFull_Takhlieh_Address;
+
+                // The FieldName values must match the property names of the anonymous projection below,
+                // or the column shows nothing.
+                var data = new List<object>
+        {
+            new { FieldName = "Name", Header = "نام نوع ماشین" },
+            new { FieldName = "Price", Header = "حق توزین" },
+            new { FieldName = "Code", Header = "کد" }
+        };
+
+                // Id is projected though not displayed, because setSelectedItem works from it and
+                // EditFulls reads Id from the selected row.
+                var mt = _dbContext.MachineTypes
+                .Select(mt => new { mt.Id, mt.Name, mt.Price, mt.Code })
+                .ToList();
+
+                CmbMachineType.isSelectedFirstRow = true;
+                CmbMachineType.DisplayColumns = data;
+                CmbMachineType.DisplayMemberPath = "Name";
+                CmbMachineType.FilterableColumns = new List<string> { "Name", "Code" };
+                CmbMachineType.ItemsSource = mt;
+
+                var data1 = new List<object>
+        {
+            new { FieldName = "Name", Header = "نام طرف حساب" },
+            new { FieldName = "CustomerCode", Header = "کد " },
+            new { FieldName = "Remain", Header = "مانده" }
+        };
+                var customer =
+                                _dbContext.Customers.Where(mt => mt.CustomerStatus == 1)
+                    .Select(mt => new { mt.Id, mt.Name, mt.CustomerCode, mt.Remain })
+                    .ToList();
+
+                CmbCustomer.isSelectedFirstRow = true;
+
+                CmbCustomer.DisplayColumns = data1;
+                CmbCustomer.DisplayMemberPath = "Name";
+                CmbCustomer.FilterableColumns = new List<string> { "Name", "CustomerCode" };
+                CmbCustomer.ItemsSource = customer;
+
+                var data2 = new List<object>
+        {
+            new { FieldName = "Name", Header = "نام کالا" },
+            new { FieldName = "ProductCode", Header = "کد " },
+            new { FieldName = "Price", Header = "فی کالا" }
+        };
+                var products = _dbContext.Products.Where(mt => mt.ProductStatus == 1)
+                    .Select(mt => new { mt.Id, mt.Name, mt.ProductCode, mt.Price })
+                    .ToList();
+
+                CmbProduct.isSelectedFirstRow = true;
+                CmbProduct.DisplayColumns = data2;
+                CmbProduct.DisplayMemberPath = "Name";
+                CmbProduct.FilterableColumns = new List<string> { "Name", "ProductCode" };
+                CmbProduct.ItemsSource = products;
+
+                var data3 = new List<object>
+        {
+            new { FieldName = "TakhliehAddress", Header = "آدرس تخلیه" }
+        };
+                // Suggests every distinct unloading address already saved on a full weighing, skipping
+                // null and empty ones. No row is preselected, so the saved address is put in as text
+                // instead.
+                var takhlieh = _dbContext.Fulls.Where(mt =>
+                    mt.TakhliehAddress != null &&
+                    mt.TakhliehAddress != ""
+                                    )
+                    .Select(mt => new { mt.TakhliehAddress })
+                    .Distinct()
+                    .ToList();
+
+                CmbTakhlieh.isSelectedFirstRow = false;
+                CmbTakhlieh.DisplayColumns = data3;
+                CmbTakhlieh.DisplayMemberPath = "TakhliehAddress";
+                CmbTakhlieh.FilterableColumns = new List<string> { "TakhliehAddress" };
+                CmbTakhlieh.ItemsSource = takhlieh;
+
+                // The weighing links to its full, empty and machine records by id, and all four are
+                // read before any field is filled.
+                var tozin = await _dbContext.Tozins.Where(t => t.Id == this.TozinId).FirstOrDefaultAsync();
+
+                var full = await _dbContext.Fulls.Where(t => t.Id == tozin.FullId).FirstOrDefaultAsync();
+                var empty = await _dbContext.Empties.Where(t => t.Id == tozin.EmptyId).FirstOrDefaultAsync();
+                var machin = await _dbContext.Machines.Where(t => t.Id == tozin.MachinId).FirstOrDefaultAsync();
+
+                CmbMachineType.setSelectedItem(machin.MachineTypeId);
+                CmbCustomer.setSelectedItem(full.CustomerId);
+                CmbProduct.setSelectedItem(full.ProductId);
+                CmbTakhlieh.setTextInput(full.TakhliehAddress);
+                TxtFullRow.Text = full.FullRow.ToString();
+                TxtFullDate.setCurrentDateTime(full.CreatedAt);
+                TxtDriver.Text = full.Driver;
+                // The machine number is stored as text and shown as it is, letters included.
+                TxtMachineNumber.Text = machin.Number;
+                _TxtFullWeight.setValue(full.Weight);
+                // A full weighing saved without an empty weight has no empty row.
+                if (empty != null)
+                    _TxtEmptyWeight.setValue(empty.Weight);
+                TxtComment.Text = tozin.Comment;
+
+                // Only receipt reports of group 2 are offered. Each item's Tag holds the action that
+                // saves and then prints with that report.
+                _dbContext.Reports.Where(r => (int)r.GroupName == 2 && r.IsReciept == true).ToList().ForEach(r =>
+                {
+                    SelbebexDropDownButton.Items.Add(new ListBoxItem { Content = r.Name, Tag = (Action)(() => Report_Clicked(r.Id)) });
+                });
+
+                SelbebexDropDownButton.setContentButtonWithListItemText = true;
+                this.SelbebexDropDownButton.setListWidthDropDownButton = true;
+                SetControlBackColorIsFocused setControlBackColorIsFocused = new SetControlBackColorIsFocused();
+                setControlBackColorIsFocused.SetControlBackColor(this);
+                App.SetFocusToFirstEnabledControlByTabIndex(this);
             }
-
-            _TxtEmptyWeight = new TextBoxFormatNumberHelper(TxtEmptyWeight, "'", 3, 0);
-            _TxtFullWeight = new TextBoxFormatNumberHelper(TxtFullWeight, "'", 3, 0);
-            _TxtMachineNumber = new TextBoxFormatNumberHelper(TxtMachineNumber, "", 3, 0);
-            _TxtNetWeight = new TextBoxFormatNumberHelper(TxtNetWeight, "'", 3, 0);
-            if (!string.IsNullOrEmpty(AppConfiguration.mySetting.ColorPickerBackColorFull))
-                this.Background = App.ConvertStringToBrush(AppConfiguration.mySetting.ColorPickerBackColorFull);
-            // Each field is editable only when its matching setting is on. The customer and
-            // product settings also decide whether EditFulls requires a selection.
-            TxtFullRow.IsEnabled = AppConfiguration.mySetting.ChkFullRow;
-            TxtFullDate.IsEnabled = AppConfiguration.mySetting.ChkFullDateTime;
-            TxtDriver.IsEnabled = AppConfiguration.mySetting.ChkFullDriver;
-            TxtFullWeight.IsEnabled = AppConfiguration.mySetting.ChkFullWeight;
-            TxtComment.IsEnabled = AppConfiguration.mySetting.ChkFullComment;
-            ChkSendSms.IsEnabled = AppConfiguration.mySetting.ChkFullSendSms;
-            CmbProduct.IsEnabled = AppConfiguration.mySetting.ChkFullProduct;
-            CmbCustomer.IsEnabled = AppConfiguration.mySetting.ChkFullCustomer;
-            CmbTakhlieh.IsEnabled = AppConfiguration.mySetting.ChkFull_Takhlieh_Address;
-
-            // The FieldName values must match the property names of the anonymous projection below,
-            // or the column shows nothing.
-            var data = new List<object>
-    {
-        new { FieldName = "Name", Header = "نام نوع ماشین" },
-        new { FieldName = "Price", Header = "حق توزین" },
-        new { FieldName = "Code", Header = "کد" }
-    };
-
-            // Id is projected though not displayed, because setSelectedItem works from it and
-            // EditFulls reads Id from the selected row.
-            var mt = _dbContext.MachineTypes
-            .Select(mt => new { mt.Id, mt.Name, mt.Price, mt.Code })
-            .ToList();
-
-            CmbMachineType.isSelectedFirstRow = true;
-            CmbMachineType.DisplayColumns = data;
-            CmbMachineType.DisplayMemberPath = "Name";
-            CmbMachineType.FilterableColumns = new List<string> { "Name", "Code" };
-            CmbMachineType.ItemsSource = mt;
-
-            var data1 = new List<object>
-    {
-        new { FieldName = "Name", Header = "نام طرف حساب" },
-        new { FieldName = "CustomerCode", Header = "کد " },
-        new { FieldName = "Remain", Header = "مانده" }
-    };
-            var customer =
-                            _dbContext.Customers.Where(mt => mt.CustomerStatus == 1)
-                .Select(mt => new { mt.Id, mt.Name, mt.CustomerCode, mt.Remain })
-                .ToList();
-
-            CmbCustomer.isSelectedFirstRow = true;
-
-            CmbCustomer.DisplayColumns = data1;
-            CmbCustomer.DisplayMemberPath = "Name";
-            CmbCustomer.FilterableColumns = new List<string> { "Name", "CustomerCode" };
-            CmbCustomer.ItemsSource = customer;
-
-            var data2 = new List<object>
-    {
-        new { FieldName = "Name", Header = "نام کالا" },
-        new { FieldName = "ProductCode", Header = "کد " },
-        new { FieldName = "Price", Header = "فی کالا" }
-    };
-            var products = _dbContext.Products.Where(mt => mt.ProductStatus == 1)
-                .Select(mt => new { mt.Id, mt.Name, mt.ProductCode, mt.Price })
-                .ToList();
-
-            CmbProduct.isSelectedFirstRow = true;
-            CmbProduct.DisplayColumns = data2;
-            CmbProduct.DisplayMemberPath = "Name";
-            CmbProduct.FilterableColumns = new List<string> { "Name", "ProductCode" };
-            CmbProduct.ItemsSource = products;
-
-            var data3 = new List<object>
-    {
-        new { FieldName = "TakhliehAddress", Header = "آدرس تخلیه" }
-    };
-            // Suggests every distinct unloading address already saved on a full weighing, skipping
-            // null and empty ones. No row is preselected, so the saved address is put in as text
-            // instead.
-            var takhlieh = _dbContext.Fulls.Where(mt =>
-                mt.TakhliehAddress != null &&
-                mt.TakhliehAddress != ""
-                                )
-                .Select(mt => new { mt.TakhliehAddress })
-                .Distinct()
-                .ToList();
-
-            CmbTakhlieh.isSelectedFirstRow = false;
-            CmbTakhlieh.DisplayColumns = data3;
-            CmbTakhlieh.DisplayMemberPath = "TakhliehAddress";
-            CmbTakhlieh.FilterableColumns = new List<string> { "TakhliehAddress" };
-            CmbTakhlieh.ItemsSource = takhlieh;
-
-            // The weighing links to its full, empty and machine records by id, and all four are
-            // read before any field is filled.
-            var tozin = await _dbContext.Tozins.Where(t => t.Id == this.TozinId).FirstOrDefaultAsync();
-
-            var full = await _dbContext.Fulls.Where(t => t.Id == tozin.FullId).FirstOrDefaultAsync();
-            var empty = await _dbContext.Empties.Where(t => t.Id == tozin.EmptyId).FirstOrDefaultAsync();
-            var machin = await _dbContext.Machines.Where(t => t.Id == tozin.MachinId).FirstOrDefaultAsync();
-
-            CmbMachineType.setSelectedItem(machin.MachineTypeId);
-            CmbCustomer.setSelectedItem(full.CustomerId);
-            CmbProduct.setSelectedItem(full.ProductId);
-            CmbTakhlieh.setTextInput(full.TakhliehAddress);
-            TxtFullRow.Text = full.FullRow.ToString();
-            TxtFullDate.setCurrentDateTime(full.CreatedAt);
-            TxtDriver.Text = full.Driver;
-            // The machine number is stored as text and shown as it is, letters included.
-            TxtMachineNumber.Text = machin.Number;
-            _TxtFullWeight.setValue(full.Weight);
-            // A full weighing saved without an empty weight has no empty row.
-            if (empty != null)
-                _TxtEmptyWeight.setValue(empty.Weight);
-            TxtComment.Text = tozin.Comment;
-
-            // Only receipt reports of group 2 are offered. Each item's Tag holds the action that
-            // saves and then prints with that report.
-            _dbContext.Reports.Where(r => (int)r.GroupName == 2 && r.IsReciept == true).ToList().ForEach(r =>
+            catch (Exception ex)
             {
-                SelbebexDropDownButton.Items.Add(new ListBoxItem { Content = r.Name, Tag = (Action)(() => Report_Clicked(r.Id)) });
-            });
-
-            SelbebexDropDownButton.setContentButtonWithListItemText = true;
-            this.SelbebexDropDownButton.setListWidthDropDownButton = true;
-            SetControlBackColorIsFocused setControlBackColorIsFocused = new SetControlBackColorIsFocused();
-            setControlBackColorIsFocused.SetControlBackColor(this);
-            App.SetFocusToFirstEnabledControlByTabIndex(this);
+                System.Windows.MessageBox.Show(ex.Message);
+            }
         }
 
         /// <summary>
