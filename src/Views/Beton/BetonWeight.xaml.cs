@@ -242,7 +242,7 @@ namespace TozinProject.Views.Beton
         /// <summary>
         /// The ticket is saved first, with the chosen report id. It is then reloaded by its id, so
         /// the receipt prints what was stored. If a step after InsertBeton fails, the ticket stays
-        /// saved while the window stays open.
+        /// saved and the window closes as saved after the message.
         /// </summary>
         private async void Report_Clicked(Guid reportId)
         {
@@ -273,6 +273,13 @@ namespace TozinProject.Views.Beton
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                // A failure after the save still closes the window as saved, so a second click
+                // cannot save the weighing again.
+                if (tozinId != 0)
+                {
+                    this.DialogResult = true;
+                    this.Close();
+                }
             }
         }
 

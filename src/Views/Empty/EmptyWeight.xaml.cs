@@ -200,6 +200,13 @@ namespace TozinProject.Views.Empty
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                // A failure after the save still closes the window as saved, so a second click
+                // cannot save the weighing again.
+                if (tozinId != 0)
+                {
+                    DialogResult = true;
+                    Close();
+                }
             }
 
 

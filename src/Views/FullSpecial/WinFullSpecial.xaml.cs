@@ -152,7 +152,7 @@ namespace TozinProject.Views.FullSpecial
 
         /// <summary>
         /// Saves first, then prints the saved record with the chosen report and keeps it as the
-        /// user's last receipt.
+        /// user's last receipt. A failure after the save closes the window as saved.
         /// </summary>
         private async void Report_Clicked(Guid reportId)
         {
@@ -173,6 +173,13 @@ namespace TozinProject.Views.FullSpecial
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                // A failure after the save still closes the window as saved, so a second click
+                // cannot save the weighing again.
+                if (tozinId != 0)
+                {
+                    DialogResult = true;
+                    Close();
+                }
             }
         }
 

@@ -225,7 +225,7 @@ public partial class WinFullweight
 
     /// <summary>
     /// Saves first, because the receipt is built by reading back the new record's id. If saving
-    /// fails, nothing is printed and the window stays open.
+    /// fails, nothing is printed and the window stays open; a later failure closes it as saved.
     /// </summary>
     private async Task Report_ClickedAsync(Guid reportId)
     {
@@ -249,6 +249,13 @@ public partial class WinFullweight
         catch (Exception ex)
         {
             MessageBox.Show(ex.Message);
+            // A failure after the save still closes the window as saved, so a second click
+            // cannot save the weighing again.
+            if (tozinId != 0)
+            {
+                DialogResult = true;
+                Close();
+            }
         }
     }
 
