@@ -567,8 +567,8 @@ namespace TozinProject.Views.Beton
         }
 
         /// <summary>
-        /// Each line of the setting must be "tier=ayar=price", and ayar must fit in Int16. Any
-        /// other line throws. The exception is caught in Window_Loaded, so the steps after this
+        /// Blank lines are skipped. Each other line of the setting must be "tier=ayar=price", and
+        /// ayar must fit in Int16. Any other line throws. The exception is caught in Window_Loaded, so the steps after this
         /// call there do not run.
         /// </summary>
         private void Mohasebi_Beton_Price()
@@ -579,7 +579,7 @@ namespace TozinProject.Views.Beton
                 listRadehMoghavematiAndAyarAndPrice = new List<(string, int, decimal)>();
                 // Lines are split on Environment.NewLine only. A line separated by a different
                 // line ending stays joined to its neighbour.
-                var rows = rowsStr.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+                var rows = rowsStr.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 foreach (var row in rows)
                 {
                     var RadehMoghavematiAndAyarAndPrice = row.Split("=");

@@ -605,8 +605,8 @@ public partial class BetonWeightEdit : Window
     }
 
     /// <summary>
-    /// Each settings line must read "grade=ayar=price". A blank line or one with fewer than three
-    /// parts throws, and Window_Loaded then stops loading at its catch.
+    /// Each settings line must read "grade=ayar=price". Blank lines are skipped; a line with fewer
+    /// than three parts throws, and Window_Loaded then stops loading at its catch.
     /// </summary>
     private void Mohasebi_Beton_Price()
     {
@@ -618,7 +618,7 @@ public partial class BetonWeightEdit : Window
 
             // Splitting only on Environment.NewLine means text saved with other line endings stays
             // on one row.
-            var rows = priceList.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+            var rows = priceList.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
             foreach (var row in rows)
             {
