@@ -51,29 +51,36 @@ namespace TozinProject.Views.Beton
 
         public async Task LoadData(DateTime fromDate, DateTime toDate)
         {
-
-            TozinProject.UseCases.Weighing.Beton _BetonUseCases = new TozinProject.UseCases.Weighing.Beton();
-
-            BetonFilterDTO betonFilterDTO = new BetonFilterDTO()
+            try
             {
-                FromDate = fromDate,
-                ToDate = toDate,
-            };
+
+                TozinProject.UseCases.Weighing.Beton _BetonUseCases = new TozinProject.UseCases.Weighing.Beton();
+
+                BetonFilterDTO betonFilterDTO = new BetonFilterDTO()
+                {
+                    FromDate = fromDate,
+                    ToDate = toDate,
+                };
 
 
 
-            var betobWeightListpaginatedResponse = await _BetonUseCases.GetBetonListData(betonFilterDTO);
-            betobWeightListModel = betobWeightListpaginatedResponse.Data;
+                var betobWeightListpaginatedResponse = await _BetonUseCases.GetBetonListData(betonFilterDTO);
+                betobWeightListModel = betobWeightListpaginatedResponse.Data;
 
-            // The helper is rebuilt on every load, so it always wraps the list just fetched rather
-            // than an earlier one.
-            MDG = new(BetonWeightListDataGrid, betobWeightListModel);
+                // The helper is rebuilt on every load, so it always wraps the list just fetched rather
+                // than an earlier one.
+                MDG = new(BetonWeightListDataGrid, betobWeightListModel);
 
-            // The user's saved layout is reapplied after each load, once the helper has been
-            // rebuilt on the new list.
-            AppConfiguration.LoadGridConfig(BetonWeightListDataGrid, TozinProject.Properties.Settings.Default.CurrentUserId);
-            // The search box is rebound to the new helper on each load.
-            MDG.SetSearchTextBox(TxtAllSearch);
+                // The user's saved layout is reapplied after each load, once the helper has been
+                // rebuilt on the new list.
+                AppConfiguration.LoadGridConfig(BetonWeightListDataGrid, TozinProject.Properties.Settings.Default.CurrentUserId);
+                // The search box is rebound to the new helper on each load.
+                MDG.SetSearchTextBox(TxtAllSearch);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
 
@@ -173,7 +180,7 @@ namespace TozinProject.Views.Beton
         #region Search
         private void BtnOpenSearchPage_Click(object sender, RoutedEventArgs e)
         {
-            MDG.showSearchWindow(TozinReportFormType.Beton);
+            MDG?.showSearchWindow(TozinReportFormType.Beton);
         }
 
         #endregion
@@ -231,7 +238,7 @@ namespace TozinProject.Views.Beton
                     if (await tozinUseCases.DeleteTozin(tozinId))
                     {
                         MessageBox.Show("حذف رکورد با موفقیت انجام شد");
-                        LoadData(FromDate, ToDate);
+                        await LoadData(FromDate, ToDate);
                         // This reapplies the current search text so the list stays filtered after the
                         // reload.
                         MDG.ApplyFilterAllColumns(TxtAllSearch.Text);

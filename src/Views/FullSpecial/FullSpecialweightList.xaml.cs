@@ -48,22 +48,29 @@ namespace TozinProject.Views.FullSpecial
         /// </summary>
         public async Task LoadData(DateTime fromDate, DateTime toDate)
         {
-            UseCases.Weighing.FullSpecial fullSpecial = new UseCases.Weighing.FullSpecial();
-            // Deleted rows are included or left out by the query, not by filtering locally. That
-            // is why toggling the checkbox reloads.
-            FullSpecialFilterDTO FullSpecialFilter = new FullSpecialFilterDTO
+            try
             {
-                FromDate = fromDate,
-                ToDate = toDate,
-                ShowDeletedRows = _ShowDeletedRows
-            };
+                UseCases.Weighing.FullSpecial fullSpecial = new UseCases.Weighing.FullSpecial();
+                // Deleted rows are included or left out by the query, not by filtering locally. That
+                // is why toggling the checkbox reloads.
+                FullSpecialFilterDTO FullSpecialFilter = new FullSpecialFilterDTO
+                {
+                    FromDate = fromDate,
+                    ToDate = toDate,
+                    ShowDeletedRows = _ShowDeletedRows
+                };
 
-            var response = await fullSpecial.GetFullSpecialListData(FullSpecialFilter);
-            fullSpecialWeightListModel = response.Data;
-            MDG = new MyDataGridHelper<FullSpecialDTO>(FullSpecialWeightListDataGrid, fullSpecialWeightListModel);
-            AppConfiguration.LoadGridConfig(FullSpecialWeightListDataGrid, Settings.Default.CurrentUserId);
-            MDG.SetSearchTextBox(TxtAllSearch);
-            MDG.ApplyFilterAllColumns(TxtAllSearch.Text);
+                var response = await fullSpecial.GetFullSpecialListData(FullSpecialFilter);
+                fullSpecialWeightListModel = response.Data;
+                MDG = new MyDataGridHelper<FullSpecialDTO>(FullSpecialWeightListDataGrid, fullSpecialWeightListModel);
+                AppConfiguration.LoadGridConfig(FullSpecialWeightListDataGrid, Settings.Default.CurrentUserId);
+                MDG.SetSearchTextBox(TxtAllSearch);
+                MDG.ApplyFilterAllColumns(TxtAllSearch.Text);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -210,7 +217,7 @@ namespace TozinProject.Views.FullSpecial
 
         private void BtnOpenSearchPage_Click(object sender, RoutedEventArgs e)
         {
-            MDG.showSearchWindow(TozinReportFormType.FullSpecial);
+            MDG?.showSearchWindow(TozinReportFormType.FullSpecial);
         }
 
         private void BtnSetFontGrid_Click(object sender, RoutedEventArgs e)
