@@ -240,7 +240,8 @@ namespace TozinProject.Views.Fullweight
                     }
 
                     if (!element.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next))) break;
-                    e.Handled = false;
+                    // Handled, or the default Tab moves focus once more and skips a control.
+                    e.Handled = true;
                     return;
                 // Enter does not save. It only asks whether to close, so a stray Enter cannot
                 // store a half-edited weighing.
