@@ -63,12 +63,13 @@ namespace TozinProject.Views.Customer
         }
         private async void Report_Clicked(Guid reportId)
         {
+            int FinancialDetailId = 0;
             try
             {
                 // Choosing a receipt first records the payment, then prints it using the id that
-                // comes back. If printing throws, the payment is already saved, the message is
-                // shown and the dialog stays open.
-                var FinancialDetailId = await myPayToCustomer();
+                // comes back. If printing throws, the payment is already saved, so the message is
+                // shown and the dialog closes, and the payment cannot be recorded a second time.
+                FinancialDetailId = await myPayToCustomer();
                 var myArrayListId = new List<int>();
                 myArrayListId.Add(FinancialDetailId);
                 var financialDetail = new FinancialDetailList();
@@ -84,7 +85,11 @@ namespace TozinProject.Views.Customer
             catch (Exception ex)
             {                
                 MessageBox.Show(ex.Message);
-                
+                if (FinancialDetailId != 0)
+                {
+                    this.DialogResult = true;
+                    this.Close();
+                }
             }
         }
 

@@ -108,7 +108,9 @@ namespace TozinProject.Views.Customer
             try
             {
                 // The amounts are booked first; the report is built from the ids that booking
-                // returns. If booking throws, nothing is printed and the dialog stays open.
+                // returns. If booking throws, nothing is printed and the dialog stays open; if
+                // only printing throws, the dialog still closes, so the booked amounts cannot be
+                // booked a second time.
                 _financialDetailIds = await ReceiveCustomerCash();
                 FinancialDetailList FinancialDetailList_obj = new FinancialDetailList();
                 List<FinancialDetailDTO> results = await FinancialDetailList_obj.CustomerRecieptPrintQuery(_financialDetailIds);
@@ -122,6 +124,11 @@ namespace TozinProject.Views.Customer
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                if (_financialDetailIds != null)
+                {
+                    this.DialogResult = true;
+                    Close();
+                }
             }
         }
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -189,6 +196,15 @@ namespace TozinProject.Views.Customer
                 throw new Exception("مبلغ را نباید خالی یا صفر وارد کنید");
             }
 
+            // The cash account and the card-to-card counterpart are checked before anything is
+            // booked, so a refused receipt leaves no earlier entry behind to be booked again on
+            // retry.
+            if (_TxtAmountCash.getDecimalValue() != 0 && CmbReceiverAccountCash.SelectedValue == null)
+                throw new Exception("حساب دریافت کننده را مشخص کنید");
+            var selected = CmbCustomerCardToCard.SelectedItem();
+            if (_TxtAmountCardToCard.getDecimalValue() != 0 && selected == null)
+                throw new Exception("لطفا یک طرف حساب را که پول به آن کارت به کارت شده را انتخاب کنید");
+
             DateTime currentDateTime = FinancialDetailDate.getMiladiDateTime();
             CreateFinancialDocument CreateFinancialDocument_obj = new CreateFinancialDocument();
 
@@ -251,12 +267,6 @@ namespace TozinProject.Views.Customer
 
             if(_TxtAmountCardToCard.getDecimalValue() != 0)
             {
-                // This check runs after any cheque and cash entries above have already been
-                // submitted.
-                var selected = CmbCustomerCardToCard.SelectedItem();
-                if (selected == null)
-                    throw new Exception("لطفا یک طرف حساب را که پول به آن کارت به کارت شده را انتخاب کنید");
-
                 currentDateTime = currentDateTime.AddSeconds(1);
                 // The dashes inserted by the card number formatting are removed, so only digits
                 // are sent.
