@@ -170,10 +170,13 @@ namespace TozinProject.Views.Financial
         }
         /// <summary>
         /// Each call builds a new helper over the fresh rows and reapplies the current search text,
-        /// so reloading keeps the search filter.
+        /// so reloading keeps the search filter. The parameterless constructor sets no filter, so
+        /// there is nothing to load.
         /// </summary>
         private async void LoadData()
         {
+            if (_FinancialDetailFilterDTO == null)
+                return;
             _FinancialDetailFilterDTO.ShowDeletedRows = _ShowDeletedRows;
             var FinancialDetailDTOList = await financialDetailRepair.GetFinancialDetailList(_FinancialDetailFilterDTO);
 

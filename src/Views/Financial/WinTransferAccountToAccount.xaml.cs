@@ -20,11 +20,6 @@ namespace TozinProject.Views.Financial
     /// </summary>
     public partial class WinTransferAccountToAccount : Window
     {
-        /// <summary>
-        /// Created in Window_Loaded and kept for the life of the window; both fill methods query
-        /// through it.
-        /// </summary>
-        private ApplicationDbContext _dbContext;
         private TextBoxFormatNumberHelper _TxtAmount;
 
         public WinTransferAccountToAccount()
@@ -34,8 +29,6 @@ namespace TozinProject.Views.Financial
         }
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            _dbContext = new ApplicationDbContext();
-
             SetControlBackColorIsFocused setControlBackColorIsFocused = new SetControlBackColorIsFocused();
             setControlBackColorIsFocused.SetControlBackColor(this);
             TxtAmount.Focus();
@@ -51,26 +44,30 @@ namespace TozinProject.Views.Financial
         }
         /// <summary>
         /// Loads all accounts, or all except expectAccountId when it is set. AsNoTracking is used
-        /// because the rows only fill the list.
+        /// because the rows only fill the list. Each call has a context of its own, because a
+        /// selection change can start a fill while an earlier one still runs, and one context
+        /// allows one query at a time.
         /// </summary>
         private async Task FillCmbFromAccount(int? expectAccountId)
         {
+            using var dbContext = new ApplicationDbContext();
             List<FinancialAccount> accounts;
             if (expectAccountId != null)
-                accounts = await _dbContext.FinancialAccounts.AsNoTracking().Where(c => c.Id != expectAccountId).ToListAsync();
+                accounts = await dbContext.FinancialAccounts.AsNoTracking().Where(c => c.Id != expectAccountId).ToListAsync();
             else
-                accounts = await _dbContext.FinancialAccounts.AsNoTracking().ToListAsync();
+                accounts = await dbContext.FinancialAccounts.AsNoTracking().ToListAsync();
 
             CmbFromAccount.ItemsSource = accounts;
             CmbFromAccount.ItemsSource = accounts;
         }
         private async Task FillCmbToAccount(int? expectAccountId)
         {
+            using var dbContext = new ApplicationDbContext();
             List<FinancialAccount> accounts;
             if (expectAccountId != null)
-                accounts = await _dbContext.FinancialAccounts.AsNoTracking().Where(c => c.Id != expectAccountId).ToListAsync();
+                accounts = await dbContext.FinancialAccounts.AsNoTracking().Where(c => c.Id != expectAccountId).ToListAsync();
             else
-                accounts = await _dbContext.FinancialAccounts.AsNoTracking().ToListAsync();
+                accounts = await dbContext.FinancialAccounts.AsNoTracking().ToListAsync();
 
             CmbToAccount.ItemsSource = accounts;
             CmbToAccount.ItemsSource = accounts;

@@ -261,11 +261,20 @@ namespace TozinProject.Views.MySetting
                 }
                 if (CounterMyports < myports.Length)
                 {
-                    serial.BaudRate = myBaudrate;
-                    serial.PortName = myports[CounterMyports].ToString();
-                    SerialPortFixer.Execute(serial.PortName);
-                    OpenPort();
-                    timer1.Start();
+                    // A port that is in use or fails to open ends the scan with its message, as
+                    // in BtnSearch_Click; Stop makes the search button usable again.
+                    try
+                    {
+                        serial.BaudRate = myBaudrate;
+                        serial.PortName = myports[CounterMyports].ToString();
+                        SerialPortFixer.Execute(serial.PortName);
+                        OpenPort();
+                        timer1.Start();
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
+                    }
                 }
                 else
                 {
