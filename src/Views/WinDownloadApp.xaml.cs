@@ -59,13 +59,10 @@ namespace TozinProject.Views
                 psi.ArgumentList.Add(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\'));
                 psi.ArgumentList.Add("TozinProject.exe");
 
+                // A zip left in the temp folder may be cut short by a failed download or be an
+                // older release, so it is removed and the update is always downloaded afresh.
                 if (File.Exists(_TempZip))
-                {
-                    await Task.Delay(500);
-                    Process.Start(psi);
-                    Application.Current.Shutdown();
-                    return;
-                }
+                    File.Delete(_TempZip);
                 Lnk.NavigateUri = new Uri(_browserDownloadUrl);
 
 
@@ -91,6 +88,8 @@ namespace TozinProject.Views
 
                     using (var response = await downloadClient.GetAsync(actualUrl, HttpCompletionOption.ResponseHeadersRead))
                     {
+                        // An error page is not a package: it must not be saved as the zip.
+                        response.EnsureSuccessStatusCode();
                         long totalBytes = response.Content.Headers.ContentLength ?? 0L;
                         using (var contentStream = await response.Content.ReadAsStreamAsync())
                         using (var fileStream = new FileStream(_TempZip, FileMode.Create, FileAccess.Write, FileShare.None, 81920, true))
