@@ -132,9 +132,9 @@ public partial class WinMachineType : Window
                         throw new Exception("نام کالا را وارد کنید");
                     }
                     // Matches on name or code, so an add is rejected if either one already exists;
-                    // an empty code still matches another type whose code is empty.
+                    // the code is optional, so an empty code is not compared.
                     MachineType = _dbContext.MachineTypes.FirstOrDefault(c => (c.Name == TxtMachineTypeName.Text ||
-                        c.Code == TxtMachineTypeCode.Text
+                        (TxtMachineTypeCode.Text != "" && c.Code == TxtMachineTypeCode.Text)
                         ));
                         
                     if (MachineType is not null)

@@ -509,6 +509,7 @@ public partial class ReportList : Window
                             //Create new record
                             var reportRow = new Models.Report
                             {
+                                Id = currentReportId,
                                 Name = name,
                                 FileName = fileName,
                                 GroupName = groupName,
@@ -611,11 +612,13 @@ public partial class ReportList : Window
             foreach (var row in descriptions)
             {
                 // Keys match case-sensitively here, unlike the legacy parser, which lower-cases
-                // them. A row without "=" makes IndexOf return -1, Substring(0, -1) throws, and
-                // the whole file is rejected.
+                // them; the legacy id key is read as Id too, so a template brought in by the
+                // legacy import keeps its Id and is not taken for one without. A row without "="
+                // makes IndexOf return -1, Substring(0, -1) throws, and the whole file is rejected.
                 switch (row.Substring(0, row.IndexOf("=")))
                 {
                     case "Id":
+                    case "reports__id":
                         // Guid.Parse throws on a malformed Id rather than falling back. Callers
                         // see the exception: the refresh loop aborts, and the single import
                         // reports it as an error.
