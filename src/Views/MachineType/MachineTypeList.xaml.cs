@@ -20,6 +20,7 @@ public partial class MachineTypeList : Window
 
     private void LoadData()
     {
+        _dbContext?.Dispose();
         _dbContext = new ApplicationDbContext();
 
         var List = _dbContext.MachineTypes.ToList();

@@ -19,7 +19,8 @@ namespace TozinProject.Views.Sms
         private void LoadData()
         {
             // A new context on every load makes Refresh read the current rows instead of reusing
-            // entities tracked by an earlier query.
+            // entities tracked by an earlier query; the one it replaces is disposed.
+            _dbContext?.Dispose();
             _dbContext = new ApplicationDbContext();
             var dataList = _dbContext.SmsTemplates.ToList();
             MDG = new MyDataGridHelper<SmsTemplate>(SmsTemplateListDataGrid, dataList);
