@@ -209,6 +209,25 @@ public class LedgerTests
     }
 
     [Fact]
+    public async Task DeletingAGroup_RepairsTheDaysAfterIt_AndTakesTransfers()
+    {
+        var customer = NewCustomer();
+        var box = NewCashBox();
+        var receipt = await _documents.ReceiveCustomerCash(customer.Id, box.Id, 1000, new DateTime(2023, 6, 2, 10, 0, 0), "", null, 1, null);
+        int later = await _documents.PayToCustomer(customer.Id, box.Id, 300, new DateTime(2023, 6, 5, 10, 0, 0), "", 1);
+        var transfer = await _documents.TransferAccountToAccount(box.Id, NewCashBox().Id, 100, "", 1);
+
+        using (var db = new ApplicationDbContext())
+        {
+            await new FinancialDetailRepair().DeleteFinancialDetailsByGroupId(db, receipt.GroupId);
+            await new FinancialDetailRepair().DeleteFinancialDetailsByGroupId(db, transfer.GroupId);
+        }
+
+        Assert.Equal((-300m, 300m), (Row(later).FinancialAccountRemain, Row(later).OppositeRemain));
+        Assert.Equal((-300m, 300m), (AccountRemain(box.Id), CustomerRemain(customer.Id)));
+    }
+
+    [Fact]
     public async Task RepairOverAWindow_CarriesInEarlierEntries_AndFlagsChangedBalancesForSync()
     {
         var customer = NewCustomer();

@@ -37,7 +37,7 @@ namespace TozinProject.UseCases.Financial
 
         /// <summary>
         /// Marks every entry of the group deleted and recalculates the account and customer
-        /// balances in a window from ten minutes before to ten minutes after each entry; an empty
+        /// balances from ten minutes before each entry onwards, later days included; an empty
         /// group changes nothing and still returns true.
         /// </summary>
         public async Task<bool> DeleteFinancialDetailsByGroupId(ApplicationDbContext _dbContext, int groupId)
@@ -50,9 +50,10 @@ namespace TozinProject.UseCases.Financial
                 // Saving before each repair is needed because the repair SQL reads IsDeleted from
                 // the database, not from tracked entities.
                 await _dbContext.SaveChangesAsync();
-                await RepairFinancialAccountRemain(_dbContext, item.FinancialAccountId, item.CreatedAt.AddMinutes(-10), item.CreatedAt.AddMinutes(10));
-                // OppositeUId.Value throws when an entry of the group has no customer.
-                await RepairCustomerRemainAndOppositeRemain(_dbContext, item.OppositeUId.Value, item.CreatedAt.AddMinutes(-10), item.CreatedAt.AddMinutes(10));
+                await RepairFinancialAccountRemain(_dbContext, item.FinancialAccountId, item.CreatedAt.AddMinutes(-10), DateTime.MaxValue);
+                // An entry without a customer (a transfer) has no customer balance to repair.
+                if (item.OppositeUId != null)
+                    await RepairCustomerRemainAndOppositeRemain(_dbContext, item.OppositeUId.Value, item.CreatedAt.AddMinutes(-10), DateTime.MaxValue);
             }
             await _dbContext.SaveChangesAsync();
             return true;
