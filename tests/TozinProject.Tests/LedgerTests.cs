@@ -193,6 +193,10 @@ public class LedgerTests
         Assert.Equal((400m, "بدهکار"), (ofAccount[0].Remain, ofAccount[0].RemainStatus));
         Assert.Equal((1000m, 1400m, " دریافت از " + customer.Name + "\n"), (ofAccount[1].BedAmount, ofAccount[1].Remain, ofAccount[1].Comment));
         Assert.Equal((300m, 1100m, "بدهکار"), (ofAccount[2].BesAmount, ofAccount[2].Remain, ofAccount[2].RemainStatus));
+
+        // Without dates an account's statement covers its entries, as a customer's does.
+        var undated = (await repair.GetFinancialDetailList(new FinancialDetailFilterDTO { FinancialAccountId = box.Id })).Data;
+        Assert.Equal((5, 1100m), (undated.Count, undated[4].Remain));
     }
 
     [Fact]

@@ -189,13 +189,13 @@ namespace TozinProject.UseCases.Financial
         public async Task<AppPaginatedResponse<List<FinancialDetailDTO>>?> GetFinancialDetailList(FinancialDetailFilterDTO model)
         {
             ApplicationDbContext _dbContext = new ApplicationDbContext();
-            // With no dates given for a customer, the period becomes the span of the newest
-            // PageSize entries; with no entries it becomes the current moment, giving a one-day
-            // period.
-            if (model.FromDate == null && model.ToDate == null && model.CustomerUId != null)
+            // A date not given, for a customer or an account, is taken from the span of the
+            // newest PageSize entries; with no entries it becomes the current moment, giving a
+            // one-day period.
+            if (model.FromDate == null || model.ToDate == null)
             {
                 var fdDateStampRec = await _dbContext.FinancialDetails
-                                   .Where(t => t.OppositeUId == model.CustomerUId)
+                                   .Where(t => model.CustomerUId != null ? t.OppositeUId == model.CustomerUId : t.FinancialAccountId == model.FinancialAccountId)
                                    .Where(t => t.IsDeleted == false)
                                    .OrderByDescending(t => t.CreatedAt)
                                    .Take(model.PageSize)
@@ -204,14 +204,14 @@ namespace TozinProject.UseCases.Financial
                 {
                     var maxDate = fdDateStampRec.Max(x => x.CreatedAt);
                     var minDate = fdDateStampRec.Min(x => x.CreatedAt);
-                    model.FromDate = minDate;
-                    model.ToDate = maxDate;
+                    model.FromDate ??= minDate;
+                    model.ToDate ??= maxDate;
 
                 }
                 else
                 {
-                    model.FromDate = DateTime.Now;
-                    model.ToDate = DateTime.Now;
+                    model.FromDate ??= DateTime.Now;
+                    model.ToDate ??= DateTime.Now;
                 }
             }
 
