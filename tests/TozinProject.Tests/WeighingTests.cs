@@ -216,6 +216,15 @@ public class WeighingTests : IDisposable
         // Turned from sale to purchase, the entry leaves the sale account.
         await fullSpecial.EditFullSpecial(editModel with { InOut = InOut.In });
         AssertAccountRemainIsItsEntries(1);
+
+        // Moved to another customer, it leaves the first one's later running balance; at a zero
+        // total the entry goes to zero.
+        var (other, _) = CustomerAndProduct();
+        int later = await new UseCases.Financial.CreateFinancialDocument().PayToCustomer(customer.Id, 3, 100, Day.AddHours(1), "", 1);
+        await fullSpecial.EditFullSpecial(editModel with { InOut = InOut.In, CustomerId = other.Id });
+        Assert.Equal(100m, Convert.ToDecimal(DatabaseFixture.Scalar("SELECT OppositeRemain FROM financialdetails WHERE Id=@id", ("@id", later))));
+        await fullSpecial.EditFullSpecial(editModel with { InOut = InOut.In, CustomerId = other.Id, Fee = 0, Tariff = 0, DiscountAmount = 0 });
+        Assert.Equal((0m, 100m), (CustomerRemain(other), CustomerRemain(customer)));
     }
 
     [Fact]

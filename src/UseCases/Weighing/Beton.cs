@@ -122,8 +122,7 @@ namespace TozinProject.UseCases.Weighing
                             Debit_Desc = " بابت ردیف توزین  " + Tozin.TozinRow;
                             Credit_Desc = " ردیف توزین " + Tozin.TozinRow + " به " + Customer.Name;
                             // DailyRow numbers entries within one day, counted by the load's date,
-                            // but CreatedAt below is set to now. A load recorded for an earlier
-                            // day gets a row counted against that day while being stamped today.
+                            // the date CreatedAt below carries.
                             int DailyRow = await _dbContext.FinancialDetails.Where(fd => fd.CreatedAt.Date == model.BetonDateTime.Date).CountAsync() + 1;
                             FinancialDetailRepair ff = new();
                             // Each load's entry gets a group of its own, so deleting the load
@@ -131,7 +130,7 @@ namespace TozinProject.UseCases.Weighing
                             int GroupId = await ff.GetFinancialDetailsMaxGroupId(_dbContext) + 1;
                             FinancialDetail mFinancialDetail = new()
                             {
-                                CreatedAt = DateTime.Now,
+                                CreatedAt = model.BetonDateTime,
                                 Amount = xAmount,
                                 Comment = desc_comment,
                                 CreditDescription = Credit_Desc,
@@ -268,11 +267,10 @@ namespace TozinProject.UseCases.Weighing
                         string desc_comment = "";
                         decimal? Metraj = Math.Round((model.Weight - model.EmptyWeight) / model.WeightMakhsoos, 2);
                         // Unlike insert, a null fee makes the amount null, then 0 through the line
-                        // below. A zero amount leaves the old entry untouched rather than clearing
-                        // it.
+                        // below. A zero amount is written too, so the entry follows the load down
+                        // to zero.
                         decimal? PriceCalc_Beton = Metraj * model.BetonFee;
                         decimal xAmount = PriceCalc_Beton ?? 0;
-                        if (xAmount != 0)
                         {
                             desc_comment = $" ویرایش شده - فروش بتن - متراژ {Metraj}" + Environment.NewLine +
                                 $" قیمت {model.BetonFee} {AppConfiguration.mySetting.TxtMoneyUnit} به ازای هر متر مربع " + Environment.NewLine +
@@ -281,6 +279,7 @@ namespace TozinProject.UseCases.Weighing
                             // Update FinancialDetail
                             Models.Customer Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
                             FinancialDetail mFinancialDetail = await _dbContext.FinancialDetails.FirstOrDefaultAsync(fd => fd.Id == mTozin.FinancialDetailId);
+                            Guid? oldOppositeUId = mFinancialDetail.OppositeUId;
                             // Only the amount, comment and customer change. CreatedAt, DailyRow
                             // and the descriptions keep their original values.
                             mFinancialDetail.Amount = xAmount;
@@ -293,12 +292,15 @@ namespace TozinProject.UseCases.Weighing
 
                             /////refresh FinancialAccountRemain
                             FinancialDetailRepair ff = new();
-                            // The date range is the new load date, so a changed date or customer
-                            // may leave the old date's or old customer's balances unrefreshed.
+                            // The date range is the new load date, so a changed date may leave the
+                            // old date's balances unrefreshed; a changed customer's old balances
+                            // are repaired below.
                             await ff.RepairFinancialAccountRemain(_dbContext, mFinancialDetail.FinancialAccountId, model.BetonDateTime, model.BetonDateTime);
 
                             /////refresh RepairCustomerRemainAndOppositeRemain
                             await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.BetonDateTime, model.BetonDateTime);
+                            if (oldOppositeUId != null && oldOppositeUId != Customer.UId)
+                                await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, oldOppositeUId.Value, model.BetonDateTime, model.BetonDateTime);
                         }
                     }
 

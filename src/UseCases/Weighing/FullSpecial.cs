@@ -150,9 +150,9 @@ namespace TozinProject.UseCases.Weighing
                         string Debit_Desc = " بابت ردیف توزین  " + Tozin.TozinRow; string Credit_Desc = " ردیف توزین " + Tozin.TozinRow + " به " + Customer.Name;
 
                         FinancialDetailRepair ff = new FinancialDetailRepair();
-                        // The daily row is taken from the current clock, not the weighing's date,
-                        // and the new entry is numbered one past it.
-                        DateTime dt = DateTime.Now; int dailyRow = await ff.GetFinancialDetailsDailyRow(_dbContext, dt);
+                        // The entry is dated and numbered on the weighing's date, the date its
+                        // balances are repaired for, one past that day's entries.
+                        DateTime dt = model.FullSpecialDateTime; int dailyRow = await ff.GetFinancialDetailsDailyRow(_dbContext, dt);
 
                         int? FinancialDetailGroupId = model.FinancialDetailGroupId;
                         // A caller-supplied group id lets several entries share one group; without
@@ -165,7 +165,7 @@ namespace TozinProject.UseCases.Weighing
 
                         FinancialDetail mFinancialDetail = new FinancialDetail
                         {
-                            CreatedAt = DateTime.Now,
+                            CreatedAt = dt,
                             Amount = xAmount,
                             Comment = desc_comment,
                             CreditDescription = Credit_Desc,
@@ -283,9 +283,8 @@ namespace TozinProject.UseCases.Weighing
                     {
                         xAmount = productPrice + model.Tariff - model.DiscountAmount + model.Tax;
                     }
-                    // When the recalculated total is zero the existing entry keeps its old amount;
-                    // it is neither zeroed nor removed.
-                    if (xAmount != 0)
+                    // A recalculated total of zero is written too, so the entry follows the
+                    // weighing down to zero.
                     {
                         int FinancialAccountId;
                         if (model.InOut == 0)
@@ -307,6 +306,7 @@ namespace TozinProject.UseCases.Weighing
 
                         FinancialDetail FinancialDetail = await _dbContext.FinancialDetails.FirstOrDefaultAsync(f => f.Id == mTozin.FinancialDetailId);
                         int oldFinancialAccountId = FinancialDetail.FinancialAccountId;
+                        Guid? oldOppositeUId = FinancialDetail.OppositeUId;
 
                         // Date, daily row and group id are kept as they were; only amount, texts,
                         // account, opposite party and user change. Switching InOut moves the entry
@@ -315,13 +315,14 @@ namespace TozinProject.UseCases.Weighing
                         _dbContext.FinancialDetails.Update(FinancialDetail); await _dbContext.SaveChangesAsync();
 
                         FinancialDetailRepair ff = new FinancialDetailRepair();
-                        // The old account is repaired too when the edit moved the entry between
-                        // sale and purchase; a changed customer's old entries are not recalculated
-                        // here.
+                        // The old account and the old customer are repaired too when the edit
+                        // moved the entry between sale and purchase or to another customer.
                         await ff.RepairFinancialAccountRemain(_dbContext, FinancialDetail.FinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
                         if (oldFinancialAccountId != FinancialDetail.FinancialAccountId)
                             await ff.RepairFinancialAccountRemain(_dbContext, oldFinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
                         await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                        if (oldOppositeUId != null && oldOppositeUId != Customer.UId)
+                            await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, oldOppositeUId.Value, model.FullSpecialDateTime, model.FullSpecialDateTime);
                     }
                 }
 
