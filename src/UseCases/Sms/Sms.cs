@@ -251,16 +251,17 @@ namespace TozinProject.UseCases.Sms
 
                         HttpResponseMessage response = await client.PostAsync(ServerURL, content);
                         string responseBody = await response.Content.ReadAsStringAsync();
-                        ApiResponse apiResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<ApiResponse>(responseBody);
 
                         int SmsStatus;
 
                         // A message counts as sent only when both the HTTP status is 200 and the
                         // gateway's own body code is 200. Any other combination is recorded as
-                        // Failed, with the raw body kept in ResponseProvider.
+                        // Failed, with the raw body kept in ResponseProvider; the body is parsed
+                        // only for a 200, since an error answer may carry no JSON.
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
-                            if (apiResponse.code == 200)
+                            ApiResponse apiResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<ApiResponse>(responseBody);
+                            if (apiResponse?.code == 200)
                             {
                                 SmsStatus = (int)TozinProject.Common.SmsStatus.Sent;
 
