@@ -82,6 +82,10 @@ namespace TozinProject.UseCases
                     }
 
                     var user = _dbContext.Users.FirstOrDefault(c => c.Id == Id);
+                    if (user == null)
+                    {
+                        throw new Exception("ای دی حساب اشتباه است");
+                    }
                     user.Name = Name;
                     user.NationalCode = CodeMeli;
                     user.Mobile = Mobile;

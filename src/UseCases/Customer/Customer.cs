@@ -65,9 +65,8 @@ namespace TozinProject.UseCases.Customer
             using var transaction = context.Database.BeginTransaction();
             try
             {
-                // Checks the untrimmed length, so a name of only spaces gets past this check and
-                // is saved as an empty name.
-                if (model.Name.Length ==0)
+                // Checks the trimmed length, so a name of only spaces is refused as well.
+                if (model.Name.Trim().Length ==0)
                     throw new Exception("نام مشتری را وارد کنید");
                 // The name is matched after trimming, the same form that gets stored, so stored
                 // names are compared with trimmed input.

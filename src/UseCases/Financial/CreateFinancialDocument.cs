@@ -282,6 +282,10 @@ namespace TozinProject.UseCases.Financial
 
                     /// بررسی صحت اطلاعات بانکی
                     TozinProject.Models.Financial.FinancialAccount? myFinancialAccount = await _dbContext.FinancialAccounts.FirstOrDefaultAsync(c => c.Id == FinancialAccountId);
+                    if (myFinancialAccount == null)
+                    {
+                        throw new Exception("حساب پرداخت کننده را مشخص کنید");
+                    }
 
                     /// تعیین تعداد حرکت مالی روزانه
                     int DailyRow = await GetFinancialDetailsDailyRow(_dbContext, FinancialDetailDate.Date);
