@@ -21,7 +21,7 @@ namespace TozinProject.UseCases.Financial
         /// </summary>
         public int CreateFinancialAccount(string Name, int FinancialAccountType, int? UserId)
         {
-           ApplicationDbContext _dbContext= new ApplicationDbContext();
+           using ApplicationDbContext _dbContext= new ApplicationDbContext();
 
             using (var dbContextTransaction = _dbContext.Database.BeginTransaction())
             {
@@ -62,7 +62,7 @@ namespace TozinProject.UseCases.Financial
         /// </summary>
         public int UpdateFinancialAccount(int Id, string Name, int FinancialAccountType, int? UserId)
         {
-            ApplicationDbContext _dbContext = new ApplicationDbContext();
+            using ApplicationDbContext _dbContext = new ApplicationDbContext();
 
             using (var dbContextTransaction = _dbContext.Database.BeginTransaction())
             {
@@ -102,7 +102,7 @@ namespace TozinProject.UseCases.Financial
         /// </summary>
         public bool DeleteFinancialAccount(int Id)
         {
-            ApplicationDbContext _dbContext = new ApplicationDbContext();
+            using ApplicationDbContext _dbContext = new ApplicationDbContext();
 
             using (var dbContextTransaction = _dbContext.Database.BeginTransaction())
             {

@@ -66,6 +66,7 @@ namespace TozinProject.UseCases.MyLog
 
         public async Task<bool> InsertLog(Data.ApplicationDbContext _dbContext, int RecordId, ActionTableNameLog actionTableNameLog, ActionLog actionLog, string BeforeJsonData, string AfterJsonData)
         {
+            using JsonDocument before = JsonDocument.Parse(BeforeJsonData), after = JsonDocument.Parse(AfterJsonData);
             _dbContext.MyLogs.Add(new Models.MyLog
             {
                 RecordId = RecordId,
@@ -73,8 +74,8 @@ namespace TozinProject.UseCases.MyLog
                 TableName = actionTableNameLog,
                 Data = JsonSerializer.Serialize(new
                 {
-                    before = JsonDocument.Parse(BeforeJsonData),
-                    after = JsonDocument.Parse(AfterJsonData)
+                    before,
+                    after
                 }),
                 UserId = Properties.Settings.Default.CurrentUserId,
                 CreatedAt = DateTime.Now

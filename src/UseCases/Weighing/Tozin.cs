@@ -172,7 +172,7 @@ public class Tozin
     /// </summary>
     public async Task<bool> DeleteTozin(int tozinId)
     {
-        var _dbContext = new ApplicationDbContext();
+        using var _dbContext = new ApplicationDbContext();
         using var transaction = await _dbContext.Database.BeginTransactionAsync();
         try
         {
