@@ -193,6 +193,10 @@ public class LedgerTests
         Assert.Equal((400m, "بدهکار"), (ofAccount[0].Remain, ofAccount[0].RemainStatus));
         Assert.Equal((1000m, 1400m, " دریافت از " + customer.Name + "\n"), (ofAccount[1].BedAmount, ofAccount[1].Remain, ofAccount[1].Comment));
         Assert.Equal((300m, 1100m, "بدهکار"), (ofAccount[2].BesAmount, ofAccount[2].Remain, ofAccount[2].RemainStatus));
+
+        // Without dates an account's statement covers its entries, as a customer's does.
+        var undated = (await repair.GetFinancialDetailList(new FinancialDetailFilterDTO { FinancialAccountId = box.Id })).Data;
+        Assert.Equal((5, 1100m), (undated.Count, undated[4].Remain));
     }
 
     [Fact]
@@ -206,6 +210,25 @@ public class LedgerTests
             await new FinancialDetailRepair().DeleteFinancialDetailsByGroupId(db, receipt.GroupId);
 
         Assert.Equal((0m, 0m), (AccountRemain(box.Id), CustomerRemain(customer.Id)));
+    }
+
+    [Fact]
+    public async Task DeletingAGroup_RepairsTheDaysAfterIt_AndTakesTransfers()
+    {
+        var customer = NewCustomer();
+        var box = NewCashBox();
+        var receipt = await _documents.ReceiveCustomerCash(customer.Id, box.Id, 1000, new DateTime(2023, 6, 2, 10, 0, 0), "", null, 1, null);
+        int later = await _documents.PayToCustomer(customer.Id, box.Id, 300, new DateTime(2023, 6, 5, 10, 0, 0), "", 1);
+        var transfer = await _documents.TransferAccountToAccount(box.Id, NewCashBox().Id, 100, "", 1);
+
+        using (var db = new ApplicationDbContext())
+        {
+            await new FinancialDetailRepair().DeleteFinancialDetailsByGroupId(db, receipt.GroupId);
+            await new FinancialDetailRepair().DeleteFinancialDetailsByGroupId(db, transfer.GroupId);
+        }
+
+        Assert.Equal((-300m, 300m), (Row(later).FinancialAccountRemain, Row(later).OppositeRemain));
+        Assert.Equal((-300m, 300m), (AccountRemain(box.Id), CustomerRemain(customer.Id)));
     }
 
     [Fact]

@@ -37,7 +37,7 @@ namespace TozinProject.UseCases.Financial
 
         /// <summary>
         /// Marks every entry of the group deleted and recalculates the account and customer
-        /// balances in a window from ten minutes before to ten minutes after each entry; an empty
+        /// balances from ten minutes before each entry onwards, later days included; an empty
         /// group changes nothing and still returns true.
         /// </summary>
         public async Task<bool> DeleteFinancialDetailsByGroupId(ApplicationDbContext _dbContext, int groupId)
@@ -50,9 +50,10 @@ namespace TozinProject.UseCases.Financial
                 // Saving before each repair is needed because the repair SQL reads IsDeleted from
                 // the database, not from tracked entities.
                 await _dbContext.SaveChangesAsync();
-                await RepairFinancialAccountRemain(_dbContext, item.FinancialAccountId, item.CreatedAt.AddMinutes(-10), item.CreatedAt.AddMinutes(10));
-                // OppositeUId.Value throws when an entry of the group has no customer.
-                await RepairCustomerRemainAndOppositeRemain(_dbContext, item.OppositeUId.Value, item.CreatedAt.AddMinutes(-10), item.CreatedAt.AddMinutes(10));
+                await RepairFinancialAccountRemain(_dbContext, item.FinancialAccountId, item.CreatedAt.AddMinutes(-10), DateTime.MaxValue);
+                // An entry without a customer (a transfer) has no customer balance to repair.
+                if (item.OppositeUId != null)
+                    await RepairCustomerRemainAndOppositeRemain(_dbContext, item.OppositeUId.Value, item.CreatedAt.AddMinutes(-10), DateTime.MaxValue);
             }
             await _dbContext.SaveChangesAsync();
             return true;
@@ -188,13 +189,13 @@ namespace TozinProject.UseCases.Financial
         public async Task<AppPaginatedResponse<List<FinancialDetailDTO>>?> GetFinancialDetailList(FinancialDetailFilterDTO model)
         {
             ApplicationDbContext _dbContext = new ApplicationDbContext();
-            // With no dates given for a customer, the period becomes the span of the newest
-            // PageSize entries; with no entries it becomes the current moment, giving a one-day
-            // period.
-            if (model.FromDate == null && model.ToDate == null && model.CustomerUId != null)
+            // A date not given, for a customer or an account, is taken from the span of the
+            // newest PageSize entries; with no entries it becomes the current moment, giving a
+            // one-day period.
+            if (model.FromDate == null || model.ToDate == null)
             {
                 var fdDateStampRec = await _dbContext.FinancialDetails
-                                   .Where(t => t.OppositeUId == model.CustomerUId)
+                                   .Where(t => model.CustomerUId != null ? t.OppositeUId == model.CustomerUId : t.FinancialAccountId == model.FinancialAccountId)
                                    .Where(t => t.IsDeleted == false)
                                    .OrderByDescending(t => t.CreatedAt)
                                    .Take(model.PageSize)
@@ -203,14 +204,14 @@ namespace TozinProject.UseCases.Financial
                 {
                     var maxDate = fdDateStampRec.Max(x => x.CreatedAt);
                     var minDate = fdDateStampRec.Min(x => x.CreatedAt);
-                    model.FromDate = minDate;
-                    model.ToDate = maxDate;
+                    model.FromDate ??= minDate;
+                    model.ToDate ??= maxDate;
 
                 }
                 else
                 {
-                    model.FromDate = DateTime.Now;
-                    model.ToDate = DateTime.Now;
+                    model.FromDate ??= DateTime.Now;
+                    model.ToDate ??= DateTime.Now;
                 }
             }
 
