@@ -288,7 +288,7 @@ namespace TozinProject.UseCases.Sms
                         }
 
                         // SentAt is stamped on failure as well as on success. Failed rows
-                        // therefore leave status 0 and are not retried on the next pass.
+                        // leave the waiting status 0 for Failed and are not retried on the next pass.
                         string sqlUpdate = @"UPDATE sms SET SmsStatus = @SmsStatus, ResponseProvider = @ResponseProvider, SentAt = NOW() WHERE Id = @Id";
                         // Each row update joins the one transaction. If any later message throws,
                         // the whole batch rolls back, including rows already accepted by the
