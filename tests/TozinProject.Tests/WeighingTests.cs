@@ -293,6 +293,7 @@ public class WeighingTests : IDisposable
     public void MappingProfileGivesNetWeightTotalsAndPersianDates()
     {
         var mapper = new MapperConfiguration(cfg => cfg.AddProfile<MappingProfile>()).CreateMapper();
+        Assert.IsNotType<DuplicateTypeMapConfigurationException>(Record.Exception(mapper.ConfigurationProvider.AssertConfigurationIsValid));
         var customer = new Models.Customer { Name = "مشتری", CustomerType = CustomerType.Temporary };
         var empty = new Models.Empty { Weight = 4000, Oft = 100, CreatedAt = new DateTime(2024, 3, 20, 8, 0, 0) };
         var machine = new Models.Machin { Number = "11الف111-11", MachineType = new Models.MachineType { Name = "خاور" } };

@@ -20,8 +20,6 @@ namespace TozinProject.Helpers.MappingProfile
         /// </summary>
         public MappingProfile()
         {
-            CreateMap<Customer, CustomerDTO>();
-
             // Mapping to BetonDTO
             CreateMap<Tozin, BetonDTO>()
                 .ForMember(dest => dest.TozinId, opt => opt.MapFrom(src => src.Id))
