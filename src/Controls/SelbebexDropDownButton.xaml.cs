@@ -164,7 +164,10 @@ namespace TozinProject.Controls
 
         private void DropDownButton_GotFocus(object sender, RoutedEventArgs e)
         {
-            this.MenuPopupStatus();
+            // A mouse press that gives the button focus opens the popup through Click, so only
+            // focus from the keyboard opens it here.
+            if (Mouse.LeftButton != MouseButtonState.Pressed)
+                this.MenuPopupStatus();
         }
 
         private void HandelAction(ListBoxItem listBoxItem)
