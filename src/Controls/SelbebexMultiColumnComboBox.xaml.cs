@@ -176,7 +176,8 @@ namespace TozinProject.Controls
                 return;
             }
 
-            filteredData = data.Where(item =>
+            // With no ItemsSource yet there is nothing to match, so the list comes out empty.
+            filteredData = (data ?? new List<object>()).Where(item =>
             {
                 foreach (var property in item.GetType().GetProperties())
                 {
@@ -326,7 +327,9 @@ namespace TozinProject.Controls
                 // TextChanged is detached while the chosen record's text is written, so the 300 ms
                 // filter does not rerun on that text and reopen the drop-down.
                 txtInput.TextChanged -= TxtInput_TextChanged;
-                txtInput.Text = selectedItem.GetType().GetProperty(DisplayMemberPath).GetValue(selectedItem).ToString();
+                // Without a DisplayMemberPath the record's own text is shown; a null value shows
+                // as empty text.
+                txtInput.Text = (string.IsNullOrEmpty(DisplayMemberPath) ? selectedItem : selectedItem.GetType().GetProperty(DisplayMemberPath).GetValue(selectedItem))?.ToString() ?? "";
                 txtInput.TextChanged += TxtInput_TextChanged;
                 popupDataGrid.IsOpen = false;
 
@@ -339,9 +342,9 @@ namespace TozinProject.Controls
 
         private void txtInput_PreviewLostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            // The drop-down stays open only when focus moves into the grid itself. Any other
-            // target closes it.
-            if (e.NewFocus as UIElement != dataGrid)
+            // The drop-down stays open only when focus moves into the grid or one of its cells,
+            // as a click on a row does. Any other target closes it.
+            if (!(e.NewFocus is UIElement newFocus && dataGrid.IsAncestorOf(newFocus)))
             {
                 popupDataGrid.IsOpen = false;
 
@@ -386,8 +389,9 @@ namespace TozinProject.Controls
                 return;
             }
 
-            // Find item with matching ID and select it
-            selectedItem = dataGrid.ItemsSource.Cast<object>().FirstOrDefault(item =>
+            // Find item with matching ID in the whole source, not only the rows the current
+            // filter shows, and select it
+            selectedItem = data?.FirstOrDefault(item =>
             {
                 var idProp = item.GetType().GetProperty("Id");
                 return (int)Convert.ToInt32(idProp.GetValue(item)) == id;
@@ -397,6 +401,7 @@ namespace TozinProject.Controls
             // An id with no match leaves the text unchanged and the stored selection null.
             if (selectedItem != null)
             {
+                dataGrid.ItemsSource = data;
                 dataGrid.SelectedItem = selectedItem;
 
                 SelectItem_MouseOrEnter();
