@@ -49,10 +49,13 @@ namespace TozinProject.Controls
             // The column list is copied, so later changes to the caller's sequence do not affect
             // the grid.
             _columns = columns.ToList();
-            // Rebuilding columns creates new header templates and new filter boxes, so the old set
-            // of wired boxes must be dropped or the new ones would count as already wired.
+            // Rebuilding columns creates new header templates and new, empty filter boxes, so the
+            // old set of wired boxes must be dropped or the new ones would count as already wired,
+            // and the old filter texts with them, or rows would stay hidden by filters no box shows.
             _wiredBoxes.Clear();
+            _columnFilters.Clear();
             RebuildColumns();
+            ApplyCombinedFilter();
             return this;
         }
 
