@@ -40,7 +40,9 @@ namespace TozinProject.Helpers
                 throw new Exception("سامانه گزارش ساز یافت نشد");
             }
 
-            var report = _dbContext.Reports.FirstOrDefault(r => r.Id == ReportId);
+            // Read untracked, so clearing SqlQuery for the designer below changes no tracked
+            // record: a later run on this instance reads the stored queries again.
+            var report = _dbContext.Reports.AsNoTracking().FirstOrDefault(r => r.Id == ReportId);
             if (report == null)
             {
                 throw new Exception("گزارش یافت نشد");
@@ -154,14 +156,14 @@ namespace TozinProject.Helpers
 
             string jsonArguments = JsonConvert.SerializeObject(printRequest);
 
-            // Escape double quotes for command-line argument
-            string escapedArguments = $"\"{jsonArguments.Replace("\"", "\\\"")}\"";
-
             string winFormsExePath = projectDirectory + "\\Assets\\ReportFile\\ReportWinForm\\TozinProjectWinFormsPrint.exe";
 
             try
             {
-                System.Diagnostics.Process.Start(winFormsExePath, escapedArguments);
+                // The JSON goes as one argument of an argument list, which quotes and escapes it.
+                var startInfo = new ProcessStartInfo(winFormsExePath);
+                startInfo.ArgumentList.Add(jsonArguments);
+                System.Diagnostics.Process.Start(startInfo);
             }
             catch (Exception ex)
             {
