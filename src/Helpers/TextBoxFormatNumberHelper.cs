@@ -79,9 +79,10 @@ namespace TozinProject.Helpers
                 else
                 {
                     string value = myTextBoxControl.Text;
-                    // A second point makes the text invalid, so the last character is removed.
-                    // This only drops the new point when it was typed at the end.
-                    myTextBoxControl.Text = value.Remove(value.Length - 1);
+                    // A second point makes the text invalid, so the text just added is removed
+                    // again, wherever in the box it was typed.
+                    TextChange change = e.Changes.First();
+                    myTextBoxControl.Text = value.Remove(change.Offset, change.AddedLength);
                 }
             }
         }
@@ -92,8 +93,9 @@ namespace TozinProject.Helpers
             // DecimalPlaces 2, 1234.5 shows "1,234.5" and 1234.567 is rounded by "N" to
             // "1,234.57".
             int TextboxFormatDecimalPart = Math.Min(myDecimalPlaces, decimalPartLength);
-            // Whole numbers never show decimals, even when DecimalPlaces is above zero.
-            if (number % 1 == 0)
+            // Whole numbers set from code show no decimals, even when DecimalPlaces is above zero;
+            // while the user types in the box, a zero typed after the point is kept.
+            if (number % 1 == 0 && !myTextBoxControl.IsKeyboardFocused)
             {
                 TextboxFormatDecimalPart = 0;
             }
