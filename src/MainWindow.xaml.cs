@@ -982,7 +982,9 @@ namespace TozinProject
 
                 }
 
-                while (receivedBytes.Count >= TxtWordCount)
+                // A frame length of 0 or less would consume nothing and loop for ever, so no frame
+                // is cut then.
+                while (TxtWordCount > 0 && receivedBytes.Count >= TxtWordCount)
                 {
                     // Drops bytes until the buffer starts on a frame marker. In text mode the
                     // marker is StartWord read as hex, so "0A" means byte 10. In Binary mode it is
@@ -1092,7 +1094,7 @@ namespace TozinProject
         {
             NoIndicator = AppConfiguration.GetSetting<bool>("Indicator:NoIndicator", false);
             StartWord = AppConfiguration.GetSetting("Indicator:StartWord", "0A");
-            TxtWordCount = int.Parse(AppConfiguration.GetSetting("Indicator:WordCount", "0"));
+            TxtWordCount = int.Parse(AppConfiguration.GetSetting("Indicator:WordCount", "8"));
             TxtDivide = int.Parse(AppConfiguration.GetSetting("Indicator:Divide", "0"));
             ReverseData = AppConfiguration.GetSetting<bool>("Indicator:ReverseData", false);
             DataType = AppConfiguration.GetSetting("Indicator:DataType", "Text");
