@@ -459,8 +459,8 @@ namespace TozinProject
                         {
                             column.Width = new DataGridLength(columnSetting.Width);
                             // DisplayIndex must lie within the column count; a saved index from a
-                            // grid with more columns is out of range here.
-                            column.DisplayIndex = columnSetting.Index;
+                            // grid with more columns is moved to the last place.
+                            column.DisplayIndex = Math.Min(columnSetting.Index, dataGrid.Columns.Count - 1);
                             column.Visibility = columnSetting.Visibility;
                             column.SortDirection = columnSetting.SortDirection;
                         }
