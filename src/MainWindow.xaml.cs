@@ -242,49 +242,50 @@ namespace TozinProject
             var key = e.Key == System.Windows.Input.Key.System ? e.SystemKey : e.Key;
             var converter = new System.Windows.Input.KeyConverter();
             
-            // Hotkeys are checked in this order, and the first match opens its dialog and stops.
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyEmptyWieght))
+            // Hotkeys are checked in this order, and the first match opens its dialog and stops. A
+            // hotkey not yet saved in the settings is null and reads as no key.
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyEmptyWieght ?? ""))
             {
                 Mnu_EmptyWeight_Click(sender, e);
                 return;
             }
 
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullWieght))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullWieght ?? ""))
             {
                 Mnu_FullWeight_Click(sender, e);
                 return;
             }
 
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullSpecialWieght))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullSpecialWieght ?? ""))
             {
                 Mnu_FullSpecial_Click(sender, e);
                 return;
             }
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyEmptyWieghtReport))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyEmptyWieghtReport ?? ""))
             {
                 Mnu_EmptyWeightReport_Click(sender, e);
                 return;
             }
 
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullWieghtReport))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullWieghtReport ?? ""))
             {
                 Mnu_FullWeightReport_Click(sender, e);
                 return;
             }
 
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullSpecialWieghtReport))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullSpecialWieghtReport ?? ""))
             {
                 Mnu_FullSpecialReport_Click(sender, e);
                 return;
             }
 
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyBeton))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyBeton ?? ""))
             {
                 Mnu_Beton_Click(sender, e);
                 return;
             }
 
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyBetonReport))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyBetonReport ?? ""))
             {
                 Mnu_BetonReport_Click(sender, e);
                 return;
