@@ -367,10 +367,19 @@ namespace TozinProject
             {
                 if (win.SendSMS)
                 {
-                    var _sms = new TozinProject.UseCases.Sms.Sms();
+                    // The weighing is already saved; a queueing or sending failure is shown, not
+                    // left to end the program.
+                    try
+                    {
+                        var _sms = new TozinProject.UseCases.Sms.Sms();
 
-                    await _sms.InsertSmsAsyncFullSpecial(win.tozinId);
-                    await _sms.RunAsyncSendSMS();
+                        await _sms.InsertSmsAsyncFullSpecial(win.tozinId);
+                        await _sms.RunAsyncSendSMS();
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Windows.MessageBox.Show(ex.Message);
+                    }
                 }
             }
         }
@@ -390,10 +399,19 @@ namespace TozinProject
             {
                 if (win.SendSMS)
                 {
-                    var _sms = new TozinProject.UseCases.Sms.Sms();
+                    // The weighing is already saved; a queueing or sending failure is shown, not
+                    // left to end the program.
+                    try
+                    {
+                        var _sms = new TozinProject.UseCases.Sms.Sms();
 
-                    await _sms.InsertSmsAsyncBeton(win.tozinId);
-                    await _sms.RunAsyncSendSMS();
+                        await _sms.InsertSmsAsyncBeton(win.tozinId);
+                        await _sms.RunAsyncSendSMS();
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Windows.MessageBox.Show(ex.Message);
+                    }
                 }
             }
         }
