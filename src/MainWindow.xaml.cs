@@ -242,49 +242,50 @@ namespace TozinProject
             var key = e.Key == System.Windows.Input.Key.System ? e.SystemKey : e.Key;
             var converter = new System.Windows.Input.KeyConverter();
             
-            // Hotkeys are checked in this order, and the first match opens its dialog and stops.
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyEmptyWieght))
+            // Hotkeys are checked in this order, and the first match opens its dialog and stops. A
+            // hotkey not yet saved in the settings is null and reads as no key.
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyEmptyWieght ?? ""))
             {
                 Mnu_EmptyWeight_Click(sender, e);
                 return;
             }
 
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullWieght))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullWieght ?? ""))
             {
                 Mnu_FullWeight_Click(sender, e);
                 return;
             }
 
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullSpecialWieght))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullSpecialWieght ?? ""))
             {
                 Mnu_FullSpecial_Click(sender, e);
                 return;
             }
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyEmptyWieghtReport))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyEmptyWieghtReport ?? ""))
             {
                 Mnu_EmptyWeightReport_Click(sender, e);
                 return;
             }
 
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullWieghtReport))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullWieghtReport ?? ""))
             {
                 Mnu_FullWeightReport_Click(sender, e);
                 return;
             }
 
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullSpecialWieghtReport))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyFullSpecialWieghtReport ?? ""))
             {
                 Mnu_FullSpecialReport_Click(sender, e);
                 return;
             }
 
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyBeton))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyBeton ?? ""))
             {
                 Mnu_Beton_Click(sender, e);
                 return;
             }
 
-            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyBetonReport))
+            if (key == (System.Windows.Input.Key)converter.ConvertFromString(AppConfiguration.mySetting.TxtHotKeyBetonReport ?? ""))
             {
                 Mnu_BetonReport_Click(sender, e);
                 return;
@@ -366,10 +367,19 @@ namespace TozinProject
             {
                 if (win.SendSMS)
                 {
-                    var _sms = new TozinProject.UseCases.Sms.Sms();
+                    // The weighing is already saved; a queueing or sending failure is shown, not
+                    // left to end the program.
+                    try
+                    {
+                        var _sms = new TozinProject.UseCases.Sms.Sms();
 
-                    await _sms.InsertSmsAsyncFullSpecial(win.tozinId);
-                    await _sms.RunAsyncSendSMS();
+                        await _sms.InsertSmsAsyncFullSpecial(win.tozinId);
+                        await _sms.RunAsyncSendSMS();
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Windows.MessageBox.Show(ex.Message);
+                    }
                 }
             }
         }
@@ -389,10 +399,19 @@ namespace TozinProject
             {
                 if (win.SendSMS)
                 {
-                    var _sms = new TozinProject.UseCases.Sms.Sms();
+                    // The weighing is already saved; a queueing or sending failure is shown, not
+                    // left to end the program.
+                    try
+                    {
+                        var _sms = new TozinProject.UseCases.Sms.Sms();
 
-                    await _sms.InsertSmsAsyncBeton(win.tozinId);
-                    await _sms.RunAsyncSendSMS();
+                        await _sms.InsertSmsAsyncBeton(win.tozinId);
+                        await _sms.RunAsyncSendSMS();
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Windows.MessageBox.Show(ex.Message);
+                    }
                 }
             }
         }
@@ -982,7 +1001,9 @@ namespace TozinProject
 
                 }
 
-                while (receivedBytes.Count >= TxtWordCount)
+                // A frame length of 0 or less would consume nothing and loop for ever, so no frame
+                // is cut then.
+                while (TxtWordCount > 0 && receivedBytes.Count >= TxtWordCount)
                 {
                     // Drops bytes until the buffer starts on a frame marker. In text mode the
                     // marker is StartWord read as hex, so "0A" means byte 10. In Binary mode it is
@@ -1092,7 +1113,7 @@ namespace TozinProject
         {
             NoIndicator = AppConfiguration.GetSetting<bool>("Indicator:NoIndicator", false);
             StartWord = AppConfiguration.GetSetting("Indicator:StartWord", "0A");
-            TxtWordCount = int.Parse(AppConfiguration.GetSetting("Indicator:WordCount", "0"));
+            TxtWordCount = int.Parse(AppConfiguration.GetSetting("Indicator:WordCount", "8"));
             TxtDivide = int.Parse(AppConfiguration.GetSetting("Indicator:Divide", "0"));
             ReverseData = AppConfiguration.GetSetting<bool>("Indicator:ReverseData", false);
             DataType = AppConfiguration.GetSetting("Indicator:DataType", "Text");
