@@ -129,8 +129,9 @@ public partial class WinProduct : Window
                         throw new Exception("ناک کالا را وارد کنید");
 
                     // The duplicate check compares the trimmed text, the same form that is saved
-                    // below, so the unique index on Name is never the one to refuse a repeat.
-                    record = _dbContext.Products.FirstOrDefault(c => c.Name == TxtName.Text.Trim() || c.ProductCode == TxtCode.Text.Trim());
+                    // below, so the unique index on Name is never the one to refuse a repeat. The
+                    // code is optional, so an empty code is not compared.
+                    record = _dbContext.Products.FirstOrDefault(c => c.Name == TxtName.Text.Trim() || (TxtCode.Text.Trim() != "" && c.ProductCode == TxtCode.Text.Trim()));
                     if (record != null)
                         throw new Exception("نام یا کد کالا تکراری است");
 
