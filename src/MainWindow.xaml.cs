@@ -218,7 +218,7 @@ namespace TozinProject
 
             i = new IndicatorHelper(GaugeCanvas, MaximumWeight, GaugeDivideValue);
             // Puts the needle at zero before any serial data arrives.
-            i.UpdateNeedle2(0);
+            i.UpdateNeedle(0);
             SetGauge();
 
             if (AppConfiguration.mySetting.ChkCheckLasteAppVersion)
@@ -1104,7 +1104,7 @@ namespace TozinProject
         /// </summary>
         public void WriteData(double text)
         {
-            i.UpdateNeedle2(int.Parse(text.ToString()));
+            i.UpdateNeedle(int.Parse(text.ToString()));
             // "N0" adds group separators and no decimals, so 12345 shows as "12,345" in cultures
             // that use a comma.
             this.TxtWeight.Text = text.ToString("N0");

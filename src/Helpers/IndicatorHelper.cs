@@ -58,7 +58,7 @@ public class IndicatorHelper
     /// <summary>
     /// Turns the needle to the weight; weights outside the scale stop at its ends.
     /// </summary>
-    public void UpdateNeedle2(int weight)
+    public void UpdateNeedle(int weight)
     {
         double share = Math.Clamp((double)weight / _maximumWeight, 0, 1);
         _needleRotation.Angle = StartAngle + SweepAngle * share;
