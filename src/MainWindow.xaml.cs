@@ -38,7 +38,7 @@ namespace TozinProject
         /// <summary>
         /// Draws the gauge on GaugeCanvas. It is created in Window_Loaded, and WriteData needs it.
         /// </summary>
-        IndicatorHelper i;
+        IndicatorHelper gauge;
         object locker = new object();
         bool NoIndicator;
         /// <summary>
@@ -216,9 +216,9 @@ namespace TozinProject
             int MaximumWeight = AppConfiguration.GetSetting<int>("Indicator:MaximumWeight", 60000);
             int GaugeDivideValue = AppConfiguration.GetSetting<int>("Indicator:Accuracy", 9);
 
-            i = new IndicatorHelper(GaugeCanvas, MaximumWeight, GaugeDivideValue);
+            gauge = new IndicatorHelper(GaugeCanvas, MaximumWeight, GaugeDivideValue);
             // Puts the needle at zero before any serial data arrives.
-            i.UpdateNeedle(0);
+            gauge.UpdateNeedle(0);
             SetGauge();
 
             if (AppConfiguration.mySetting.ChkCheckLasteAppVersion)
@@ -424,15 +424,15 @@ namespace TozinProject
             DateTime from = DateTime.Now.Date, to = DateTime.Now.Date.AddDays(1).AddSeconds(-1);
             if (App.FromDateTime.HasValue) from = App.FromDateTime.Value;
             if (App.ToDateTime.HasValue) to = App.ToDateTime.Value;
-            WinSelectedDate nd = new WinSelectedDate(from, to);
-            nd.ShowDialog();
+            WinSelectedDate dateWindow = new WinSelectedDate(from, to);
+            dateWindow.ShowDialog();
 
-            if (nd.DialogResult.GetValueOrDefault())
+            if (dateWindow.DialogResult.GetValueOrDefault())
             {
                 // Stores the chosen range so the next report dialog opens with it.
-                App.FromDateTime = nd.myFromDateTime.getMiladiDateTime();
-                App.ToDateTime = nd.myToDateTime.getMiladiDateTime();
-                var dialog = new EmptyWeightList(nd.myFromDateTime.getMiladiDateTime(), nd.myToDateTime.getMiladiDateTime());
+                App.FromDateTime = dateWindow.myFromDateTime.getMiladiDateTime();
+                App.ToDateTime = dateWindow.myToDateTime.getMiladiDateTime();
+                var dialog = new EmptyWeightList(dateWindow.myFromDateTime.getMiladiDateTime(), dateWindow.myToDateTime.getMiladiDateTime());
                 dialog.ShowDialog();
             }
         }
@@ -442,16 +442,16 @@ namespace TozinProject
             DateTime from = DateTime.Now.Date, to = DateTime.Now.Date.AddDays(1).AddSeconds(-1);
             if (App.FromDateTime.HasValue) from = App.FromDateTime.Value;
             if (App.ToDateTime.HasValue) to = App.ToDateTime.Value;
-            WinSelectedDate nd = new WinSelectedDate(from, to);
-            nd.ShowDialog();
+            WinSelectedDate dateWindow = new WinSelectedDate(from, to);
+            dateWindow.ShowDialog();
 
-            if (nd.DialogResult.GetValueOrDefault())
+            if (dateWindow.DialogResult.GetValueOrDefault())
             {
-                App.FromDateTime = nd.myFromDateTime.getMiladiDateTime();
-                App.ToDateTime = nd.myToDateTime.getMiladiDateTime();
+                App.FromDateTime = dateWindow.myFromDateTime.getMiladiDateTime();
+                App.ToDateTime = dateWindow.myToDateTime.getMiladiDateTime();
                 var dialog = new FullweightList(
-                    nd.myFromDateTime.getMiladiDateTime(), 
-                    nd.myToDateTime.getMiladiDateTime()
+                    dateWindow.myFromDateTime.getMiladiDateTime(), 
+                    dateWindow.myToDateTime.getMiladiDateTime()
                     );
                 dialog.ShowDialog();
             }
@@ -462,14 +462,14 @@ namespace TozinProject
             DateTime from = DateTime.Now.Date, to = DateTime.Now.Date.AddDays(1).AddSeconds(-1);
             if (App.FromDateTime.HasValue) from = App.FromDateTime.Value;
             if (App.ToDateTime.HasValue) to = App.ToDateTime.Value;
-            WinSelectedDate nd = new WinSelectedDate(from, to);
-            nd.ShowDialog();
+            WinSelectedDate dateWindow = new WinSelectedDate(from, to);
+            dateWindow.ShowDialog();
 
-            if (nd.DialogResult.GetValueOrDefault())
+            if (dateWindow.DialogResult.GetValueOrDefault())
             {
-                App.FromDateTime = nd.myFromDateTime.getMiladiDateTime();
-                App.ToDateTime = nd.myToDateTime.getMiladiDateTime();
-                var dialog = new FullSpecialweightList(nd.myFromDateTime.getMiladiDateTime(), nd.myToDateTime.getMiladiDateTime());
+                App.FromDateTime = dateWindow.myFromDateTime.getMiladiDateTime();
+                App.ToDateTime = dateWindow.myToDateTime.getMiladiDateTime();
+                var dialog = new FullSpecialweightList(dateWindow.myFromDateTime.getMiladiDateTime(), dateWindow.myToDateTime.getMiladiDateTime());
                 dialog.ShowDialog();
             }
         }
@@ -479,14 +479,14 @@ namespace TozinProject
             DateTime from = DateTime.Now.Date, to = DateTime.Now.Date.AddDays(1).AddSeconds(-1);
             if (App.FromDateTime.HasValue) from = App.FromDateTime.Value;
             if (App.ToDateTime.HasValue) to = App.ToDateTime.Value;
-            WinSelectedDate nd = new WinSelectedDate(from, to);
-            nd.ShowDialog();
+            WinSelectedDate dateWindow = new WinSelectedDate(from, to);
+            dateWindow.ShowDialog();
 
-            if (nd.DialogResult.GetValueOrDefault())
+            if (dateWindow.DialogResult.GetValueOrDefault())
             {
-                App.FromDateTime = nd.myFromDateTime.getMiladiDateTime();
-                App.ToDateTime = nd.myToDateTime.getMiladiDateTime();
-                var dialog = new BetonWeightList(nd.myFromDateTime.getMiladiDateTime(), nd.myToDateTime.getMiladiDateTime());
+                App.FromDateTime = dateWindow.myFromDateTime.getMiladiDateTime();
+                App.ToDateTime = dateWindow.myToDateTime.getMiladiDateTime();
+                var dialog = new BetonWeightList(dateWindow.myFromDateTime.getMiladiDateTime(), dateWindow.myToDateTime.getMiladiDateTime());
                 dialog.ShowDialog();
             }
         }
@@ -497,8 +497,8 @@ namespace TozinProject
             {
                 Radius = 15
             };
-            MachineTypeList nd = new MachineTypeList();
-            nd.ShowDialog();
+            MachineTypeList win = new MachineTypeList();
+            win.ShowDialog();
             MainWin.Effect = null;
         }
 
@@ -508,16 +508,16 @@ namespace TozinProject
             {
                 Radius = 15
             };
-            ProductList nd = new ProductList();
-            nd.ShowDialog();
+            ProductList win = new ProductList();
+            win.ShowDialog();
             MainWin.Effect = null;
         }
 
         private void Mnu_ListCustomer_Click(object sender, RoutedEventArgs e)
         {
          
-            CustomerList nd = new CustomerList();
-            nd.ShowDialog();
+            CustomerList win = new CustomerList();
+            win.ShowDialog();
           
         }
 
@@ -527,8 +527,8 @@ namespace TozinProject
             {
                 Radius = 15
             };
-            FinancialAccountList nd = new FinancialAccountList();
-            nd.ShowDialog();
+            FinancialAccountList win = new FinancialAccountList();
+            win.ShowDialog();
             MainWin.Effect = null;
         }
 
@@ -539,8 +539,8 @@ namespace TozinProject
                 Radius = 15
             };
 
-            UserList nd = new UserList();
-            nd.ShowDialog();
+            UserList win = new UserList();
+            win.ShowDialog();
 
             MainWin.Effect = null;
         }
@@ -551,9 +551,9 @@ namespace TozinProject
             {
                 Radius = 15
             };
-            WinSetting nd = new WinSetting();
+            WinSetting win = new WinSetting();
 
-            nd.ShowDialog();
+            win.ShowDialog();
 
             MainWin.Effect = null;
         }
@@ -565,8 +565,8 @@ namespace TozinProject
             {
                 Radius = 15
             };
-            SmsTemplateList nd = new SmsTemplateList();
-            nd.ShowDialog();
+            SmsTemplateList win = new SmsTemplateList();
+            win.ShowDialog();
 
             MainWin.Effect = null;
         }
@@ -576,14 +576,14 @@ namespace TozinProject
             DateTime from = DateTime.Now.Date, to = DateTime.Now.Date.AddDays(1).AddSeconds(-1);
             if (App.FromDateTime.HasValue) from = App.FromDateTime.Value;
             if (App.ToDateTime.HasValue) to = App.ToDateTime.Value;
-            WinSelectedDate nd = new WinSelectedDate(from, to);
-            nd.ShowDialog();
+            WinSelectedDate dateWindow = new WinSelectedDate(from, to);
+            dateWindow.ShowDialog();
 
-            if (nd.DialogResult.GetValueOrDefault())
+            if (dateWindow.DialogResult.GetValueOrDefault())
             {
-                App.FromDateTime = nd.myFromDateTime.getMiladiDateTime();
-                App.ToDateTime = nd.myToDateTime.getMiladiDateTime();
-                var dialog = new SmsList(nd.myFromDateTime.getMiladiDateTime(), nd.myToDateTime.getMiladiDateTime());
+                App.FromDateTime = dateWindow.myFromDateTime.getMiladiDateTime();
+                App.ToDateTime = dateWindow.myToDateTime.getMiladiDateTime();
+                var dialog = new SmsList(dateWindow.myFromDateTime.getMiladiDateTime(), dateWindow.myToDateTime.getMiladiDateTime());
                 dialog.ShowDialog();
             }
         }
@@ -597,9 +597,9 @@ namespace TozinProject
             };
             // The wizard scans the indicator port, so it must not stay open here.
             ClosePort();
-            WinIndicator nd = new WinIndicator();
+            WinIndicator win = new WinIndicator();
 
-            nd.ShowDialog();
+            win.ShowDialog();
             MainWin.Effect = null;
             // Reopened with the settings the window may have saved, as at start.
             ReadIndicatorSettings();
@@ -612,9 +612,9 @@ namespace TozinProject
             {
                 Radius = 15
             };
-            RepairRemains nd = new RepairRemains();
+            RepairRemains win = new RepairRemains();
 
-            nd.ShowDialog();
+            win.ShowDialog();
             MainWin.Effect = null;
         }
 
@@ -813,13 +813,13 @@ namespace TozinProject
                         break;
                     case Common.PrintLastReceiptFormType.FullSpecial:
                         UseCases.Weighing.FullSpecial _FullspecialWeighing = new UseCases.Weighing.FullSpecial();
-                        var ff = new DTOs.Responses.Weighing.FullSpecial.FullSpecialFilterDTO()
+                        var fullSpecialFilter = new DTOs.Responses.Weighing.FullSpecial.FullSpecialFilterDTO()
                         {
                             TozinId = printLastReceipt.TozinId
                         };
                         // Full-special and concrete data are loaded through a filter holding only
                         // the TozinId, and the rows come from .Data.
-                        var LastFullspecialTozin = await _FullspecialWeighing.GetFullSpecialListData(ff);
+                        var LastFullspecialTozin = await _FullspecialWeighing.GetFullSpecialListData(fullSpecialFilter);
                         myDataSet = reportHelper.GenerateDsReport(LastFullspecialTozin.Data, new DTOs.Responses.Weighing.FullSpecial.FullSpecialDTO());
                         reportHelper.StartWinFormsReportApp(myDataSet, false, printLastReceipt.ReportId);
 
@@ -827,11 +827,11 @@ namespace TozinProject
                     case Common.PrintLastReceiptFormType.Beton:
                         UseCases.Weighing.Beton _BetonWeighing = new UseCases.Weighing.Beton();
                         
-                        var dd = new DTOs.Responses.Weighing.Beton.BetonFilterDTO()
+                        var betonFilter = new DTOs.Responses.Weighing.Beton.BetonFilterDTO()
                         {
                             TozinId = printLastReceipt.TozinId
                         };
-                        var LastBetonTozin = await _BetonWeighing.GetBetonListData(dd);
+                        var LastBetonTozin = await _BetonWeighing.GetBetonListData(betonFilter);
                         myDataSet = reportHelper.GenerateDsReport(LastBetonTozin.Data,new DTOs.Responses.Weighing.Beton.BetonDTO());
                         reportHelper.StartWinFormsReportApp(myDataSet, false, printLastReceipt.ReportId);
 
@@ -1104,7 +1104,7 @@ namespace TozinProject
         /// </summary>
         public void WriteData(double text)
         {
-            i.UpdateNeedle(int.Parse(text.ToString()));
+            gauge.UpdateNeedle(int.Parse(text.ToString()));
             // "N0" adds group separators and no decimals, so 12345 shows as "12,345" in cultures
             // that use a comma.
             this.TxtWeight.Text = text.ToString("N0");
