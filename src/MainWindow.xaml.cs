@@ -714,7 +714,7 @@ namespace TozinProject
 
 
         #region Indicator
-        public delegate void UpdateUiTextDelegate(double text);
+        public delegate void UpdateUiTextDelegate(double weight);
         async void LoadWebContent(string url)
         {
             if (!IsInternetAvailable())
@@ -1102,12 +1102,12 @@ namespace TozinProject
         /// <summary>
         /// Called on the UI thread. The value is always a whole number because Weight is an int.
         /// </summary>
-        public void WriteData(double text)
+        public void WriteData(double weight)
         {
-            gauge.UpdateNeedle(int.Parse(text.ToString()));
+            gauge.UpdateNeedle(int.Parse(weight.ToString()));
             // "N0" adds group separators and no decimals, so 12345 shows as "12,345" in cultures
             // that use a comma.
-            this.TxtWeight.Text = text.ToString("N0");
+            this.TxtWeight.Text = weight.ToString("N0");
         }
         private void ReadIndicatorSettings()
         {
