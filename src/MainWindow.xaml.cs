@@ -1033,7 +1033,7 @@ namespace TozinProject
                             // Only the low 7 bits of Middle1 and the low 3 bits of HighB take part
                             // in the result.
                             Middle1 &= 0x7F;
-                            int nTemp = (byte)(HighB & 0x07) << 8;
+                            int nTemp = (HighB & 0x07) << 8;
                             int nNum1 = nTemp | (Middle1 << 1);
                             nNum1 >>= 1;
                             int nSymbol = nNum1;//符号值

@@ -119,13 +119,13 @@ namespace TozinProject.Controls
                             // Width is read as a string. "*" gives one star, "3*" gives three
                             // stars and "120" gives 120 pixels. A non-numeric value or one above
                             // 32767 makes Convert.ToInt16 throw.
-                            if (((string)displayColumn.Width).ToString().Contains("*"))
+                            if (((string)displayColumn.Width).Contains("*"))
                             {
-                                String sVal = ((string)displayColumn.Width).ToString().Replace("*", "");
+                                String sVal = ((string)displayColumn.Width).Replace("*", "");
                                 if (string.IsNullOrEmpty(sVal))
                                     sVal = "1";
 
-                                int iOtherSplit = (Int16)Convert.ToInt16(sVal);
+                                int iOtherSplit = Convert.ToInt16(sVal);
                                 column.Width = new DataGridLength(iOtherSplit, DataGridLengthUnitType.Star);
                             }
                             else
@@ -141,7 +141,7 @@ namespace TozinProject.Controls
                             string format = formatProp.GetValue(displayColumn) as string;
                             if (!string.IsNullOrWhiteSpace(format))
                             {
-                                ((DataGridBoundColumn)column).Binding.StringFormat = format;
+                                column.Binding.StringFormat = format;
                             }
                         }
                     }
@@ -394,7 +394,7 @@ namespace TozinProject.Controls
             selectedItem = data?.FirstOrDefault(item =>
             {
                 var idProp = item.GetType().GetProperty("Id");
-                return (int)Convert.ToInt32(idProp.GetValue(item)) == id;
+                return Convert.ToInt32(idProp.GetValue(item)) == id;
             });
 
 

@@ -53,7 +53,7 @@ namespace TozinProject.Helpers
             {
                 if (decimalCount < 2)
                 {
-                    string tempValue = myGroupSeparator==string.Empty ? myTextBoxControl.Text : myTextBoxControl.Text.Replace(myGroupSeparator.ToString(), ""); // * When Clear Comma
+                    string tempValue = myGroupSeparator==string.Empty ? myTextBoxControl.Text : myTextBoxControl.Text.Replace(myGroupSeparator, ""); // * When Clear Comma
 
                     // A trailing point is kept so the user can go on typing decimals. The part
                     // before it is reformatted and the point is added back, for example "1234."
@@ -101,7 +101,7 @@ namespace TozinProject.Helpers
             }
             NumberFormatInfo nf = new NumberFormatInfo()
             {
-                NumberGroupSeparator = myGroupSeparator.ToString(),
+                NumberGroupSeparator = myGroupSeparator,
                 NumberDecimalDigits = TextboxFormatDecimalPart,
                 NumberGroupSizes = new int[] { myGroupSize }  //This Code Set The Group Size To A Number You Wish.
             };
@@ -111,8 +111,8 @@ namespace TozinProject.Helpers
         public decimal getDecimalValue()
         {
             string value = myTextBoxControl.Text;
-            if (myGroupSeparator.ToString() != string.Empty) //For Clear Separator
-                value = myTextBoxControl.Text.Replace(myGroupSeparator.ToString(), "");
+            if (myGroupSeparator != string.Empty) //For Clear Separator
+                value = myTextBoxControl.Text.Replace(myGroupSeparator, "");
             if (decimal.TryParse(value, out decimal result))
                 return result;
             else
@@ -121,8 +121,8 @@ namespace TozinProject.Helpers
         public int getIntValue()
         {
             string value = myTextBoxControl.Text;
-            if (myGroupSeparator.ToString() != string.Empty) //For Clear Separator
-                value = myTextBoxControl.Text.Replace(myGroupSeparator.ToString(), "");
+            if (myGroupSeparator != string.Empty) //For Clear Separator
+                value = myTextBoxControl.Text.Replace(myGroupSeparator, "");
             // Text holding a point or digits that int cannot parse gives 0.
             if (int.TryParse(value, out int result))
                 return result;
@@ -139,7 +139,7 @@ namespace TozinProject.Helpers
             int TextboxFormatDecimalPart = Math.Min(myDecimalPlaces, decimalPartLength);
             // The value is cut, not rounded, to two places before formatting, so 3.456 becomes
             // 3.45.
-            decimal result = (Math.Floor((decimal)(value) * (decimal)(100)) / (decimal)(100));
+            decimal result = (Math.Floor((decimal)(value) * 100) / 100);
             myTextBoxControl.Text = result.ToString("F" + TextboxFormatDecimalPart);
         }
 
