@@ -531,7 +531,7 @@ namespace TozinProject
                         return JsonConvert.DeserializeObject<CompanyInfo>(exitingRecord.ValueJson);
                     }
                     // With no saved record, a placeholder company is returned but not stored.
-                    var model = new CompanyInfo
+                    return new CompanyInfo
                     {
                         Name = "شرکت تست",
                         Address = string.Empty,
@@ -541,8 +541,6 @@ namespace TozinProject
                         Tel3 = string.Empty,
                         EconomicCode = string.Empty
                     };
-
-                    return model;
 
                 }
             }
@@ -563,7 +561,7 @@ namespace TozinProject
                     {
                         return JsonConvert.DeserializeObject<SmsSetting>(exitingRecord.ValueJson);
                     }
-                    var model = new SmsSetting
+                    return new SmsSetting
                     {
                         UserName = string.Empty,
                         Password = string.Empty,
@@ -571,8 +569,6 @@ namespace TozinProject
                         ApiKey = string.Empty,
                         ServerURL = string.Empty
                     };
-
-                    return model;
 
                 }
             }
@@ -593,13 +589,11 @@ namespace TozinProject
                     {
                         return JsonConvert.DeserializeObject<ServerSetting>(exitingRecord.ValueJson);
                     }
-                    var model = new ServerSetting
+                    return new ServerSetting
                     {
                         ClientId = string.Empty,
                         ServerURL = string.Empty
                     };
-
-                    return model;
 
                 }
             }
@@ -621,9 +615,7 @@ namespace TozinProject
                     {
                         return JsonConvert.DeserializeObject<PrintLastReceipt>(exitingRecord.ValueJson);
                     }
-                    var model = new PrintLastReceipt();
-
-                    return model;
+                    return new PrintLastReceipt();
 
                 }
             }

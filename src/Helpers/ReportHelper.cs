@@ -98,7 +98,7 @@ namespace TozinProject.Helpers
             // The file is overwritten on each call and written before the process starts.
             File.WriteAllText(jsonDataPath, jsonData);
 
-            var companyInfo = ( AppConfiguration.GetCompanyInfo());
+            var companyInfo = AppConfiguration.GetCompanyInfo();
             var user = _dbContext.Users.FirstOrDefault(u => u.Id == Settings.Default.CurrentUserId);
             Models.Report? reportRecord = null;
             if (OpenDesign)
@@ -211,14 +211,11 @@ namespace TozinProject.Helpers
                 dt = rows.CopyToDataTable();
 
             // Create DataSet and add DataTable
-            DataSet ds = new DataSet
+            return new DataSet
             {
                 Tables = { dt },
 
             };
-
-            // Return the DataSet
-            return ds;
         }
 
 
