@@ -36,7 +36,7 @@ namespace TozinProject.Controls
         {
             set
             {
-                if (value == true)
+                if (value)
                 {
                     Binding b = new Binding
                     {

@@ -160,7 +160,7 @@ namespace TozinProject.Helpers.MappingProfile
                     }))
                 .ForMember(dest => dest.InOut, opt => opt.MapFrom(src => src.FullSpecial.InOut))
                 .ForMember(dest => dest.TakhliehAddress, opt => opt.MapFrom(src => src.FullSpecial.TakhliehAddress))
-                .ForMember(dest => dest.UseTransportInFinancialDetail, opt => opt.MapFrom(src => src.FullSpecial.UseTransportInFinancialDetail == true ? "اعمال شود" : "اعمال نشود"))
+                .ForMember(dest => dest.UseTransportInFinancialDetail, opt => opt.MapFrom(src => src.FullSpecial.UseTransportInFinancialDetail ? "اعمال شود" : "اعمال نشود"))
                 .ForMember(dest => dest.EmptyRow, opt => opt.MapFrom(src => src.Empty.EmptyRow))
                 .ForMember(dest => dest.EmptyCreatedAt, opt => opt.MapFrom(src => src.Empty.CreatedAt))
                 .ForMember(dest => dest.EmptyDate, opt => opt.MapFrom(src => PersianDate.Parse(src.Empty.CreatedAt).ToString("yyyy-MM-dd")))
