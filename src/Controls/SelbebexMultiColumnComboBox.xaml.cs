@@ -125,8 +125,8 @@ namespace TozinProject.Controls
                                 if (string.IsNullOrEmpty(sVal))
                                     sVal = "1";
 
-                                int iOtherSplit = Convert.ToInt16(sVal);
-                                column.Width = new DataGridLength(iOtherSplit, DataGridLengthUnitType.Star);
+                                int starCount = Convert.ToInt16(sVal);
+                                column.Width = new DataGridLength(starCount, DataGridLengthUnitType.Star);
                             }
                             else
                             {

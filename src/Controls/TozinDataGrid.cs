@@ -329,9 +329,9 @@ namespace TozinProject.Controls
                     }));
             }
 
-            var cellXaml = new System.Windows.DataTemplate();
-            cellXaml.VisualTree = cellTextBlockFc;
-            return cellXaml;
+            var cellTemplate = new System.Windows.DataTemplate();
+            cellTemplate.VisualTree = cellTextBlockFc;
+            return cellTemplate;
         }
 
         // ─── Filtering ───────────────────────────────────────────────
