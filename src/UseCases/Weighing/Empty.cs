@@ -67,7 +67,7 @@ namespace TozinProject.UseCases.Weighing
 
                 // The empty row is saved at this point so its generated Id can be passed to the
                 // Tozin record.
-                int EmptyId = await insertEmpty_Base(_dbContext, machineId, (decimal)model.EmptyWeight, model.Driver, (decimal)model.Oft, MachineTypes.Price, model.EmptyDateTime);
+                int EmptyId = await insertEmpty_Base(_dbContext, machineId, model.EmptyWeight, model.Driver, model.Oft, MachineTypes.Price, model.EmptyDateTime);
                 int? fullId = null;
                 TozinMyFullType? TozinMyFullType = null;
                 // A loaded weighing is only involved when FullWeight is positive. Otherwise fullId
