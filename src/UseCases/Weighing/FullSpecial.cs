@@ -8,6 +8,7 @@ using TozinProject.Data;
 using TozinProject.DTOs.Responses;
 using TozinProject.DTOs.Responses.Weighing;
 using TozinProject.DTOs.Responses.Weighing.FullSpecial;
+using TozinProject.Enums;
 using TozinProject.Extensions.Filter;
 using TozinProject.Extensions.Sort;
 using TozinProject.Models;
@@ -128,7 +129,7 @@ namespace TozinProject.UseCases.Weighing
                         // InOut 0 posts to account 1 with a positive amount; any other value posts
                         // to account 2 with the amount negated, so the sign of Amount carries the
                         // direction.
-                        if (model.InOut == 0) //فروش نقدی وزن شده
+                        if (model.InOut == InOut.Out) //فروش نقدی وزن شده
                         {
                             FinancialAccountId = 1;
                             // Product and Customer are dereferenced without a null check; a
@@ -287,7 +288,7 @@ namespace TozinProject.UseCases.Weighing
                     // weighing down to zero.
                     {
                         int FinancialAccountId;
-                        if (model.InOut == 0)
+                        if (model.InOut == InOut.Out)
                         {
                             FinancialAccountId = 1;
                             desc_comment = " ویرایش شده - فروش - توزین ویژه " + weightTozin + " " + AppConfiguration.mySetting.TxtUnit + " " + Product.Name + " ردیف توزین پر " + mFullSpecial.FullSpecialRow;
