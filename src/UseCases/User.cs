@@ -22,10 +22,7 @@ namespace TozinProject.UseCases
             ApplicationDbContext _dbContext = new ApplicationDbContext();
             var user = await _dbContext.Users.FirstOrDefaultAsync(u => u.UserName == userName);
 
-            var mapper = App.Mapper;
-            var mappedResult = mapper.Map<UserDTO>(user);
-
-            return mappedResult;
+            return App.Mapper.Map<UserDTO>(user);
         }
 
         public Models.User CreateUser(string Name, string CodeMeli, string Mobile, string Address, string UserName, string Password, int UserStatus)

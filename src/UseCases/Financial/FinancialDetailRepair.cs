@@ -22,17 +22,15 @@ namespace TozinProject.UseCases.Financial
         /// </summary>
         public async Task<int> GetFinancialDetailsDailyRow(ApplicationDbContext _dbContext, DateTime FinancialDetailDate)
         {
-            int DailyRow = await _dbContext.FinancialDetails
+            return await _dbContext.FinancialDetails
                                             .Where(fd => fd.CreatedAt.Date == FinancialDetailDate.Date)
                                         .CountAsync();
-            return DailyRow;
         }
 
         public async Task<int> GetFinancialDetailsMaxGroupId(ApplicationDbContext _dbContext)
         {
             // Returns 0 when no entry has a GroupId.
-            int MaxGroupId = await _dbContext.FinancialDetails.Select(fd => (int?)fd.GroupId).MaxAsync() ?? 0;
-            return MaxGroupId;
+            return await _dbContext.FinancialDetails.Select(fd => (int?)fd.GroupId).MaxAsync() ?? 0;
         }
 
         /// <summary>

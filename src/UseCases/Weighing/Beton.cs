@@ -20,13 +20,11 @@ namespace TozinProject.UseCases.Weighing
     {
         public async Task<int> GetLastBetonRow(ApplicationDbContext _dbContext)
         {
-            var data = 0;
             // Casting to int? makes MaxAsync return null on an empty table instead of throwing, so
             // the first load gets row 1. Example: existing max 41 gives 42. Two inserts running at
             // the same time can both read the same max.
             int? BetonRow = await _dbContext.Betons.MaxAsync(e => (int?)e.BetonRow);
-            data = BetonRow == null ? 1 : BetonRow.Value + 1;
-            return data;
+            return BetonRow == null ? 1 : BetonRow.Value + 1;
         }
 
 

@@ -29,12 +29,10 @@ namespace TozinProject.UseCases.Weighing
         /// </summary>
         public async Task<int> GetLastEmptyRow(ApplicationDbContext _dbContext)
         {
-            int newId = 0;
             // The nullable cast is what keeps the empty-table case from throwing.
             var lastId = await _dbContext.Empties.MaxAsync(e => (int?)e.EmptyRow);
             lastId = lastId + 1;
-            newId = lastId ?? 1;
-            return newId;
+            return lastId ?? 1;
         }
         /// <summary>
         /// Creates an empty weighing and its Tozin record, and optionally links or creates a loaded

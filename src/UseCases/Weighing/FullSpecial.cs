@@ -160,8 +160,7 @@ namespace TozinProject.UseCases.Weighing
                         // it a fresh group id is fetched.
                         if (model.FinancialDetailGroupId == null)
                         {
-                            int NextGroupId = await ff.GetFinancialDetailsMaxGroupId(_dbContext) + 1;
-                            FinancialDetailGroupId = NextGroupId;
+                            FinancialDetailGroupId = await ff.GetFinancialDetailsMaxGroupId(_dbContext) + 1;
                         }
 
                         FinancialDetail mFinancialDetail = new FinancialDetail
@@ -233,10 +232,9 @@ namespace TozinProject.UseCases.Weighing
 
                 int machineId = await _Machine.InsertOrUpdateMachine(_dbContext, model.MachineNumber, model.Driver, model.MachinetypeId);
 
-                Models.Tozin? TozinN = await _dbContext.Tozins
+                Models.Tozin mTozin = await _dbContext.Tozins
                 .Include(r => r.FinancialDetail)
                 .FirstOrDefaultAsync(t => t.Id == model.TozinId);
-                Models.Tozin mTozin = TozinN;
 
                 // mTozin is dereferenced without a null check, so an unknown tozin id throws a
                 // NullReferenceException and rolls back, rather than reaching this message.
@@ -617,7 +615,6 @@ namespace TozinProject.UseCases.Weighing
                 if (!string.IsNullOrEmpty(t.ReceiptFinancialDetailIds))
                 {
                     var ids = System.Text.Json.JsonSerializer.Deserialize<List<int>>(t.ReceiptFinancialDetailIds);
-                    var deserializedIds = System.Text.Json.JsonSerializer.Deserialize<List<int>>(t.ReceiptFinancialDetailIds);
                     // Account names are joined in the order the receipts were loaded, not the
                     // order of the stored ids, and duplicate ids add a name only once.
                     dto.ReceiptAccountNames = string.Join(" - ",
