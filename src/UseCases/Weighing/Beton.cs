@@ -18,7 +18,7 @@ namespace TozinProject.UseCases.Weighing
 {
     public class Beton : Tozin
     {
-        public async Task<int> GetLastBetonRow(ApplicationDbContext _dbContext)
+        public async Task<int> GetNextBetonRow(ApplicationDbContext _dbContext)
         {
             // Casting to int? makes MaxAsync return null on an empty table instead of throwing, so
             // the first load gets row 1. Example: existing max 41 gives 42. Two inserts running at
@@ -49,7 +49,7 @@ namespace TozinProject.UseCases.Weighing
                     //Insert Beton
                     var mBeton = new Models.Beton
                     {
-                        BetonRow = await GetLastBetonRow(_dbContext),
+                        BetonRow = await GetNextBetonRow(_dbContext),
                         Driver = model.Driver?.Trim(),
                         CreatedAt = model.BetonDateTime,
                         Weight = model.Weight,

@@ -27,12 +27,12 @@ namespace TozinProject.UseCases.Weighing
         /// the ?? gives 1 for the first row. Example: if the highest EmptyRow is 41, this returns
         /// 42.
         /// </summary>
-        public async Task<int> GetLastEmptyRow(ApplicationDbContext _dbContext)
+        public async Task<int> GetNextEmptyRow(ApplicationDbContext _dbContext)
         {
             // The nullable cast is what keeps the empty-table case from throwing.
-            var lastId = await _dbContext.Empties.MaxAsync(e => (int?)e.EmptyRow);
-            lastId = lastId + 1;
-            return lastId ?? 1;
+            var lastEmptyRow = await _dbContext.Empties.MaxAsync(e => (int?)e.EmptyRow);
+            lastEmptyRow = lastEmptyRow + 1;
+            return lastEmptyRow ?? 1;
         }
         /// <summary>
         /// Creates an empty weighing and its Tozin record, and optionally links or creates a loaded
@@ -177,7 +177,7 @@ namespace TozinProject.UseCases.Weighing
               
                 Weight = EmptyWeight,
                 Driver = Driver,
-                EmptyRow = await GetLastEmptyRow(_dbContext),
+                EmptyRow = await GetNextEmptyRow(_dbContext),
                 Oft = Oft,
                 Price = Price,
                 CreatedAt = EmptyDateTime

@@ -24,7 +24,7 @@ namespace TozinProject.UseCases.Weighing
         /// Returns the next FullRow number: one above the largest existing FullRow, or 1 when no
         /// Full rows exist yet.
         /// </summary>
-        public async Task<int> GetLastFullRow(ApplicationDbContext _dbContext)
+        public async Task<int> GetNextFullRow(ApplicationDbContext _dbContext)
         {
             int NewFullRow = 0;
 
@@ -178,7 +178,7 @@ namespace TozinProject.UseCases.Weighing
             {
                 Weight = FullWeight,
                 Driver = Driver,
-                FullRow = await GetLastFullRow(_dbContext),
+                FullRow = await GetNextFullRow(_dbContext),
                 Price = Price,
                 CreatedAt = FullDateTime,
                 CustomerId = CustomerId,

@@ -29,23 +29,23 @@ namespace TozinProject.UseCases.Weighing
     /// </summary>
     public class FullSpecial : Tozin
     {
-        public async Task<int> GetLastFullSpecialRow(ApplicationDbContext _dbContext)
+        public async Task<int> GetNextFullSpecialRow(ApplicationDbContext _dbContext)
         {
-            int lastFullSpecialRow = 0;
+            int nextFullSpecialRow = 0;
             // MaxAsync over a nullable projection yields null on an empty table instead of
             // throwing, so adding 1 keeps it null and the first row becomes 1; otherwise it is max
             // + 1, e.g. max 41 gives 42. Two concurrent inserts can read the same max and get the
             // same row number.
-            int? lastFullSpecialRow2 = await _dbContext.FullSpecials.MaxAsync(e => (int?)e.FullSpecialRow) + 1;
-            if (lastFullSpecialRow2 != null)
+            int? maxRowPlusOne = await _dbContext.FullSpecials.MaxAsync(e => (int?)e.FullSpecialRow) + 1;
+            if (maxRowPlusOne != null)
             {
-                lastFullSpecialRow = (int)lastFullSpecialRow2;
+                nextFullSpecialRow = (int)maxRowPlusOne;
             }
             else
             {
-                lastFullSpecialRow = 1;
+                nextFullSpecialRow = 1;
             }
-            return lastFullSpecialRow;
+            return nextFullSpecialRow;
         }
         /// <summary>
         /// Everything below runs in one transaction on a context owned by this method, so a failure
@@ -83,7 +83,7 @@ namespace TozinProject.UseCases.Weighing
 
                 // The full special row number comes from the same context before this save, so it
                 // must be read before adding the new entity to the set.
-                Models.FullSpecial mFullSpecial = new() { Weight = model.FullWeight, Driver = model.Driver, FullSpecialRow = await GetLastFullSpecialRow(_dbContext), CreatedAt = model.FullSpecialDateTime, CustomerId = model.CustomerId, ProductId = model.ProductId, TakhliehAddress = model.TakhliehAddress, Tax = model.Tax, VATAmount = myVATAmount, DiscountAmount = model.DiscountAmount, Tariff = model.Tariff, Transport = model.Transport, InOut = model.InOut, Fee = model.Fee, UseTransportInFinancialDetail = model.Use_Transport_In_FinancialDetail };
+                Models.FullSpecial mFullSpecial = new() { Weight = model.FullWeight, Driver = model.Driver, FullSpecialRow = await GetNextFullSpecialRow(_dbContext), CreatedAt = model.FullSpecialDateTime, CustomerId = model.CustomerId, ProductId = model.ProductId, TakhliehAddress = model.TakhliehAddress, Tax = model.Tax, VATAmount = myVATAmount, DiscountAmount = model.DiscountAmount, Tariff = model.Tariff, Transport = model.Transport, InOut = model.InOut, Fee = model.Fee, UseTransportInFinancialDetail = model.Use_Transport_In_FinancialDetail };
                 _dbContext.FullSpecials.Add(mFullSpecial);
                 // Saved here so the generated Id exists before the tozin row that references it is
                 // written.

@@ -115,7 +115,7 @@ namespace TozinProject.Views.Beton
 
                 //Fill Row
                 UseCases.Weighing.Beton betonUseCase = new UseCases.Weighing.Beton();
-                int MaxRow = await betonUseCase.GetLastBetonRow(_dbContext);
+                int MaxRow = await betonUseCase.GetNextBetonRow(_dbContext);
                 TxtBetonRow.Text = MaxRow.ToString();
 
                 //Fill cmb

@@ -133,7 +133,7 @@ public partial class BetonWeightEdit : Window
 
 
             //بارگزاری اولیه ردیف بتن روی فرم 
-            TxtBetonRow.Text = (await new TozinProject.UseCases.Weighing.Beton().GetLastBetonRow(_dbContext)).ToString();
+            TxtBetonRow.Text = (await new TozinProject.UseCases.Weighing.Beton().GetNextBetonRow(_dbContext)).ToString();
             //---------------------------------------------------------------------------------------------------------------
 
             //بارگزاری اولیه جدول نوع ماشین ها

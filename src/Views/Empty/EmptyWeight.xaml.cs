@@ -120,7 +120,7 @@ namespace TozinProject.Views.Empty
 
 
                 //پر شدن ردیف توزین خالی
-                TxtEmptyRow.Text = (await new UseCases.Weighing.Empty().GetLastEmptyRow(_dbContext)).ToString();
+                TxtEmptyRow.Text = (await new UseCases.Weighing.Empty().GetNextEmptyRow(_dbContext)).ToString();
 
 
                 //----------------------------------------------

@@ -99,7 +99,7 @@ namespace TozinProject.Views.FullSpecial
                 if (!string.IsNullOrEmpty(AppConfiguration.mySetting.TxtFullSpecialCommentSuggest))
                     CmbComment.ItemsSource = AppConfiguration.mySetting.TxtFullSpecialCommentSuggest.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
-                TxtFullSpecialRow.Text = (await new UseCases.Weighing.FullSpecial().GetLastFullSpecialRow(_dbContext)).ToString();
+                TxtFullSpecialRow.Text = (await new UseCases.Weighing.FullSpecial().GetNextFullSpecialRow(_dbContext)).ToString();
 
                 CmbMachineType.isSelectedFirstRow = true;
                 CmbMachineType.DisplayColumns = new List<object>

@@ -85,7 +85,7 @@ public partial class WinFullweight
             // Loads TxtFullRow
             Full GetLastBinding = new Full();
             // Shows the row number for the record about to be saved.
-            TxtFullRow.Text = (await GetLastBinding.GetLastFullRow(_dbContext)).ToString();
+            TxtFullRow.Text = (await GetLastBinding.GetNextFullRow(_dbContext)).ToString();
 
             //Load MachineType List
             List<object> MachineTypeColumns = new()
