@@ -12,8 +12,8 @@ namespace TozinProject.UseCases
         }
         public async Task<int> InsertOrUpdateMachine(Data.ApplicationDbContext _dbContext,string MachineNumber,string Driver,int MachineTypeId)
         {
-            var MachinetypeId = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == MachineTypeId);
-            if (MachinetypeId == null)
+            var machineType = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == MachineTypeId);
+            if (machineType == null)
                 throw new Exception("MachinetypeId Invalid");
 
             int machineId = 0;

@@ -30,13 +30,13 @@ namespace TozinProject.UseCases.MyLog
         private async Task<string> GetJsonData(Data.ApplicationDbContext _dbContext, ActionTableNameLog actionTableNameLog, int recordId)
         {
 
-            string BeforeJson = "";
+            string json = "";
             if (actionTableNameLog == ActionTableNameLog.Tozin)
             {
                 // FirstAsync throws when the record does not exist, so the record must exist at
                 // snapshot time. Deleted weighings need their before snapshot taken ahead of
                 // removal.
-                BeforeJson = JsonSerializer.Serialize(await _dbContext.Tozins.Include(t => t.User)
+                json = JsonSerializer.Serialize(await _dbContext.Tozins.Include(t => t.User)
                     .Include(t => t.Machin)
                     .Include(t => t.Empty)
                     .Include(t => t.Full)
@@ -61,7 +61,7 @@ namespace TozinProject.UseCases.MyLog
                 throw new Exception("ActionTableNameLog Not Valid");
             }
 
-            return BeforeJson;
+            return json;
         }
 
         public async Task<bool> InsertLog(Data.ApplicationDbContext _dbContext, int RecordId, ActionTableNameLog actionTableNameLog, ActionLog actionLog, string BeforeJsonData, string AfterJsonData)

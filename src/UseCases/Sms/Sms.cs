@@ -155,10 +155,10 @@ namespace TozinProject.UseCases.Sms
 
                             // Links the queued message back to the weighing. Both saves share the
                             // transaction, so a failed link also removes the message.
-                            var x = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.Id == tozinId);
-                            if (x != null)
+                            var tozin = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.Id == tozinId);
+                            if (tozin != null)
                             {
-                                x.SmsId = sms.Id;
+                                tozin.SmsId = sms.Id;
                             }
 
                             await _dbContext.SaveChangesAsync();
@@ -181,13 +181,13 @@ namespace TozinProject.UseCases.Sms
 
         public async Task RunAsyncSendSMS()
         {
-            var _dbContext1 = new Data.ApplicationDbContext();
+            var expiryContext = new Data.ApplicationDbContext();
 
-            using (var transaction1 = _dbContext1.Database.BeginTransaction())
+            using (var expiryTransaction = expiryContext.Database.BeginTransaction())
             {
                 try
                 {
-                    var connection1 = _dbContext1.Database.GetDbConnection();
+                    var expiryConnection = expiryContext.Database.GetDbConnection();
 
                     // Gives up on messages that have waited longer than 30 minutes by setting
                     // status 2, so a backlog never sends stale weighing notices. The cutoff uses
@@ -201,13 +201,13 @@ namespace TozinProject.UseCases.Sms
                     // Runs on its own context and transaction, which is committed before the send
                     // pass opens, so rows expired here are already out of the SmsStatus = 0 set
                     // that the send query selects.
-                    connection1.Execute(query, transaction: transaction1.GetDbTransaction());
+                    expiryConnection.Execute(query, transaction: expiryTransaction.GetDbTransaction());
 
-                    transaction1.Commit();
+                    expiryTransaction.Commit();
                 }
                 catch (Exception ex)
                 {
-                    transaction1.Rollback();
+                    expiryTransaction.Rollback();
                     throw new Exception(ex.Message);
                 }
             }

@@ -36,15 +36,15 @@ namespace TozinProject.UseCases.Weighing
                 try
                 {
 
-                    MachineType? MachineTypes = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
-                    if (MachineTypes == null)
+                    MachineType? machineType = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
+                    if (machineType == null)
                     {
                         throw new Exception("MachinetypeId Invalid");
                     }
 
                     //Insert or Update Machine
-                    Machine pc = new();
-                    int machineId = await pc.InsertOrUpdateMachine(_dbContext, model.MachineNumber, model.Driver ?? "", model.MachinetypeId);
+                    Machine machine = new();
+                    int machineId = await machine.InsertOrUpdateMachine(_dbContext, model.MachineNumber, model.Driver ?? "", model.MachinetypeId);
 
                     //Insert Beton
                     var mBeton = new Models.Beton
@@ -55,7 +55,7 @@ namespace TozinProject.UseCases.Weighing
                         Weight = model.Weight,
                         TakhliehAddress = model.TakhliehAddress?.Trim(),
                         CustomerId = model.CustomerId,
-                        Transport = MachineTypes.MinBetonVolume,
+                        Transport = machineType.MinBetonVolume,
                         Ayar = model.Ayar,
                         CimentFactory = model.CimentFactory?.Trim(),
                         MasehFactory = model.MasehFactory?.Trim(),
@@ -83,8 +83,8 @@ namespace TozinProject.UseCases.Weighing
 
                     //Insert Empty
 
-                    Empty pe = new();
-                    int EmptyId = await pe.insertEmpty_Base(_dbContext, machineId, model.EmptyWeight, null, 0, MachineTypes.Price, model.BetonDateTime);
+                    Empty empty = new();
+                    int EmptyId = await empty.insertEmpty_Base(_dbContext, machineId, model.EmptyWeight, null, 0, machineType.Price, model.BetonDateTime);
 
                     //Insert TozinyId
                     int TozinId = await InsertOrUpdateTozin(_dbContext, BetonId, TozinMyFullType.Beton, EmptyId, machineId, model.Comment, "حساب مشتری", model.UserId, model.ReportId, TozinFormType.Beton, null);
@@ -103,11 +103,11 @@ namespace TozinProject.UseCases.Weighing
                         // A missing fee counts as 0, so the amount is 0 and no ledger entry is
                         // written.
                         decimal? PriceCalc_Beton = Metraj * (model.BetonFee ?? 0);
-                        decimal xAmount = PriceCalc_Beton ?? 0;
+                        decimal amount = PriceCalc_Beton ?? 0;
                         // A zero amount, from a zero fee or zero net weight, skips posting, so the
                         // tozin keeps a null FinancialDetailId. EditBeton then never posts for
                         // that load.
-                        if (xAmount != 0)
+                        if (amount != 0)
                         {
                             int FinancialAccountId = 1;
                             desc_comment = $" فروش بتن - متراژ {Metraj}" + Environment.NewLine +
@@ -122,14 +122,14 @@ namespace TozinProject.UseCases.Weighing
                             // DailyRow numbers entries within one day, counted by the load's date,
                             // the date CreatedAt below carries.
                             int DailyRow = await _dbContext.FinancialDetails.Where(fd => fd.CreatedAt.Date == model.BetonDateTime.Date).CountAsync() + 1;
-                            FinancialDetailRepair ff = new();
+                            FinancialDetailRepair detailRepair = new();
                             // Each load's entry gets a group of its own, so deleting the load
                             // deletes only its entry.
-                            int GroupId = await ff.GetFinancialDetailsMaxGroupId(_dbContext) + 1;
+                            int GroupId = await detailRepair.GetFinancialDetailsMaxGroupId(_dbContext) + 1;
                             FinancialDetail mFinancialDetail = new()
                             {
                                 CreatedAt = model.BetonDateTime,
-                                Amount = xAmount,
+                                Amount = amount,
                                 Comment = desc_comment,
                                 CreditDescription = Credit_Desc,
                                 DebitDescription = Debit_Desc,
@@ -147,10 +147,10 @@ namespace TozinProject.UseCases.Weighing
                             /////refresh FinancialAccountRemain
                             // Balances are rebuilt for the load's own date only, from
                             // BetonDateTime to BetonDateTime.
-                            await ff.RepairFinancialAccountRemain(_dbContext, mFinancialDetail.FinancialAccountId, model.BetonDateTime, model.BetonDateTime);
+                            await detailRepair.RepairFinancialAccountRemain(_dbContext, mFinancialDetail.FinancialAccountId, model.BetonDateTime, model.BetonDateTime);
 
                             /////refresh RepairCustomerRemainAndOppositeRemain
-                            await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.BetonDateTime, model.BetonDateTime);
+                            await detailRepair.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.BetonDateTime, model.BetonDateTime);
 
                             /////Set Tozin Financial Detail
                             if (Tozin != null)
@@ -200,8 +200,8 @@ namespace TozinProject.UseCases.Weighing
                     string beforeDataJson = await myLog.GetBeforeJsonData(_dbContext, ActionTableNameLog.Tozin, model.TozinId);
 
                     //Insert or Update Machine
-                    Machine chk = new();
-                    int machineId = await chk.InsertOrUpdateMachine(_dbContext, model.MachineNumber, model.Driver ?? "", model.MachinetypeId);
+                    Machine machine = new();
+                    int machineId = await machine.InsertOrUpdateMachine(_dbContext, model.MachineNumber, model.Driver ?? "", model.MachinetypeId);
 
                     Models.Tozin mTozin = await _dbContext.Tozins.Include(t => t.FinancialDetail).Include(t => t.Empty).FirstOrDefaultAsync(t => t.Id == model.TozinId);
                     // If no tozin matches TozinId, mTozin is null and this line throws
@@ -216,13 +216,13 @@ namespace TozinProject.UseCases.Weighing
                         throw new Exception("این توزین حذف شده و امکان ویرایش ندارد");
                     }
 
-                    Empty eey = new();
+                    Empty empty = new();
                     // EmptyId.Value requires every beton tozin to have an empty record;
                     // InsertBeton always creates one.
-                    int EmptyId = await eey.editEmpty_Base(_dbContext, mTozin.EmptyId.Value, model.EmptyWeight, null, null, null);
+                    int EmptyId = await empty.editEmpty_Base(_dbContext, mTozin.EmptyId.Value, model.EmptyWeight, null, null, null);
 
                     var mBeton = _dbContext.Betons.FirstOrDefault(t => t.Id == mTozin.BetonId);
-                    MachineType k = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
+                    MachineType machineType = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
                     mBeton.Driver = model.Driver?.Trim();
                     mBeton.CreatedAt = model.BetonDateTime;
                     mBeton.Weight = model.Weight;
@@ -230,7 +230,7 @@ namespace TozinProject.UseCases.Weighing
                     mBeton.CustomerId = model.CustomerId;
                     // Transport comes from the machine type's minimum volume, not from the
                     // request.
-                    mBeton.Transport = k.MinBetonVolume;
+                    mBeton.Transport = machineType.MinBetonVolume;
                     mBeton.Ayar = model.Ayar;
                     mBeton.CimentFactory = model.CimentFactory?.Trim();
                     mBeton.MasehFactory = model.MasehFactory?.Trim();
@@ -268,7 +268,7 @@ namespace TozinProject.UseCases.Weighing
                         // below. A zero amount is written too, so the entry follows the load down
                         // to zero.
                         decimal? PriceCalc_Beton = Metraj * model.BetonFee;
-                        decimal xAmount = PriceCalc_Beton ?? 0;
+                        decimal amount = PriceCalc_Beton ?? 0;
                         {
                             desc_comment = $" ویرایش شده - فروش بتن - متراژ {Metraj}" + Environment.NewLine +
                                 $" قیمت {model.BetonFee} {AppConfiguration.mySetting.TxtMoneyUnit} به ازای هر متر مربع " + Environment.NewLine +
@@ -280,7 +280,7 @@ namespace TozinProject.UseCases.Weighing
                             Guid? oldOppositeUId = mFinancialDetail.OppositeUId;
                             // Only the amount, comment and customer change. CreatedAt, DailyRow
                             // and the descriptions keep their original values.
-                            mFinancialDetail.Amount = xAmount;
+                            mFinancialDetail.Amount = amount;
                             mFinancialDetail.Comment = desc_comment;
                             mFinancialDetail.OppositeUId = Customer.UId;
                             mFinancialDetail.UpdatedAt = DateTime.Now;
@@ -289,16 +289,16 @@ namespace TozinProject.UseCases.Weighing
                             await _dbContext.SaveChangesAsync();
 
                             /////refresh FinancialAccountRemain
-                            FinancialDetailRepair ff = new();
+                            FinancialDetailRepair detailRepair = new();
                             // The date range is the new load date, so a changed date may leave the
                             // old date's balances unrefreshed; a changed customer's old balances
                             // are repaired below.
-                            await ff.RepairFinancialAccountRemain(_dbContext, mFinancialDetail.FinancialAccountId, model.BetonDateTime, model.BetonDateTime);
+                            await detailRepair.RepairFinancialAccountRemain(_dbContext, mFinancialDetail.FinancialAccountId, model.BetonDateTime, model.BetonDateTime);
 
                             /////refresh RepairCustomerRemainAndOppositeRemain
-                            await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.BetonDateTime, model.BetonDateTime);
+                            await detailRepair.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.BetonDateTime, model.BetonDateTime);
                             if (oldOppositeUId != null && oldOppositeUId != Customer.UId)
-                                await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, oldOppositeUId.Value, model.BetonDateTime, model.BetonDateTime);
+                                await detailRepair.RepairCustomerRemainAndOppositeRemain(_dbContext, oldOppositeUId.Value, model.BetonDateTime, model.BetonDateTime);
                         }
                     }
 

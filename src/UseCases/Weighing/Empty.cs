@@ -50,22 +50,22 @@ namespace TozinProject.UseCases.Weighing
            
                 // The machine type must exist because its Price is copied onto the empty row at
                 // insert time.
-                Models.MachineType? MachineTypes = _dbContext.MachineTypes.FirstOrDefault(t => t.Id == model.MachinetypeId);
-                if (MachineTypes == null)
+                Models.MachineType? machineType = _dbContext.MachineTypes.FirstOrDefault(t => t.Id == model.MachinetypeId);
+                if (machineType == null)
                 {
                     throw new Exception("MachinetypeId Invalid");
                 }
 
 
-                Machine _tozin = new Machine();
+                Machine machine = new Machine();
                 // Resolves the vehicle by its number. The returned id is used for both the empty
                 // row and any full row.
-                int machineId = await _tozin.InsertOrUpdateMachine(_dbContext, model.MachineNumber, model.Driver, model.MachinetypeId);
+                int machineId = await machine.InsertOrUpdateMachine(_dbContext, model.MachineNumber, model.Driver, model.MachinetypeId);
 
 
                 // The empty row is saved at this point so its generated Id can be passed to the
                 // Tozin record.
-                int EmptyId = await insertEmpty_Base(_dbContext, machineId, model.EmptyWeight, model.Driver, model.Oft, MachineTypes.Price, model.EmptyDateTime);
+                int EmptyId = await insertEmpty_Base(_dbContext, machineId, model.EmptyWeight, model.Driver, model.Oft, machineType.Price, model.EmptyDateTime);
                 int? fullId = null;
                 TozinMyFullType? TozinMyFullType = null;
                 // A loaded weighing is only involved when FullWeight is positive. Otherwise fullId
@@ -89,12 +89,12 @@ namespace TozinProject.UseCases.Weighing
                         switch (model.TozinMyFullType)
                         {
                             case Common.TozinMyFullType.Full:
-                                var model1 = await _dbContext.Fulls.FirstOrDefaultAsync(t => t.Id == model.TozinMyFullId);
-                                fullId = model1.Id;
+                                var storedFull = await _dbContext.Fulls.FirstOrDefaultAsync(t => t.Id == model.TozinMyFullId);
+                                fullId = storedFull.Id;
                                 TozinMyFullType = Common.TozinMyFullType.Full; break;
                             case Common.TozinMyFullType.FullSpecial:
-                                var model2 = await _dbContext.FullSpecials.FirstOrDefaultAsync(t => t.Id == model.TozinMyFullId);
-                                fullId = model2.Id;
+                                var storedFullSpecial = await _dbContext.FullSpecials.FirstOrDefaultAsync(t => t.Id == model.TozinMyFullId);
+                                fullId = storedFullSpecial.Id;
                                 TozinMyFullType = Common.TozinMyFullType.FullSpecial; break;
                         }
                     
@@ -288,15 +288,15 @@ namespace TozinProject.UseCases.Weighing
 
 
             #region ResultList
-            List<DTOs.Responses.Weighing.Empty.EmptyDTO> temp = null;
+            List<DTOs.Responses.Weighing.Empty.EmptyDTO> rows = null;
             // Dapper runs on a separate MySqlConnection built from the EF connection string, so
             // this read is outside any EF transaction.
             using (MySqlConnection con = new MySqlConnection(_dbContext.Database.GetDbConnection().ConnectionString))
             {
-                temp = con.Query<DTOs.Responses.Weighing.Empty.EmptyDTO>(Q, new { TozinId }).ToList();
+                rows = con.Query<DTOs.Responses.Weighing.Empty.EmptyDTO>(Q, new { TozinId }).ToList();
             }
             #endregion
-            return temp;
+            return rows;
         }
         /// <summary>
         /// Lists empty weighings whose CreatedAt falls in the range. BETWEEN includes both ends, so
@@ -307,8 +307,8 @@ namespace TozinProject.UseCases.Weighing
             ApplicationDbContext _dbContext = new ApplicationDbContext();
             // The dates are sent as 'yyyy-MM-dd HH:mm:ss' text, which MySQL compares as DATETIME
             // literals. Any fractional seconds are dropped.
-            string f = fromDate.ToString("yyyy-MM-dd HH:mm:ss");
-            string t = toDate.ToString("yyyy-MM-dd HH:mm:ss");
+            string fromDateForDB = fromDate.ToString("yyyy-MM-dd HH:mm:ss");
+            string toDateForDB = toDate.ToString("yyyy-MM-dd HH:mm:ss");
             #region View1
             string Q1 = getQ1() + " AND empties.CreatedAt BETWEEN  @FromDate AND  @ToDate AND tozins.IsDeleted = 0";
             #endregion
@@ -323,13 +323,13 @@ namespace TozinProject.UseCases.Weighing
             #endregion
 
             #region GetPageData
-            List<DTOs.Responses.Weighing.Empty.EmptyDTO> temp = null;
+            List<DTOs.Responses.Weighing.Empty.EmptyDTO> rows = null;
             using (MySqlConnection con = new MySqlConnection(_dbContext.Database.GetDbConnection().ConnectionString))
             {
-                temp = con.Query<DTOs.Responses.Weighing.Empty.EmptyDTO>(Q, new { FromDate = f, ToDate = t }).ToList();
+                rows = con.Query<DTOs.Responses.Weighing.Empty.EmptyDTO>(Q, new { FromDate = fromDateForDB, ToDate = toDateForDB }).ToList();
             }
             #endregion
-            return temp;
+            return rows;
         }
         private string getQ1()
         {

@@ -67,8 +67,8 @@ namespace TozinProject.UseCases.Weighing
 
                 // The machine type's Price is copied onto the new Full and Empty rows, so later
                 // price changes to the type do not alter saved weighings.
-                var MachineTypes = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
-                if (MachineTypes is null)
+                var machineType = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
+                if (machineType is null)
                 {
                     throw new Exception("MachinetypeId Invalid");
                 }
@@ -89,7 +89,7 @@ namespace TozinProject.UseCases.Weighing
                                                      model.Driver,
                                                      model.ProductId,
                                                      model.CustomerId,
-                                                     MachineTypes.Price,
+                                                     machineType.Price,
                                                      model.TakhliehAddress,
                                                      machineId
                                                      );
@@ -116,7 +116,7 @@ namespace TozinProject.UseCases.Weighing
                                                              model.EmptyWeight,
                                                              null,
                                                              0,
-                                                             MachineTypes.Price,
+                                                             machineType.Price,
                                                              model.FullDateTime
                                                              );
 
@@ -201,8 +201,8 @@ namespace TozinProject.UseCases.Weighing
             await using var transaction = await _dbContext.Database.BeginTransactionAsync();
             try
             {
-                var MachineTypes = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
-                if (MachineTypes is null)
+                var machineType = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
+                if (machineType is null)
                 {
                     throw new Exception("MachinetypeId Invalid");
                 }
@@ -239,7 +239,7 @@ namespace TozinProject.UseCases.Weighing
                                                            model.EmptyWeight,        //Empty_Weight
                                                            null,                     //Empty_Weight_Ezhar      
                                                            0,                        //OfT
-                                                           MachineTypes.Price,
+                                                           machineType.Price,
                                                            model.FullDateTime
                                                            );
                     // Saved with the Full row below, so InsertOrUpdateTozin finds this Tozin by

@@ -62,8 +62,8 @@ namespace TozinProject.UseCases.Weighing
                 // rollback and is rethrown as a plain Exception carrying the same message.
                 ValidateInsertFullSpecialModel(model);
 
-                MachineType? MachineTypes = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
-                if (MachineTypes == null) { throw new Exception("MachinetypeId Invalid"); }
+                MachineType? machineType = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
+                if (machineType == null) { throw new Exception("MachinetypeId Invalid"); }
 
                 Machine _Machine = new();
                 int machineId = await _Machine.InsertOrUpdateMachine(_dbContext, model.MachineNumber, model.Driver, model.MachinetypeId);
@@ -94,7 +94,7 @@ namespace TozinProject.UseCases.Weighing
                 Empty _Empty = new();
                 // The empty weighing is stored as its own row and priced from the machine type,
                 // which is why the machine type lookup above must succeed first.
-                int EmptyId = await _Empty.insertEmpty_Base(_dbContext, machineId, model.EmptyWeight, null, 0, MachineTypes.Price, model.FullSpecialDateTime);
+                int EmptyId = await _Empty.insertEmpty_Base(_dbContext, machineId, model.EmptyWeight, null, 0, machineType.Price, model.FullSpecialDateTime);
                 int TozinId = await InsertOrUpdateTozin(_dbContext, FullSpecialId, TozinMyFullType.FullSpecial, EmptyId, machineId, model.Comment, workShop, model.UserId, model.ReportId, TozinFormType.FullSpecial, model.ReceiptFinancialDetailIds);
 
                 // Posting the financial entry is a global setting; when it is off the weighing is
@@ -108,22 +108,22 @@ namespace TozinProject.UseCases.Weighing
                     // Same formula as the VAT step: net weight times fee, plus VAT. Example: 40000
                     // + 3600 = 43600.
                     decimal productPrice = (weightTozin * model.Fee) + myVATAmount;
-                    decimal xAmount;
+                    decimal amount;
                     // بررسی تیک حمل داخل محاسبات مالی
                     if (model.Use_Transport_In_FinancialDetail)
                     {
                         // With the transport flag set, transport is added to the invoice;
                         // otherwise it is stored but left out. Example: 43600 + tariff 500 +
                         // transport 2000 - discount 1000 + tax 0 = 45100.
-                        xAmount = productPrice + model.Tariff + model.Transport - model.DiscountAmount + model.Tax;
+                        amount = productPrice + model.Tariff + model.Transport - model.DiscountAmount + model.Tax;
                     }
                     else
                     {
-                        xAmount = productPrice + model.Tariff - model.DiscountAmount + model.Tax;
+                        amount = productPrice + model.Tariff - model.DiscountAmount + model.Tax;
                     }
                     // A zero total posts nothing, so the tozin is left without a financial detail
                     // id and a later edit will not create one.
-                    if (xAmount != 0)
+                    if (amount != 0)
                     {
                         int FinancialAccountId;
                         // InOut 0 posts to account 1 with a positive amount; any other value posts
@@ -141,7 +141,7 @@ namespace TozinProject.UseCases.Weighing
                         {
                             FinancialAccountId = 2;
                             desc_comment = " خرید - توزین ویژه " + weightTozin + " " + AppConfiguration.mySetting.TxtUnit + " " + Product.Name + " ردیف توزین پر " + mFullSpecial.FullSpecialRow;
-                            xAmount = xAmount * -1; //منفی کردن مقدار فاکتور
+                            amount = amount * -1; //منفی کردن مقدار فاکتور
                         }
 
                         Models.Customer? Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
@@ -150,23 +150,23 @@ namespace TozinProject.UseCases.Weighing
 
                         string Debit_Desc = " بابت ردیف توزین  " + Tozin.TozinRow; string Credit_Desc = " ردیف توزین " + Tozin.TozinRow + " به " + Customer.Name;
 
-                        FinancialDetailRepair ff = new FinancialDetailRepair();
+                        FinancialDetailRepair detailRepair = new FinancialDetailRepair();
                         // The entry is dated and numbered on the weighing's date, the date its
                         // balances are repaired for, one past that day's entries.
-                        DateTime dt = model.FullSpecialDateTime; int dailyRow = await ff.GetFinancialDetailsDailyRow(_dbContext, dt);
+                        DateTime dt = model.FullSpecialDateTime; int dailyRow = await detailRepair.GetFinancialDetailsDailyRow(_dbContext, dt);
 
                         int? FinancialDetailGroupId = model.FinancialDetailGroupId;
                         // A caller-supplied group id lets several entries share one group; without
                         // it a fresh group id is fetched.
                         if (model.FinancialDetailGroupId == null)
                         {
-                            FinancialDetailGroupId = await ff.GetFinancialDetailsMaxGroupId(_dbContext) + 1;
+                            FinancialDetailGroupId = await detailRepair.GetFinancialDetailsMaxGroupId(_dbContext) + 1;
                         }
 
                         FinancialDetail mFinancialDetail = new FinancialDetail
                         {
                             CreatedAt = dt,
-                            Amount = xAmount,
+                            Amount = amount,
                             Comment = desc_comment,
                             CreditDescription = Credit_Desc,
                             DebitDescription = Debit_Desc,
@@ -182,9 +182,9 @@ namespace TozinProject.UseCases.Weighing
 
                         // Balances are recomputed from the weighing's date, so back-dated
                         // weighings also correct the balances that follow them.
-                        await ff.RepairFinancialAccountRemain(_dbContext, mFinancialDetail.FinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                        await detailRepair.RepairFinancialAccountRemain(_dbContext, mFinancialDetail.FinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
 
-                        await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                        await detailRepair.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.FullSpecialDateTime, model.FullSpecialDateTime);
 
                         if (Tozin != null)
                         {
@@ -272,15 +272,15 @@ namespace TozinProject.UseCases.Weighing
 
                     decimal weightTozin = model.FullWeight - model.EmptyWeight;
                     decimal productPrice = (weightTozin * model.Fee) + myVATAmount;
-                    decimal xAmount;
+                    decimal amount;
                     // بررسی تیک حمل داخل محاسبات مالی
                     if (model.Use_Transport_In_FinancialDetail)
                     {
-                        xAmount = productPrice + model.Tariff + model.Transport - model.DiscountAmount + model.Tax;
+                        amount = productPrice + model.Tariff + model.Transport - model.DiscountAmount + model.Tax;
                     }
                     else
                     {
-                        xAmount = productPrice + model.Tariff - model.DiscountAmount + model.Tax;
+                        amount = productPrice + model.Tariff - model.DiscountAmount + model.Tax;
                     }
                     // A recalculated total of zero is written too, so the entry follows the
                     // weighing down to zero.
@@ -295,7 +295,7 @@ namespace TozinProject.UseCases.Weighing
                         {
                             FinancialAccountId = 2;
                             desc_comment = " ویرایش شده - خرید - توزین ویژه " + weightTozin + " " + AppConfiguration.mySetting.TxtUnit + " " + Product.Name + " ردیف توزین پر " + mFullSpecial.FullSpecialRow;
-                            xAmount = xAmount * -1;
+                            amount = amount * -1;
                         }
                         Models.Customer? Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
                         // The debit text uses the tozin id, while the insert path uses the tozin
@@ -310,18 +310,18 @@ namespace TozinProject.UseCases.Weighing
                         // Date, daily row and group id are kept as they were; only amount, texts,
                         // account, opposite party and user change. Switching InOut moves the entry
                         // between accounts 1 and 2 with a flipped sign.
-                        FinancialDetail.Amount = xAmount; FinancialDetail.Comment = desc_comment; FinancialDetail.CreditDescription = Credit_Desc; FinancialDetail.DebitDescription = Debit_Desc; FinancialDetail.FinancialAccountId = FinancialAccountId; FinancialDetail.OppositeUId = Customer.UId; FinancialDetail.UserId = model.UserId;
+                        FinancialDetail.Amount = amount; FinancialDetail.Comment = desc_comment; FinancialDetail.CreditDescription = Credit_Desc; FinancialDetail.DebitDescription = Debit_Desc; FinancialDetail.FinancialAccountId = FinancialAccountId; FinancialDetail.OppositeUId = Customer.UId; FinancialDetail.UserId = model.UserId;
                         _dbContext.FinancialDetails.Update(FinancialDetail); await _dbContext.SaveChangesAsync();
 
-                        FinancialDetailRepair ff = new FinancialDetailRepair();
+                        FinancialDetailRepair detailRepair = new FinancialDetailRepair();
                         // The old account and the old customer are repaired too when the edit
                         // moved the entry between sale and purchase or to another customer.
-                        await ff.RepairFinancialAccountRemain(_dbContext, FinancialDetail.FinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                        await detailRepair.RepairFinancialAccountRemain(_dbContext, FinancialDetail.FinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
                         if (oldFinancialAccountId != FinancialDetail.FinancialAccountId)
-                            await ff.RepairFinancialAccountRemain(_dbContext, oldFinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
-                        await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                            await detailRepair.RepairFinancialAccountRemain(_dbContext, oldFinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                        await detailRepair.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.FullSpecialDateTime, model.FullSpecialDateTime);
                         if (oldOppositeUId != null && oldOppositeUId != Customer.UId)
-                            await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, oldOppositeUId.Value, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                            await detailRepair.RepairCustomerRemainAndOppositeRemain(_dbContext, oldOppositeUId.Value, model.FullSpecialDateTime, model.FullSpecialDateTime);
                     }
                 }
 
@@ -607,7 +607,7 @@ namespace TozinProject.UseCases.Weighing
                 TotalPages = totalPages
             };
 
-            var _mapedData = tozinList.Select(t =>
+            var mappedData = tozinList.Select(t =>
             {
                 var dto = App.Mapper.Map<FullSpecialDTO>(t);
 
@@ -626,7 +626,7 @@ namespace TozinProject.UseCases.Weighing
                 return dto;
             }).ToList();
 
-            response.Data = _mapedData;
+            response.Data = mappedData;
             response.PagingMetaData = pagingMetaData;
 
             return response;

@@ -100,19 +100,19 @@ public class Tozin
 
         // On update the entry keeps its report row unless it gains a report or moves to a
         // different one; a report set to null still keeps the old row number.
-        int? ReportRow1;
+        int? updatedReportRow;
         {
-            int tozinId1 = Row_Tozin.Id;
-            Models.Tozin? InsertedTozinRow = await _dbContext.Tozins.FirstOrDefaultAsync(r => r.Id == tozinId1);
-            ReportRow1 = InsertedTozinRow.ReportRow;
+            int tozinId = Row_Tozin.Id;
+            Models.Tozin? storedTozin = await _dbContext.Tozins.FirstOrDefaultAsync(r => r.Id == tozinId);
+            updatedReportRow = storedTozin.ReportRow;
 
-            if (InsertedTozinRow.ReportId == null)
+            if (storedTozin.ReportId == null)
             {
                 if (ReportId != null)
                 {
                     var MyReport = await _dbContext.Reports.FirstOrDefaultAsync(r => r.Id == ReportId);
-                    ReportRow1 = MyReport.ReportRow + 1;
-                    MyReport.ReportRow = ReportRow1.GetValueOrDefault();
+                    updatedReportRow = MyReport.ReportRow + 1;
+                    MyReport.ReportRow = updatedReportRow.GetValueOrDefault();
                     _dbContext.Reports.Update(MyReport);
                     await _dbContext.SaveChangesAsync();
                 }
@@ -121,13 +121,13 @@ public class Tozin
             {
                 // Only a change of report draws a new row; re-saving with the same report leaves
                 // the existing row untouched.
-                if (InsertedTozinRow.ReportId != ReportId)
+                if (storedTozin.ReportId != ReportId)
                 {
                     if (ReportId != null)
                     {
                         var MyReport = await _dbContext.Reports.FirstOrDefaultAsync(r => r.Id == ReportId);
-                        ReportRow1 = MyReport.ReportRow + 1;
-                        MyReport.ReportRow = ReportRow1.GetValueOrDefault();
+                        updatedReportRow = MyReport.ReportRow + 1;
+                        MyReport.ReportRow = updatedReportRow.GetValueOrDefault();
                         _dbContext.Reports.Update(MyReport);
                         await _dbContext.SaveChangesAsync();
                     }
@@ -147,7 +147,7 @@ public class Tozin
         Row_Tozin.Workshop = WorkShop;
         Row_Tozin.UserId = UserId;
         Row_Tozin.ReportId = ReportId;
-        Row_Tozin.ReportRow = ReportRow1;
+        Row_Tozin.ReportRow = updatedReportRow;
         _dbContext.Tozins.Update(Row_Tozin);
         await _dbContext.SaveChangesAsync();
 
