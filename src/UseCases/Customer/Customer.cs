@@ -205,7 +205,7 @@ namespace TozinProject.UseCases.Customer
         public async Task FillCmbCustomer(SelbebexMultiColumnComboBox selbebexMultiColumnComboBox, CustomerType customerType)
         {
             ApplicationDbContext context = new ApplicationDbContext();
-            List<object> dcc = new List<object>()
+            List<object> displayColumns = new List<object>()
               {
                   new  { FieldName="Name",              Header="نام طرف حساب",       Width="2*"},
                   new  { FieldName="CustomerCode",       Header="کد ",                 Width="*"},
@@ -231,7 +231,7 @@ namespace TozinProject.UseCases.Customer
                     break;
             }
 
-            // Projected to an anonymous type; the column FieldName values in dcc and DisplayMemberPath
+            // Projected to an anonymous type; the column FieldName values in displayColumns and DisplayMemberPath
             // must match these property names.
             var customers = await query
          .Select(c => new { c.Id, c.Name, c.CustomerCode, c.Remain, c.IsSendSms, c.Mobile, c.Credit, c.BankCardNumber, c.RemainStatus }).ToListAsync();
@@ -239,7 +239,7 @@ namespace TozinProject.UseCases.Customer
             // Options are set before ItemsSource so the combo box already has its columns and
             // filters when the items arrive.
             selbebexMultiColumnComboBox.isSelectedFirstRow = true;
-            selbebexMultiColumnComboBox.DisplayColumns = dcc;
+            selbebexMultiColumnComboBox.DisplayColumns = displayColumns;
             selbebexMultiColumnComboBox.DisplayMemberPath = "Name";
             selbebexMultiColumnComboBox.FilterableColumns = new List<string>
               {
