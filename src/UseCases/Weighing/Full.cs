@@ -24,7 +24,7 @@ namespace TozinProject.UseCases.Weighing
         /// Returns the next FullRow number: one above the largest existing FullRow, or 1 when no
         /// Full rows exist yet.
         /// </summary>
-        public async Task<int> GetLastFullRow(ApplicationDbContext _dbContext)
+        public async Task<int> GetNextFullRow(ApplicationDbContext _dbContext)
         {
             int NewFullRow = 0;
 
@@ -67,8 +67,8 @@ namespace TozinProject.UseCases.Weighing
 
                 // The machine type's Price is copied onto the new Full and Empty rows, so later
                 // price changes to the type do not alter saved weighings.
-                var MachineTypes = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
-                if (MachineTypes is null)
+                var machineType = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
+                if (machineType is null)
                 {
                     throw new Exception("MachinetypeId Invalid");
                 }
@@ -89,7 +89,7 @@ namespace TozinProject.UseCases.Weighing
                                                      model.Driver,
                                                      model.ProductId,
                                                      model.CustomerId,
-                                                     MachineTypes.Price,
+                                                     machineType.Price,
                                                      model.TakhliehAddress,
                                                      machineId
                                                      );
@@ -116,7 +116,7 @@ namespace TozinProject.UseCases.Weighing
                                                              model.EmptyWeight,
                                                              null,
                                                              0,
-                                                             MachineTypes.Price,
+                                                             machineType.Price,
                                                              model.FullDateTime
                                                              );
 
@@ -178,7 +178,7 @@ namespace TozinProject.UseCases.Weighing
             {
                 Weight = FullWeight,
                 Driver = Driver,
-                FullRow = await GetLastFullRow(_dbContext),
+                FullRow = await GetNextFullRow(_dbContext),
                 Price = Price,
                 CreatedAt = FullDateTime,
                 CustomerId = CustomerId,
@@ -201,8 +201,8 @@ namespace TozinProject.UseCases.Weighing
             await using var transaction = await _dbContext.Database.BeginTransactionAsync();
             try
             {
-                var MachineTypes = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
-                if (MachineTypes is null)
+                var machineType = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
+                if (machineType is null)
                 {
                     throw new Exception("MachinetypeId Invalid");
                 }
@@ -239,7 +239,7 @@ namespace TozinProject.UseCases.Weighing
                                                            model.EmptyWeight,        //Empty_Weight
                                                            null,                     //Empty_Weight_Ezhar      
                                                            0,                        //OfT
-                                                           MachineTypes.Price,
+                                                           machineType.Price,
                                                            model.FullDateTime
                                                            );
                     // Saved with the Full row below, so InsertOrUpdateTozin finds this Tozin by

@@ -8,6 +8,7 @@ using TozinProject.Data;
 using TozinProject.DTOs.Responses;
 using TozinProject.DTOs.Responses.Weighing;
 using TozinProject.DTOs.Responses.Weighing.FullSpecial;
+using TozinProject.Enums;
 using TozinProject.Extensions.Filter;
 using TozinProject.Extensions.Sort;
 using TozinProject.Models;
@@ -28,23 +29,23 @@ namespace TozinProject.UseCases.Weighing
     /// </summary>
     public class FullSpecial : Tozin
     {
-        public async Task<int> GetLastFullSpecialRow(ApplicationDbContext _dbContext)
+        public async Task<int> GetNextFullSpecialRow(ApplicationDbContext _dbContext)
         {
-            int lastFullSpecialRow = 0;
+            int nextFullSpecialRow = 0;
             // MaxAsync over a nullable projection yields null on an empty table instead of
             // throwing, so adding 1 keeps it null and the first row becomes 1; otherwise it is max
             // + 1, e.g. max 41 gives 42. Two concurrent inserts can read the same max and get the
             // same row number.
-            int? lastFullSpecialRow2 = await _dbContext.FullSpecials.MaxAsync(e => (int?)e.FullSpecialRow) + 1;
-            if (lastFullSpecialRow2 != null)
+            int? maxRowPlusOne = await _dbContext.FullSpecials.MaxAsync(e => (int?)e.FullSpecialRow) + 1;
+            if (maxRowPlusOne != null)
             {
-                lastFullSpecialRow = (int)lastFullSpecialRow2;
+                nextFullSpecialRow = (int)maxRowPlusOne;
             }
             else
             {
-                lastFullSpecialRow = 1;
+                nextFullSpecialRow = 1;
             }
-            return lastFullSpecialRow;
+            return nextFullSpecialRow;
         }
         /// <summary>
         /// Everything below runs in one transaction on a context owned by this method, so a failure
@@ -61,8 +62,8 @@ namespace TozinProject.UseCases.Weighing
                 // rollback and is rethrown as a plain Exception carrying the same message.
                 ValidateInsertFullSpecialModel(model);
 
-                MachineType? MachineTypes = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
-                if (MachineTypes == null) { throw new Exception("MachinetypeId Invalid"); }
+                MachineType? machineType = await _dbContext.MachineTypes.FirstOrDefaultAsync(t => t.Id == model.MachinetypeId);
+                if (machineType == null) { throw new Exception("MachinetypeId Invalid"); }
 
                 Machine _Machine = new();
                 int machineId = await _Machine.InsertOrUpdateMachine(_dbContext, model.MachineNumber, model.Driver, model.MachinetypeId);
@@ -82,7 +83,7 @@ namespace TozinProject.UseCases.Weighing
 
                 // The full special row number comes from the same context before this save, so it
                 // must be read before adding the new entity to the set.
-                Models.FullSpecial mFullSpecial = new() { Weight = model.FullWeight, Driver = model.Driver, FullSpecialRow = await GetLastFullSpecialRow(_dbContext), CreatedAt = model.FullSpecialDateTime, CustomerId = model.CustomerId, ProductId = model.ProductId, TakhliehAddress = model.TakhliehAddress, Tax = model.Tax, VATAmount = myVATAmount, DiscountAmount = model.DiscountAmount, Tariff = model.Tariff, Transport = model.Transport, InOut = model.InOut, Fee = model.Fee, UseTransportInFinancialDetail = model.Use_Transport_In_FinancialDetail };
+                Models.FullSpecial mFullSpecial = new() { Weight = model.FullWeight, Driver = model.Driver, FullSpecialRow = await GetNextFullSpecialRow(_dbContext), CreatedAt = model.FullSpecialDateTime, CustomerId = model.CustomerId, ProductId = model.ProductId, TakhliehAddress = model.TakhliehAddress, Tax = model.Tax, VATAmount = myVATAmount, DiscountAmount = model.DiscountAmount, Tariff = model.Tariff, Transport = model.Transport, InOut = model.InOut, Fee = model.Fee, UseTransportInFinancialDetail = model.Use_Transport_In_FinancialDetail };
                 _dbContext.FullSpecials.Add(mFullSpecial);
                 // Saved here so the generated Id exists before the tozin row that references it is
                 // written.
@@ -93,7 +94,7 @@ namespace TozinProject.UseCases.Weighing
                 Empty _Empty = new();
                 // The empty weighing is stored as its own row and priced from the machine type,
                 // which is why the machine type lookup above must succeed first.
-                int EmptyId = await _Empty.insertEmpty_Base(_dbContext, machineId, model.EmptyWeight, null, 0, MachineTypes.Price, model.FullSpecialDateTime);
+                int EmptyId = await _Empty.insertEmpty_Base(_dbContext, machineId, model.EmptyWeight, null, 0, machineType.Price, model.FullSpecialDateTime);
                 int TozinId = await InsertOrUpdateTozin(_dbContext, FullSpecialId, TozinMyFullType.FullSpecial, EmptyId, machineId, model.Comment, workShop, model.UserId, model.ReportId, TozinFormType.FullSpecial, model.ReceiptFinancialDetailIds);
 
                 // Posting the financial entry is a global setting; when it is off the weighing is
@@ -107,28 +108,28 @@ namespace TozinProject.UseCases.Weighing
                     // Same formula as the VAT step: net weight times fee, plus VAT. Example: 40000
                     // + 3600 = 43600.
                     decimal productPrice = (weightTozin * model.Fee) + myVATAmount;
-                    decimal xAmount;
+                    decimal amount;
                     // بررسی تیک حمل داخل محاسبات مالی
                     if (model.Use_Transport_In_FinancialDetail)
                     {
                         // With the transport flag set, transport is added to the invoice;
                         // otherwise it is stored but left out. Example: 43600 + tariff 500 +
                         // transport 2000 - discount 1000 + tax 0 = 45100.
-                        xAmount = productPrice + model.Tariff + model.Transport - model.DiscountAmount + model.Tax;
+                        amount = productPrice + model.Tariff + model.Transport - model.DiscountAmount + model.Tax;
                     }
                     else
                     {
-                        xAmount = productPrice + model.Tariff - model.DiscountAmount + model.Tax;
+                        amount = productPrice + model.Tariff - model.DiscountAmount + model.Tax;
                     }
                     // A zero total posts nothing, so the tozin is left without a financial detail
                     // id and a later edit will not create one.
-                    if (xAmount != 0)
+                    if (amount != 0)
                     {
                         int FinancialAccountId;
                         // InOut 0 posts to account 1 with a positive amount; any other value posts
                         // to account 2 with the amount negated, so the sign of Amount carries the
                         // direction.
-                        if (model.InOut == 0) //فروش نقدی وزن شده
+                        if (model.InOut == InOut.Out) //فروش نقدی وزن شده
                         {
                             FinancialAccountId = 1;
                             // Product and Customer are dereferenced without a null check; a
@@ -140,7 +141,7 @@ namespace TozinProject.UseCases.Weighing
                         {
                             FinancialAccountId = 2;
                             desc_comment = " خرید - توزین ویژه " + weightTozin + " " + AppConfiguration.mySetting.TxtUnit + " " + Product.Name + " ردیف توزین پر " + mFullSpecial.FullSpecialRow;
-                            xAmount = xAmount * -1; //منفی کردن مقدار فاکتور
+                            amount = amount * -1; //منفی کردن مقدار فاکتور
                         }
 
                         Models.Customer? Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
@@ -149,24 +150,23 @@ namespace TozinProject.UseCases.Weighing
 
                         string Debit_Desc = " بابت ردیف توزین  " + Tozin.TozinRow; string Credit_Desc = " ردیف توزین " + Tozin.TozinRow + " به " + Customer.Name;
 
-                        FinancialDetailRepair ff = new FinancialDetailRepair();
+                        FinancialDetailRepair detailRepair = new FinancialDetailRepair();
                         // The entry is dated and numbered on the weighing's date, the date its
                         // balances are repaired for, one past that day's entries.
-                        DateTime dt = model.FullSpecialDateTime; int dailyRow = await ff.GetFinancialDetailsDailyRow(_dbContext, dt);
+                        DateTime dt = model.FullSpecialDateTime; int dailyRow = await detailRepair.GetFinancialDetailsDailyRow(_dbContext, dt);
 
                         int? FinancialDetailGroupId = model.FinancialDetailGroupId;
                         // A caller-supplied group id lets several entries share one group; without
                         // it a fresh group id is fetched.
                         if (model.FinancialDetailGroupId == null)
                         {
-                            int NextGroupId = await ff.GetFinancialDetailsMaxGroupId(_dbContext) + 1;
-                            FinancialDetailGroupId = NextGroupId;
+                            FinancialDetailGroupId = await detailRepair.GetFinancialDetailsMaxGroupId(_dbContext) + 1;
                         }
 
                         FinancialDetail mFinancialDetail = new FinancialDetail
                         {
                             CreatedAt = dt,
-                            Amount = xAmount,
+                            Amount = amount,
                             Comment = desc_comment,
                             CreditDescription = Credit_Desc,
                             DebitDescription = Debit_Desc,
@@ -182,9 +182,9 @@ namespace TozinProject.UseCases.Weighing
 
                         // Balances are recomputed from the weighing's date, so back-dated
                         // weighings also correct the balances that follow them.
-                        await ff.RepairFinancialAccountRemain(_dbContext, mFinancialDetail.FinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                        await detailRepair.RepairFinancialAccountRemain(_dbContext, mFinancialDetail.FinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
 
-                        await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                        await detailRepair.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.FullSpecialDateTime, model.FullSpecialDateTime);
 
                         if (Tozin != null)
                         {
@@ -232,10 +232,9 @@ namespace TozinProject.UseCases.Weighing
 
                 int machineId = await _Machine.InsertOrUpdateMachine(_dbContext, model.MachineNumber, model.Driver, model.MachinetypeId);
 
-                Models.Tozin? TozinN = await _dbContext.Tozins
+                Models.Tozin mTozin = await _dbContext.Tozins
                 .Include(r => r.FinancialDetail)
                 .FirstOrDefaultAsync(t => t.Id == model.TozinId);
-                Models.Tozin mTozin = TozinN;
 
                 // mTozin is dereferenced without a null check, so an unknown tozin id throws a
                 // NullReferenceException and rolls back, rather than reaching this message.
@@ -273,21 +272,21 @@ namespace TozinProject.UseCases.Weighing
 
                     decimal weightTozin = model.FullWeight - model.EmptyWeight;
                     decimal productPrice = (weightTozin * model.Fee) + myVATAmount;
-                    decimal xAmount;
+                    decimal amount;
                     // بررسی تیک حمل داخل محاسبات مالی
                     if (model.Use_Transport_In_FinancialDetail)
                     {
-                        xAmount = productPrice + model.Tariff + model.Transport - model.DiscountAmount + model.Tax;
+                        amount = productPrice + model.Tariff + model.Transport - model.DiscountAmount + model.Tax;
                     }
                     else
                     {
-                        xAmount = productPrice + model.Tariff - model.DiscountAmount + model.Tax;
+                        amount = productPrice + model.Tariff - model.DiscountAmount + model.Tax;
                     }
                     // A recalculated total of zero is written too, so the entry follows the
                     // weighing down to zero.
                     {
                         int FinancialAccountId;
-                        if (model.InOut == 0)
+                        if (model.InOut == InOut.Out)
                         {
                             FinancialAccountId = 1;
                             desc_comment = " ویرایش شده - فروش - توزین ویژه " + weightTozin + " " + AppConfiguration.mySetting.TxtUnit + " " + Product.Name + " ردیف توزین پر " + mFullSpecial.FullSpecialRow;
@@ -296,7 +295,7 @@ namespace TozinProject.UseCases.Weighing
                         {
                             FinancialAccountId = 2;
                             desc_comment = " ویرایش شده - خرید - توزین ویژه " + weightTozin + " " + AppConfiguration.mySetting.TxtUnit + " " + Product.Name + " ردیف توزین پر " + mFullSpecial.FullSpecialRow;
-                            xAmount = xAmount * -1;
+                            amount = amount * -1;
                         }
                         Models.Customer? Customer = await _dbContext.Customers.FirstOrDefaultAsync(c => c.Id == model.CustomerId);
                         // The debit text uses the tozin id, while the insert path uses the tozin
@@ -311,18 +310,18 @@ namespace TozinProject.UseCases.Weighing
                         // Date, daily row and group id are kept as they were; only amount, texts,
                         // account, opposite party and user change. Switching InOut moves the entry
                         // between accounts 1 and 2 with a flipped sign.
-                        FinancialDetail.Amount = xAmount; FinancialDetail.Comment = desc_comment; FinancialDetail.CreditDescription = Credit_Desc; FinancialDetail.DebitDescription = Debit_Desc; FinancialDetail.FinancialAccountId = FinancialAccountId; FinancialDetail.OppositeUId = Customer.UId; FinancialDetail.UserId = model.UserId;
+                        FinancialDetail.Amount = amount; FinancialDetail.Comment = desc_comment; FinancialDetail.CreditDescription = Credit_Desc; FinancialDetail.DebitDescription = Debit_Desc; FinancialDetail.FinancialAccountId = FinancialAccountId; FinancialDetail.OppositeUId = Customer.UId; FinancialDetail.UserId = model.UserId;
                         _dbContext.FinancialDetails.Update(FinancialDetail); await _dbContext.SaveChangesAsync();
 
-                        FinancialDetailRepair ff = new FinancialDetailRepair();
+                        FinancialDetailRepair detailRepair = new FinancialDetailRepair();
                         // The old account and the old customer are repaired too when the edit
                         // moved the entry between sale and purchase or to another customer.
-                        await ff.RepairFinancialAccountRemain(_dbContext, FinancialDetail.FinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                        await detailRepair.RepairFinancialAccountRemain(_dbContext, FinancialDetail.FinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
                         if (oldFinancialAccountId != FinancialDetail.FinancialAccountId)
-                            await ff.RepairFinancialAccountRemain(_dbContext, oldFinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
-                        await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                            await detailRepair.RepairFinancialAccountRemain(_dbContext, oldFinancialAccountId, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                        await detailRepair.RepairCustomerRemainAndOppositeRemain(_dbContext, Customer.UId, model.FullSpecialDateTime, model.FullSpecialDateTime);
                         if (oldOppositeUId != null && oldOppositeUId != Customer.UId)
-                            await ff.RepairCustomerRemainAndOppositeRemain(_dbContext, oldOppositeUId.Value, model.FullSpecialDateTime, model.FullSpecialDateTime);
+                            await detailRepair.RepairCustomerRemainAndOppositeRemain(_dbContext, oldOppositeUId.Value, model.FullSpecialDateTime, model.FullSpecialDateTime);
                     }
                 }
 
@@ -608,7 +607,7 @@ namespace TozinProject.UseCases.Weighing
                 TotalPages = totalPages
             };
 
-            var _mapedData = tozinList.Select(t =>
+            var mappedData = tozinList.Select(t =>
             {
                 var dto = App.Mapper.Map<FullSpecialDTO>(t);
 
@@ -616,7 +615,6 @@ namespace TozinProject.UseCases.Weighing
                 if (!string.IsNullOrEmpty(t.ReceiptFinancialDetailIds))
                 {
                     var ids = System.Text.Json.JsonSerializer.Deserialize<List<int>>(t.ReceiptFinancialDetailIds);
-                    var deserializedIds = System.Text.Json.JsonSerializer.Deserialize<List<int>>(t.ReceiptFinancialDetailIds);
                     // Account names are joined in the order the receipts were loaded, not the
                     // order of the stored ids, and duplicate ids add a name only once.
                     dto.ReceiptAccountNames = string.Join(" - ",
@@ -628,7 +626,7 @@ namespace TozinProject.UseCases.Weighing
                 return dto;
             }).ToList();
 
-            response.Data = _mapedData;
+            response.Data = mappedData;
             response.PagingMetaData = pagingMetaData;
 
             return response;
