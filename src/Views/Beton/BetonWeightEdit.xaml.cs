@@ -193,9 +193,9 @@ public partial class BetonWeightEdit : Window
 
             Mohasebi_Beton_Price();
 
-            // Lists only reports with GroupName 4 that are marked as receipts. Each item runs
-            // Report_Clicked with its own report id.
-            var reportlist = await _dbContext.Reports.Where(r => (int)r.GroupName == 4 && r.IsReciept == true).ToListAsync();
+            // Lists only reports of the concrete list's group that are marked as receipts. Each
+            // item runs Report_Clicked with its own report id.
+            var reportlist = await _dbContext.Reports.Where(r => r.GroupName == Enums.GroupNameReport.BetonWeightList && r.IsReciept == true).ToListAsync();
             reportlist.ForEach(r =>
             {
                 SelbebexDropDownButton.Items.Add(

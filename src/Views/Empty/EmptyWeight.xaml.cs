@@ -382,18 +382,19 @@ namespace TozinProject.Views.Empty
                     if (AppConfiguration.mySetting.ChkFullOnce)
                     {
                         Models.Tozin FirstTozin = null;
-                        // Cases 1 and 2 match the constant TozinMyFullType column in the query. Any
-                        // other value leaves FirstTozin null, so the link is kept.
+                        // Full and FullSpecial match the constants 1 and 2 of the TozinMyFullType
+                        // column in the query. Any other value leaves FirstTozin null, so the link is
+                        // kept.
                         switch ((int)tozinFull.TozinMyFullType)
                         {
-                            case 1:
+                            case (int)TozinMyFullType.Full:
                                 // Copied into a typed local because tozinFull is dynamic, and a lambda
                                 // that becomes an EF expression tree cannot contain a dynamic
                                 // operation. The same applies to FullSpecialId below.
                                 int FullId = tozinFull.TozinFullId;
                                 FirstTozin = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.FullId == FullId && t.EmptyId != null);
                                 break;
-                            case 2:
+                            case (int)TozinMyFullType.FullSpecial:
                                 int FullSpecialId = tozinFull.TozinFullId;
                                 FirstTozin = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.FullSpecialId == FullSpecialId && t.EmptyId != null);
                                 break;

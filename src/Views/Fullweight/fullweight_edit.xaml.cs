@@ -169,9 +169,9 @@ namespace TozinProject.Views.Fullweight
                     _TxtEmptyWeight.setValue(empty.Weight);
                 TxtComment.Text = tozin.Comment;
 
-                // Only receipt reports of group 2 are offered. Each item's Tag holds the action that
-                // saves and then prints with that report.
-                _dbContext.Reports.Where(r => (int)r.GroupName == 2 && r.IsReciept == true).ToList().ForEach(r =>
+                // Only receipt reports of the full-weight list's group are offered. Each item's Tag
+                // holds the action that saves and then prints with that report.
+                _dbContext.Reports.Where(r => r.GroupName == Enums.GroupNameReport.FullWeightList && r.IsReciept == true).ToList().ForEach(r =>
                 {
                     SelbebexDropDownButton.Items.Add(new ListBoxItem { Content = r.Name, Tag = (Action)(() => Report_Clicked(r.Id)) });
                 });
