@@ -583,8 +583,8 @@ namespace TozinProject.Views.Beton
                 foreach (var row in rows)
                 {
                     var RadehMoghavematiAndAyarAndPrice = row.Split("=");
-                    listRadehMoghavematiAndAyarAndPrice.Add((RadehMoghavematiAndAyarAndPrice[0].ToString(), Convert.ToInt16(RadehMoghavematiAndAyarAndPrice[1]), Convert.ToDecimal(RadehMoghavematiAndAyarAndPrice[2])));
-                    CmbRadehMoghavemati.Items.Add(RadehMoghavematiAndAyarAndPrice[0].ToString());
+                    listRadehMoghavematiAndAyarAndPrice.Add((RadehMoghavematiAndAyarAndPrice[0], Convert.ToInt16(RadehMoghavematiAndAyarAndPrice[1]), Convert.ToDecimal(RadehMoghavematiAndAyarAndPrice[2])));
+                    CmbRadehMoghavemati.Items.Add(RadehMoghavematiAndAyarAndPrice[0]);
                 }
             }
         }

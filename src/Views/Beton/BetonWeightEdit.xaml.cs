@@ -270,7 +270,7 @@ public partial class BetonWeightEdit : Window
             TxtComment.Text = tozin.Comment;
 
             // Ticked when the record already has an SMS.
-            ChkSendSms.IsChecked = tozin.SmsId.HasValue ? true : false;
+            ChkSendSms.IsChecked = tozin.SmsId.HasValue;
 
             // Net weight is full minus empty. Example: 32000 minus 8000 gives 24000.
             _TxtNetWeight.setValue(_TxtFullWeight.getDecimalValue() - _TxtEmptyWeight.getDecimalValue());
@@ -625,8 +625,8 @@ public partial class BetonWeightEdit : Window
                 var cellsRow = row.Split("=");
 
                 // The ayar is parsed with Convert.ToInt16, so values above 32767 throw.
-                listRadehMoghavematiAndAyarAndPrice.Add((cellsRow[0].ToString(), Convert.ToInt16(cellsRow[1]), Convert.ToDecimal(cellsRow[2])));
-                CmbRadehMoghavemati.Items.Add(cellsRow[0].ToString());
+                listRadehMoghavematiAndAyarAndPrice.Add((cellsRow[0], Convert.ToInt16(cellsRow[1]), Convert.ToDecimal(cellsRow[2])));
+                CmbRadehMoghavemati.Items.Add(cellsRow[0]);
             }
         }
     }

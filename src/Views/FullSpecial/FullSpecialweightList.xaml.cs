@@ -250,7 +250,7 @@ namespace TozinProject.Views.FullSpecial
                     throw new Exception("تا کنون هیچ ویرایشی روی این توزین انجام نشده است");
                 }
                 // Holding F7 or F8 while clicking opens the log report in design mode.
-                bool IsDesignMode = Keyboard.IsKeyDown(Key.F7) || Keyboard.IsKeyDown(Key.F8) ? true : false;
+                bool IsDesignMode = Keyboard.IsKeyDown(Key.F7) || Keyboard.IsKeyDown(Key.F8);
                 // The log always uses this fixed report id rather than one chosen from the print
                 // menu.
                 reportHelper.StartWinFormsReportApp(logTozin, IsDesignMode, Guid.Parse("00000000-1111-2222-3333-444444444444"));

@@ -532,7 +532,7 @@ public partial class WinFullweight
         {
             // Editing the empty weight away from the stored one turns it into a driver-declared
             // value, so the record loses its link to the empty weighing.
-            if (Convert.ToDecimal(_TxtEmptyWeight.getDecimalValue()) != EmptyRecord.EmptyWeight)
+            if (_TxtEmptyWeight.getDecimalValue() != EmptyRecord.EmptyWeight)
             {
                 LblEmptyWeightSpecification.Text = "طبق اظهار راننده";
                 TozinEmptyId = null;
