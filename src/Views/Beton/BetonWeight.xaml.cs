@@ -471,8 +471,7 @@ namespace TozinProject.Views.Beton
         {
             try
             {
-                int id = await InsertBeton(null);
-                tozinId = id;
+                tozinId = await InsertBeton(null);
 
                 this.DialogResult = true;
                 this.Close();

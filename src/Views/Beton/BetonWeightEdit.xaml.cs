@@ -443,9 +443,7 @@ public partial class BetonWeightEdit : Window
     {
         try
         {
-            int _tozinId = await EditBeton(null);
-
-            _TozinId = _tozinId;
+            _TozinId = await EditBeton(null);
 
             DialogResult = true;
             Close();

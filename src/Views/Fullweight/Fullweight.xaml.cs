@@ -318,9 +318,7 @@ public partial class WinFullweight
     {
         try
         {
-            int WeighId = await InsertFulls();
-
-            tozinId = WeighId;
+            tozinId = await InsertFulls();
             DialogResult = true;
             Close();
         }
@@ -514,9 +512,7 @@ public partial class WinFullweight
             };
 
             Full fullService = new Full();
-            var WeighId = await fullService.InsertFull(FullForCreate);
-
-            return WeighId;
+            return await fullService.InsertFull(FullForCreate);
         }
         catch (Exception er)
         {

@@ -369,8 +369,7 @@ namespace TozinProject.Views.Fullweight
             // Returns the weighing id produced by EditFull, which the callers store back into
             // TozinId.
             var edit = new Full();
-            var editFull = await edit.EditFull(fullForEdit);
-            return editFull;
+            return await edit.EditFull(fullForEdit);
         }
 
     }
