@@ -119,48 +119,48 @@ namespace TozinProject.Views.Beton
                 TxtBetonRow.Text = MaxRow.ToString();
 
                 //Fill cmb
-                var fullyqualifiedname = new List<object>
+                var machineTypeColumns = new List<object>
                 {
                     new { FieldName = "Name", Header = "نام نوع ماشین"},//0
                     new { FieldName = "Price", Header = "حق توزین"},//1
                     new { FieldName = "Code", Header = "کد"},//2
                 };
-                var result = await _dbContext.MachineTypes
+                var machineTypes = await _dbContext.MachineTypes
                 .Select(mt => new { mt.Id, mt.Name, mt.Price, mt.Code })
                 .ToListAsync();
                 CmbMachineType.isSelectedFirstRow = true;
-                CmbMachineType.DisplayColumns = fullyqualifiedname;
+                CmbMachineType.DisplayColumns = machineTypeColumns;
                 CmbMachineType.DisplayMemberPath = "Name";
                 CmbMachineType.FilterableColumns = new List<string>()
                 {
                     "Name",
                     "Code",
                 };
-                CmbMachineType.ItemsSource = result;
+                CmbMachineType.ItemsSource = machineTypes;
 
                 await FillCmbCustomer();
 
-                var fullyqualifiedname1 = new List<object>
+                var takhliehColumns = new List<object>
                 {
                     new { FieldName = "TakhliehAddress", Header = "آدرس تخلیه"},//0
                 };
-                var result1 = await _dbContext.Betons.Where(mt => mt.TakhliehAddress != null && mt.TakhliehAddress != "").Select(mt => new { mt.TakhliehAddress })
+                var takhliehAddresses = await _dbContext.Betons.Where(mt => mt.TakhliehAddress != null && mt.TakhliehAddress != "").Select(mt => new { mt.TakhliehAddress })
                .Distinct().ToListAsync();
                 CmbTakhlieh.isSelectedFirstRow = false;
-                CmbTakhlieh.DisplayColumns = fullyqualifiedname1;
+                CmbTakhlieh.DisplayColumns = takhliehColumns;
                 CmbTakhlieh.DisplayMemberPath = "TakhliehAddress";
                 CmbTakhlieh.FilterableColumns = new List<string>()
                 {
                     "TakhliehAddress",
                 };
-                CmbTakhlieh.ItemsSource = result1;
+                CmbTakhlieh.ItemsSource = takhliehAddresses;
 
-                var result2 = await _dbContext.Betons.Where(b => b.Pomp != null && b.Pomp != "")
+                var pomps = await _dbContext.Betons.Where(b => b.Pomp != null && b.Pomp != "")
                .Select(b => b.Pomp)
                .Distinct()
                .OrderBy(p => p)
                .ToListAsync();
-                CmbPomp.ItemsSource = result2;
+                CmbPomp.ItemsSource = pomps;
                 // WinSetting keeps each list as one line of text, its entries separated by commas.
                 CmbCimentType.ItemsSource = AppConfiguration.mySetting.TxtCimentType?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 CmbBetonType.ItemsSource = AppConfiguration.mySetting.TxtBetonType?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
@@ -499,11 +499,11 @@ namespace TozinProject.Views.Beton
 
         private void BtnAddCustomer_Click(object sender, RoutedEventArgs e)
         {
-            WinCustomer win1 = new WinCustomer();
+            WinCustomer custWin = new WinCustomer();
             // The form is blurred while the customer dialog is modal. The list is refilled only
             // when the dialog returns true.
             this.Effect = new BlurEffect { Radius = 15 };
-            if (win1.ShowDialog().GetValueOrDefault() == true)
+            if (custWin.ShowDialog().GetValueOrDefault() == true)
             {
                 FillCmbCustomer();
             }
@@ -604,7 +604,7 @@ namespace TozinProject.Views.Beton
 
                     // Grouping on a constant sums all matches in one query. When nothing matches, the
                     // result is null and both totals show 0.
-                    var data1 = await _dbContext.Tozins.Where(t => t.Beton != null &&
+                    var totals = await _dbContext.Tozins.Where(t => t.Beton != null &&
                                                         t.Beton.TakhliehAddress == CmbTakhlieh.GetText() && 
                                                         !t.IsDeleted && 
                                                         t.Beton.CreatedAt >= fromDate 
@@ -614,8 +614,8 @@ namespace TozinProject.Views.Beton
                                                      TotalMetraj = g.Sum(x => x.Beton.Metraj),
     											     TotalTonaj = g.Sum(x => x.Beton.Weight - x.Empty.Weight),
     										     }).FirstOrDefaultAsync();
-                    decimal totalMetraj = data1?.TotalMetraj ?? 0;
-                    decimal totalTonaj = data1 != null ? data1.TotalTonaj : 0;
+                    decimal totalMetraj = totals?.TotalMetraj ?? 0;
+                    decimal totalTonaj = totals != null ? totals.TotalTonaj : 0;
                     TxtTonajErsali.Text = totalTonaj.ToString();
                     TxtMetrajErsali.Text = totalMetraj.ToString();
 

@@ -95,14 +95,14 @@ namespace TozinProject.Views.Empty
 
 
                 //پر شدن لیست نوع دستگاه
-                List<object> data = new List<object>
+                List<object> machineTypeColumns = new List<object>
                             {
                                 new { FieldName = "Name", Header = "نام نوع ماشین" },
                                 new { FieldName = "Price", Header = "حق توزین" },
                                 new { FieldName = "Code", Header = "کد" }
                             };
 
-                var mt = _dbContext.MachineTypes.Select(mt => new
+                var machineTypes = _dbContext.MachineTypes.Select(mt => new
                 {
                     mt.Id,
                     mt.Name,
@@ -113,10 +113,10 @@ namespace TozinProject.Views.Empty
                 // Columns shown in the drop-down. Filtering works on name and code, and the first
                 // row is preselected.
                 CmbMachineType.isSelectedFirstRow = true;
-                CmbMachineType.DisplayColumns = data;
+                CmbMachineType.DisplayColumns = machineTypeColumns;
                 CmbMachineType.DisplayMemberPath = "Name";
                 CmbMachineType.FilterableColumns = new List<string> { "Name", "Code" };
-                CmbMachineType.ItemsSource = mt;
+                CmbMachineType.ItemsSource = machineTypes;
 
 
                 //پر شدن ردیف توزین خالی

@@ -72,7 +72,7 @@ namespace TozinProject.Views.Fullweight
 
                 // The FieldName values must match the property names of the anonymous projection below,
                 // or the column shows nothing.
-                var data = new List<object>
+                var machineTypeColumns = new List<object>
         {
             new { FieldName = "Name", Header = "نام نوع ماشین" },
             new { FieldName = "Price", Header = "حق توزین" },
@@ -81,17 +81,17 @@ namespace TozinProject.Views.Fullweight
 
                 // Id is projected though not displayed, because setSelectedItem works from it and
                 // EditFulls reads Id from the selected row.
-                var mt = _dbContext.MachineTypes
+                var machineTypes = _dbContext.MachineTypes
                 .Select(mt => new { mt.Id, mt.Name, mt.Price, mt.Code })
                 .ToList();
 
                 CmbMachineType.isSelectedFirstRow = true;
-                CmbMachineType.DisplayColumns = data;
+                CmbMachineType.DisplayColumns = machineTypeColumns;
                 CmbMachineType.DisplayMemberPath = "Name";
                 CmbMachineType.FilterableColumns = new List<string> { "Name", "Code" };
-                CmbMachineType.ItemsSource = mt;
+                CmbMachineType.ItemsSource = machineTypes;
 
-                var data1 = new List<object>
+                var customerColumns = new List<object>
         {
             new { FieldName = "Name", Header = "نام طرف حساب" },
             new { FieldName = "CustomerCode", Header = "کد " },
@@ -104,12 +104,12 @@ namespace TozinProject.Views.Fullweight
 
                 CmbCustomer.isSelectedFirstRow = true;
 
-                CmbCustomer.DisplayColumns = data1;
+                CmbCustomer.DisplayColumns = customerColumns;
                 CmbCustomer.DisplayMemberPath = "Name";
                 CmbCustomer.FilterableColumns = new List<string> { "Name", "CustomerCode" };
                 CmbCustomer.ItemsSource = customer;
 
-                var data2 = new List<object>
+                var productColumns = new List<object>
         {
             new { FieldName = "Name", Header = "نام کالا" },
             new { FieldName = "ProductCode", Header = "کد " },
@@ -120,12 +120,12 @@ namespace TozinProject.Views.Fullweight
                     .ToList();
 
                 CmbProduct.isSelectedFirstRow = true;
-                CmbProduct.DisplayColumns = data2;
+                CmbProduct.DisplayColumns = productColumns;
                 CmbProduct.DisplayMemberPath = "Name";
                 CmbProduct.FilterableColumns = new List<string> { "Name", "ProductCode" };
                 CmbProduct.ItemsSource = products;
 
-                var data3 = new List<object>
+                var takhliehColumns = new List<object>
         {
             new { FieldName = "TakhliehAddress", Header = "آدرس تخلیه" }
         };
@@ -141,7 +141,7 @@ namespace TozinProject.Views.Fullweight
                     .ToList();
 
                 CmbTakhlieh.isSelectedFirstRow = false;
-                CmbTakhlieh.DisplayColumns = data3;
+                CmbTakhlieh.DisplayColumns = takhliehColumns;
                 CmbTakhlieh.DisplayMemberPath = "TakhliehAddress";
                 CmbTakhlieh.FilterableColumns = new List<string> { "TakhliehAddress" };
                 CmbTakhlieh.ItemsSource = takhlieh;
@@ -317,19 +317,19 @@ namespace TozinProject.Views.Fullweight
         private async Task<int> EditFulls(Guid? ReportId = null)
         {
 
-            var selectedColumn2 = CmbMachineType.SelectedItem();
-            var selectedColumn3 = CmbProduct.SelectedItem();
-            var selectedColumn5 = CmbCustomer.SelectedItem();
-            var selectedColumn6 = CmbTakhlieh.SelectedItem();
+            var selectedMachineType = CmbMachineType.SelectedItem();
+            var selectedProduct = CmbProduct.SelectedItem();
+            var selectedCustomer = CmbCustomer.SelectedItem();
+            var selectedTakhlieh = CmbTakhlieh.SelectedItem();
 
             // A picked row wins; otherwise the typed text is used, so a new address can be entered
             // that is not in the list.
-            string TakhliehAddress = (selectedColumn6 != null ? selectedColumn6.TakhliehAddress : CmbTakhlieh.GetText());
+            string TakhliehAddress = (selectedTakhlieh != null ? selectedTakhlieh.TakhliehAddress : CmbTakhlieh.GetText());
 
             // Customer and product are checked only when their fields are enabled by settings.
             if (AppConfiguration.mySetting.ChkFullCustomer == true)
             {
-                if (selectedColumn5 == null)
+                if (selectedCustomer == null)
                 {
                     throw new Exception("لطفا یک طرف حساب را انتخاب کنید");
                 }
@@ -337,7 +337,7 @@ namespace TozinProject.Views.Fullweight
 
             if (AppConfiguration.mySetting.ChkFullProduct == true)
             {
-                if (selectedColumn3 == null)
+                if (selectedProduct == null)
                 {
                     throw new Exception("لطفا یک کالا را انتخاب کنید");
                 }
@@ -354,13 +354,13 @@ namespace TozinProject.Views.Fullweight
                 Comment = TxtComment.Text,
                 FullDateTime = TxtFullDate.getMiladiDateTime(),
                 FullWeight = _TxtFullWeight.getDecimalValue(),
-                MachinetypeId = selectedColumn2.Id,
+                MachinetypeId = selectedMachineType.Id,
                 MachineNumber = TxtMachineNumber.Text,
                 TakhliehAddress = TakhliehAddress,
                 SendSms = Convert.ToBoolean(ChkSendSms.IsChecked),
                 TozinEmptyId = this.TozinEmptyId,
-                CustomerId = selectedColumn5?.Id,
-                ProductId = selectedColumn3?.Id,
+                CustomerId = selectedCustomer?.Id,
+                ProductId = selectedProduct?.Id,
                 WorkShop = AppConfiguration.mySetting.Txtworkshop,
                 UserId = Properties.Settings.Default.CurrentUserId,
                 ReportId = ReportId
