@@ -168,15 +168,15 @@ namespace TozinProject.Views.Beton
                 CmbSharayetMohiti.ItemsSource = AppConfiguration.mySetting.TxtSharayetMohiti?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
                 // Ayar, pump and pour location are prefilled from the ticket with the highest Id.
-                var b = await _dbContext.Betons
+                var lastBeton = await _dbContext.Betons
                 .OrderByDescending(b => b.Id)
                 .Select(b => new { b.Ayar, b.MahalBetonRizi, b.Pomp })
                 .FirstOrDefaultAsync();
-                if (b != null)
+                if (lastBeton != null)
                 {
-                    _TxtAyar.setValue(Convert.ToInt16(b.Ayar));
-                    CmbPomp.Text = b.Pomp;
-                    CmbMahalBetonRizi.Text = b.MahalBetonRizi;
+                    _TxtAyar.setValue(Convert.ToInt16(lastBeton.Ayar));
+                    CmbPomp.Text = lastBeton.Pomp;
+                    CmbMahalBetonRizi.Text = lastBeton.MahalBetonRizi;
                 }
 
 
@@ -303,13 +303,13 @@ namespace TozinProject.Views.Beton
                 // rather than the raw quotient.
                 _TxtCiment.setValue(_TxtMetraj.getDecimalValue() * _TxtAyar.getDecimalValue());
 
-                decimal dis = _TxtNetWeight.getDecimalValue() - _TxtCiment.getDecimalValue();
+                decimal remainder = _TxtNetWeight.getDecimalValue() - _TxtCiment.getDecimalValue();
 
-                _TxtWater.setValue(Convert.ToInt32((dis * Convert.ToDecimal(AppConfiguration.mySetting.TxtPercentWater)) / 100));
+                _TxtWater.setValue(Convert.ToInt32((remainder * Convert.ToDecimal(AppConfiguration.mySetting.TxtPercentWater)) / 100));
                 // liquid is the total that TxtWater and TxtAfzoodani later split between them.
                 // Continuing the example, it is 1640.
                 liquid = Convert.ToInt32(_TxtWater.getDecimalValue());
-                _TxtShen.setValue((dis * Convert.ToDecimal(AppConfiguration.mySetting.TxtPercentShen)) / 100);
+                _TxtShen.setValue((remainder * Convert.ToDecimal(AppConfiguration.mySetting.TxtPercentShen)) / 100);
                 _TxtMaseh.setValue((_TxtNetWeight.getDecimalValue() - _TxtCiment.getDecimalValue()) - _TxtWater.getDecimalValue() - _TxtShen.getDecimalValue());
                 // shenomaseh is the total that TxtShen and TxtMaseh split, 18860 in the example.
                 // It must be taken after sand is set.
@@ -367,11 +367,11 @@ namespace TozinProject.Views.Beton
 
                 // The driver and machine type come from the machine record. An unknown number clears
                 // both.
-                var emp = await _dbContext.Machines.FirstOrDefaultAsync(e => e.Number == TxtMachineNumber.Text);
-                if (emp != null)
+                var machine = await _dbContext.Machines.FirstOrDefaultAsync(e => e.Number == TxtMachineNumber.Text);
+                if (machine != null)
                 {
-                    TxtDriver.Text = emp.Driver;
-                    CmbMachineType.setSelectedItem(emp.MachineTypeId);
+                    TxtDriver.Text = machine.Driver;
+                    CmbMachineType.setSelectedItem(machine.MachineTypeId);
                 }
                 else
                 {
@@ -383,7 +383,7 @@ namespace TozinProject.Views.Beton
 
                 var connection = _dbContext.Database.GetDbConnection();
 
-                string sqlNew = @"SELECT
+                string sql = @"SELECT
                                         empties.Id AS EmptyId,
 			                            empties.Weight AS EmptyWeight,
 			                            pdate(empties.CreatedAt) AS fa_CreatedAt,
@@ -402,7 +402,7 @@ namespace TozinProject.Views.Beton
 
                 // The valid-days window is counted back from the ticket date, not from now. The bound
                 // is passed as a "yyyy-MM-dd HH:mm:ss" string.
-                var result = connection.QueryFirstOrDefault(sqlNew, new { MachineNumber = TxtMachineNumber.Text, TozinValidDays = fromDate.AddDays(-AppConfiguration.mySetting.TxtTozinValidDays).ToString("yyyy-MM-dd HH:mm:ss") });
+                var result = connection.QueryFirstOrDefault(sql, new { MachineNumber = TxtMachineNumber.Text, TozinValidDays = fromDate.AddDays(-AppConfiguration.mySetting.TxtTozinValidDays).ToString("yyyy-MM-dd HH:mm:ss") });
 
                 if (result != null)
                 {

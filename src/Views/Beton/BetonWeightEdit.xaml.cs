@@ -161,12 +161,12 @@ public partial class BetonWeightEdit : Window
                 {
                     new {FieldName="TakhliehAddress", Header="آدرس تخلیه"}
                 };
-            var betonInDb = await _dbContext.Betons.Where(b => b.TakhliehAddress != null && b.TakhliehAddress != "").Select(t => new { t.TakhliehAddress }).Distinct().ToListAsync();
+            var takhliehAddresses = await _dbContext.Betons.Where(b => b.TakhliehAddress != null && b.TakhliehAddress != "").Select(t => new { t.TakhliehAddress }).Distinct().ToListAsync();
             CmbTakhlieh.isSelectedFirstRow = false;
             CmbTakhlieh.DisplayColumns = displayColumnsForTakhlieh;
             CmbTakhlieh.DisplayMemberPath = "TakhliehAddress";
             CmbTakhlieh.FilterableColumns = new List<string> { "TakhliehAddress" };
-            CmbTakhlieh.ItemsSource = betonInDb;
+            CmbTakhlieh.ItemsSource = takhliehAddresses;
             //---------------------------------------------------------------------------------------------------------------
 
             //بارگزاری اولیه پمپ
@@ -369,7 +369,7 @@ public partial class BetonWeightEdit : Window
 
     private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
     {
-        UIElement? fse = Keyboard.FocusedElement as UIElement;
+        UIElement? focused = Keyboard.FocusedElement as UIElement;
 
         switch (e.Key)
         {
@@ -379,13 +379,13 @@ public partial class BetonWeightEdit : Window
             case Key.Enter:
                 // Enter moves focus like Tab, and Shift+Enter moves back. Buttons and DataGrids
                 // keep their own Enter behaviour.
-                if (fse != null && !(fse is System.Windows.Controls.Button or System.Windows.Controls.DataGrid))
+                if (focused != null && !(focused is System.Windows.Controls.Button or System.Windows.Controls.DataGrid))
                 {
-                    if (!(fse is ListBoxItem))
+                    if (!(focused is ListBoxItem))
                     {
                         if (Keyboard.Modifiers == ModifierKeys.Shift)
                         {
-                            if (fse.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous)))
+                            if (focused.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous)))
                             {
                                 // Marked handled so the focused control does not also act on
                                 // Shift+Enter.
@@ -395,7 +395,7 @@ public partial class BetonWeightEdit : Window
                         }
                         else
                         {
-                            if (fse.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next)))
+                            if (focused.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next)))
                             {
                                 // Left unhandled, so the key still reaches the control after focus
                                 // has moved.
@@ -459,8 +459,8 @@ public partial class BetonWeightEdit : Window
     /// </summary>
     private async Task<int> EditBeton(Guid? ReportId)
     {
-        var machinetypeId = CmbMachineType.SelectedItem();
-        var customerId = CmbCustomer.SelectedItem();
+        var machineType = CmbMachineType.SelectedItem();
+        var customer = CmbCustomer.SelectedItem();
         var takhliehAddress = CmbTakhlieh.SelectedItem();
 
         string takhlieh;
@@ -477,8 +477,8 @@ public partial class BetonWeightEdit : Window
         }
 
         // These messages are thrown so that the caller's catch shows them and nothing is saved.
-        if (machinetypeId == null) throw new Exception("لطفا نوع ماشین را انتخاب کنید");
-        if (customerId == null) throw new Exception("لطفا یک طرف حساب را انتخاب کنید");
+        if (machineType == null) throw new Exception("لطفا نوع ماشین را انتخاب کنید");
+        if (customer == null) throw new Exception("لطفا یک طرف حساب را انتخاب کنید");
 
         TozinProject.DTOs.Requests.Weighing.Beton.BetonForEditDTO betonDto = new()
         {
@@ -491,9 +491,9 @@ public partial class BetonWeightEdit : Window
             MachineNumber = TxtMachineNumber.Text,
             SendSms = Convert.ToBoolean(ChkSendSms.IsChecked),
 
-            MachinetypeId = machinetypeId.Id,
+            MachinetypeId = machineType.Id,
             TakhliehAddress = takhlieh,
-            CustomerId = customerId.Id,
+            CustomerId = customer.Id,
             UserId = Properties.Settings.Default.CurrentUserId,
 
             BetonFee = _TxtBetonFee.getDecimalValue(),

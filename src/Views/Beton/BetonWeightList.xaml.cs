@@ -267,9 +267,9 @@ namespace TozinProject.Views.Beton
             var dataRows = await tozinCases.GetLogTozin(tozinId);
 
             // Holding either Ctrl key while clicking opens the log report in the designer.
-            bool fastReport = Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl);
+            bool openDesign = Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl);
             // The log report is found by this fixed id rather than by the list's report group.
-            reportHelper.StartWinFormsReportApp(dataRows, OpenDesign: fastReport, ReportId: Guid.Parse("00000000-1111-2222-3333-444444444444"));
+            reportHelper.StartWinFormsReportApp(dataRows, OpenDesign: openDesign, ReportId: Guid.Parse("00000000-1111-2222-3333-444444444444"));
 
         }
         #endregion

@@ -177,11 +177,11 @@ namespace TozinProject.Views.Empty
 
                 //------------------------------
                 //چاپ توزین خالی
-                var e = new UseCases.Weighing.Empty();
-                var EmptyList = e.GetEmptyListData(tozinId);
-                var r = new ReportHelper();
-                System.Data.DataSet ds1 = r.GenerateDsReport<EmptyDTO>(EmptyList, new EmptyDTO());
-                r.StartWinFormsReportApp(ds1, false, reportId);
+                var empty = new UseCases.Weighing.Empty();
+                var EmptyList = empty.GetEmptyListData(tozinId);
+                var reportHelper = new ReportHelper();
+                System.Data.DataSet ds = reportHelper.GenerateDsReport<EmptyDTO>(EmptyList, new EmptyDTO());
+                reportHelper.StartWinFormsReportApp(ds, false, reportId);
 
                 await AppConfiguration.SavePrintLastReceiptSetting(new DTOs.Requests.MyConfigs.PrintLastReceipt
                 {
@@ -297,7 +297,7 @@ namespace TozinProject.Views.Empty
                 var dbConnection = _dbContext.Database.GetDbConnection();
                 // Normal full weighings (type 1) and special full weighings (type 2) are merged, and
                 // only the newest one inside the validity window is taken.
-                string sp = @"
+                string sql = @"
                             
                                     SELECT  
                                            a.`Comment`,
@@ -353,7 +353,7 @@ namespace TozinProject.Views.Empty
                 // The cutoff is the empty date minus TxtTozinValidDays, passed as a formatted string.
                 // A date of the 10th at 08:00 with 7 days admits full weighings from the 3rd at 08:00
                 // onward.
-                var tozinFull = dbConnection.QueryFirstOrDefault(sp,
+                var tozinFull = dbConnection.QueryFirstOrDefault(sql,
                                                                                    new
                                                                                    {
                                                                                        MachineNumber = TxtMachineNumber.Text,

@@ -44,8 +44,8 @@ namespace TozinProject.Views.Empty
         public void LoadData(DateTime fromDate, DateTime toDate)
         {
 
-            TozinProject.UseCases.Weighing.Empty e = new();
-            var emptyList = e.GetEmptyListData(fromDate, toDate);
+            TozinProject.UseCases.Weighing.Empty empty = new();
+            var emptyList = empty.GetEmptyListData(fromDate, toDate);
             // A new helper is built on every load, so the search box and the saved layout must be
             // bound to it again each time.
             MDG = new MyDataGridHelper<EmptyDTO>(EmptyWeightListDataGrid, emptyList);

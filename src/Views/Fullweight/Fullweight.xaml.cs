@@ -83,9 +83,9 @@ public partial class WinFullweight
             CmbTakhlieh.IsEnabled = AppConfiguration.mySetting.ChkFull_Takhlieh_Address;
 
             // Loads TxtFullRow
-            Full GetLastBinding = new Full();
+            Full fullService = new Full();
             // Shows the row number for the record about to be saved.
-            TxtFullRow.Text = (await GetLastBinding.GetLastFullRow(_dbContext)).ToString();
+            TxtFullRow.Text = (await fullService.GetLastFullRow(_dbContext)).ToString();
 
             //Load MachineType List
             List<object> MachineTypeColumns = new()
@@ -233,8 +233,8 @@ public partial class WinFullweight
         {
             tozinId = await InsertFulls(reportId);
 
-            Full GetFulllistdata = new Full();
-            List<FullDTO> FullData = GetFulllistdata.GetFullListData(tozinId);
+            Full fullService = new Full();
+            List<FullDTO> FullData = fullService.GetFullListData(tozinId);
 
             ReportHelper ReportHelper = new ReportHelper();
             DataSet ds = ReportHelper.GenerateDsReport(FullData, new FullDTO());
@@ -359,12 +359,12 @@ public partial class WinFullweight
 
             // Matches the machine number exactly. An unknown number clears the driver and machine
             // type.
-            var GetMachin = await this._dbContext.Machines.FirstOrDefaultAsync(e => e.Number == TxtMachineNumber.Text);
+            var machine = await this._dbContext.Machines.FirstOrDefaultAsync(e => e.Number == TxtMachineNumber.Text);
 
-            if (GetMachin != null)
+            if (machine != null)
             {
-                TxtDriver.Text = GetMachin.Driver;
-                CmbMachineType.setSelectedItem(GetMachin.MachineTypeId);
+                TxtDriver.Text = machine.Driver;
+                CmbMachineType.setSelectedItem(machine.MachineTypeId);
             }
             else
             {

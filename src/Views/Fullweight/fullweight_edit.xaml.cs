@@ -198,8 +198,8 @@ namespace TozinProject.Views.Fullweight
             {
                 TozinId = await this.EditFulls(ReportId);
 
-                var FullList = new Full();
-                var data = FullList.GetFullListData(this.TozinId);
+                var fullService = new Full();
+                var data = fullService.GetFullListData(this.TozinId);
 
                 ReportHelper reportHelper = new();
                 var ds = reportHelper.GenerateDsReport(data, new FullDTO());
@@ -284,11 +284,11 @@ namespace TozinProject.Views.Fullweight
 
             MessageBoxOptions messageBoxOptions = MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading;
 
-            MessageBoxResult dd = System.Windows.MessageBox.Show("آیا از بستن فرم مطمئن هستید؟", "تایید عملیات", MessageBoxButton.YesNo,
+            MessageBoxResult result = System.Windows.MessageBox.Show("آیا از بستن فرم مطمئن هستید؟", "تایید عملیات", MessageBoxButton.YesNo,
             MessageBoxImage.Question,
             MessageBoxResult.Yes,
             messageBoxOptions);
-            if (dd == MessageBoxResult.Yes)
+            if (result == MessageBoxResult.Yes)
             {
                 this.Close();
                 return;
@@ -368,8 +368,8 @@ namespace TozinProject.Views.Fullweight
 
             // Returns the weighing id produced by EditFull, which the callers store back into
             // TozinId.
-            var edit = new Full();
-            return await edit.EditFull(fullForEdit);
+            var fullService = new Full();
+            return await fullService.EditFull(fullForEdit);
         }
 
     }
