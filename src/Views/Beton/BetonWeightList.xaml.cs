@@ -28,7 +28,7 @@ namespace TozinProject.Views.Beton
         private GroupNameReport ReportGroupName = GroupNameReport.BetonWeightList;
 
         private MyDataGridHelper<BetonDTO> MDG;
-        private List<BetonDTO> betobWeightListModel;
+        private List<BetonDTO> betonWeightListModel;
         private ReportHelper reportHelper = new ReportHelper();
 
         private DateTime FromDate;
@@ -64,12 +64,12 @@ namespace TozinProject.Views.Beton
 
 
 
-                var betobWeightListpaginatedResponse = await _BetonUseCases.GetBetonListData(betonFilterDTO);
-                betobWeightListModel = betobWeightListpaginatedResponse.Data;
+                var betonWeightListpaginatedResponse = await _BetonUseCases.GetBetonListData(betonFilterDTO);
+                betonWeightListModel = betonWeightListpaginatedResponse.Data;
 
                 // The helper is rebuilt on every load, so it always wraps the list just fetched rather
                 // than an earlier one.
-                MDG = new(BetonWeightListDataGrid, betobWeightListModel);
+                MDG = new(BetonWeightListDataGrid, betonWeightListModel);
 
                 // The user's saved layout is reapplied after each load, once the helper has been
                 // rebuilt on the new list.
@@ -199,10 +199,10 @@ namespace TozinProject.Views.Beton
             if (BetonWeightListDataGrid.SelectedItems.Count == 1)
             {
                 var BetonWeightId = ((BetonDTO)BetonWeightListDataGrid.SelectedItems[0]).TozinId;
-                var BetonUpadtePage = new BetonWeightEdit(BetonWeightId);
+                var BetonUpdatePage = new BetonWeightEdit(BetonWeightId);
 
-                BetonUpadtePage.ShowDialog();
-                if (BetonUpadtePage.DialogResult == true)
+                BetonUpdatePage.ShowDialog();
+                if (BetonUpdatePage.DialogResult == true)
                 {
                     LoadData(FromDate, ToDate);
                 }
