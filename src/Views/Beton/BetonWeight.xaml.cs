@@ -119,48 +119,48 @@ namespace TozinProject.Views.Beton
                 TxtBetonRow.Text = MaxRow.ToString();
 
                 //Fill cmb
-                var fullyqualifiedname = new List<object>
+                var machineTypeColumns = new List<object>
                 {
                     new { FieldName = "Name", Header = "نام نوع ماشین"},//0
                     new { FieldName = "Price", Header = "حق توزین"},//1
                     new { FieldName = "Code", Header = "کد"},//2
                 };
-                var result = await _dbContext.MachineTypes
+                var machineTypes = await _dbContext.MachineTypes
                 .Select(mt => new { mt.Id, mt.Name, mt.Price, mt.Code })
                 .ToListAsync();
                 CmbMachineType.isSelectedFirstRow = true;
-                CmbMachineType.DisplayColumns = fullyqualifiedname;
+                CmbMachineType.DisplayColumns = machineTypeColumns;
                 CmbMachineType.DisplayMemberPath = "Name";
                 CmbMachineType.FilterableColumns = new List<string>()
                 {
                     "Name",
                     "Code",
                 };
-                CmbMachineType.ItemsSource = result;
+                CmbMachineType.ItemsSource = machineTypes;
 
                 await FillCmbCustomer();
 
-                var fullyqualifiedname1 = new List<object>
+                var takhliehColumns = new List<object>
                 {
                     new { FieldName = "TakhliehAddress", Header = "آدرس تخلیه"},//0
                 };
-                var result1 = await _dbContext.Betons.Where(mt => mt.TakhliehAddress != null && mt.TakhliehAddress != "").Select(mt => new { mt.TakhliehAddress })
+                var takhliehAddresses = await _dbContext.Betons.Where(mt => mt.TakhliehAddress != null && mt.TakhliehAddress != "").Select(mt => new { mt.TakhliehAddress })
                .Distinct().ToListAsync();
                 CmbTakhlieh.isSelectedFirstRow = false;
-                CmbTakhlieh.DisplayColumns = fullyqualifiedname1;
+                CmbTakhlieh.DisplayColumns = takhliehColumns;
                 CmbTakhlieh.DisplayMemberPath = "TakhliehAddress";
                 CmbTakhlieh.FilterableColumns = new List<string>()
                 {
                     "TakhliehAddress",
                 };
-                CmbTakhlieh.ItemsSource = result1;
+                CmbTakhlieh.ItemsSource = takhliehAddresses;
 
-                var result2 = await _dbContext.Betons.Where(b => b.Pomp != null && b.Pomp != "")
+                var pomps = await _dbContext.Betons.Where(b => b.Pomp != null && b.Pomp != "")
                .Select(b => b.Pomp)
                .Distinct()
                .OrderBy(p => p)
                .ToListAsync();
-                CmbPomp.ItemsSource = result2;
+                CmbPomp.ItemsSource = pomps;
                 // WinSetting keeps each list as one line of text, its entries separated by commas.
                 CmbCimentType.ItemsSource = AppConfiguration.mySetting.TxtCimentType?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 CmbBetonType.ItemsSource = AppConfiguration.mySetting.TxtBetonType?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
@@ -168,15 +168,15 @@ namespace TozinProject.Views.Beton
                 CmbSharayetMohiti.ItemsSource = AppConfiguration.mySetting.TxtSharayetMohiti?.Split(new[] { ',', '،' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
                 // Ayar, pump and pour location are prefilled from the ticket with the highest Id.
-                var b = await _dbContext.Betons
+                var lastBeton = await _dbContext.Betons
                 .OrderByDescending(b => b.Id)
                 .Select(b => new { b.Ayar, b.MahalBetonRizi, b.Pomp })
                 .FirstOrDefaultAsync();
-                if (b != null)
+                if (lastBeton != null)
                 {
-                    _TxtAyar.setValue(Convert.ToInt16(b.Ayar));
-                    CmbPomp.Text = b.Pomp;
-                    CmbMahalBetonRizi.Text = b.MahalBetonRizi;
+                    _TxtAyar.setValue(Convert.ToInt16(lastBeton.Ayar));
+                    CmbPomp.Text = lastBeton.Pomp;
+                    CmbMahalBetonRizi.Text = lastBeton.MahalBetonRizi;
                 }
 
 
@@ -303,13 +303,13 @@ namespace TozinProject.Views.Beton
                 // rather than the raw quotient.
                 _TxtCiment.setValue(_TxtMetraj.getDecimalValue() * _TxtAyar.getDecimalValue());
 
-                decimal dis = _TxtNetWeight.getDecimalValue() - _TxtCiment.getDecimalValue();
+                decimal remainder = _TxtNetWeight.getDecimalValue() - _TxtCiment.getDecimalValue();
 
-                _TxtWater.setValue(Convert.ToInt32((dis * Convert.ToDecimal(AppConfiguration.mySetting.TxtPercentWater)) / 100));
+                _TxtWater.setValue(Convert.ToInt32((remainder * Convert.ToDecimal(AppConfiguration.mySetting.TxtPercentWater)) / 100));
                 // liquid is the total that TxtWater and TxtAfzoodani later split between them.
                 // Continuing the example, it is 1640.
                 liquid = Convert.ToInt32(_TxtWater.getDecimalValue());
-                _TxtShen.setValue((dis * Convert.ToDecimal(AppConfiguration.mySetting.TxtPercentShen)) / 100);
+                _TxtShen.setValue((remainder * Convert.ToDecimal(AppConfiguration.mySetting.TxtPercentShen)) / 100);
                 _TxtMaseh.setValue((_TxtNetWeight.getDecimalValue() - _TxtCiment.getDecimalValue()) - _TxtWater.getDecimalValue() - _TxtShen.getDecimalValue());
                 // shenomaseh is the total that TxtShen and TxtMaseh split, 18860 in the example.
                 // It must be taken after sand is set.
@@ -367,11 +367,11 @@ namespace TozinProject.Views.Beton
 
                 // The driver and machine type come from the machine record. An unknown number clears
                 // both.
-                var emp = await _dbContext.Machines.FirstOrDefaultAsync(e => e.Number == TxtMachineNumber.Text);
-                if (emp != null)
+                var machine = await _dbContext.Machines.FirstOrDefaultAsync(e => e.Number == TxtMachineNumber.Text);
+                if (machine != null)
                 {
-                    TxtDriver.Text = emp.Driver;
-                    CmbMachineType.setSelectedItem(emp.MachineTypeId);
+                    TxtDriver.Text = machine.Driver;
+                    CmbMachineType.setSelectedItem(machine.MachineTypeId);
                 }
                 else
                 {
@@ -383,7 +383,7 @@ namespace TozinProject.Views.Beton
 
                 var connection = _dbContext.Database.GetDbConnection();
 
-                string sqlNew = @"SELECT
+                string sql = @"SELECT
                                         empties.Id AS EmptyId,
 			                            empties.Weight AS EmptyWeight,
 			                            pdate(empties.CreatedAt) AS fa_CreatedAt,
@@ -402,7 +402,7 @@ namespace TozinProject.Views.Beton
 
                 // The valid-days window is counted back from the ticket date, not from now. The bound
                 // is passed as a "yyyy-MM-dd HH:mm:ss" string.
-                var result = connection.QueryFirstOrDefault(sqlNew, new { MachineNumber = TxtMachineNumber.Text, TozinValidDays = fromDate.AddDays(-AppConfiguration.mySetting.TxtTozinValidDays).ToString("yyyy-MM-dd HH:mm:ss") });
+                var result = connection.QueryFirstOrDefault(sql, new { MachineNumber = TxtMachineNumber.Text, TozinValidDays = fromDate.AddDays(-AppConfiguration.mySetting.TxtTozinValidDays).ToString("yyyy-MM-dd HH:mm:ss") });
 
                 if (result != null)
                 {
@@ -471,8 +471,7 @@ namespace TozinProject.Views.Beton
         {
             try
             {
-                int id = await InsertBeton(null);
-                tozinId = id;
+                tozinId = await InsertBeton(null);
 
                 this.DialogResult = true;
                 this.Close();
@@ -500,11 +499,11 @@ namespace TozinProject.Views.Beton
 
         private void BtnAddCustomer_Click(object sender, RoutedEventArgs e)
         {
-            WinCustomer win1 = new WinCustomer();
+            WinCustomer custWin = new WinCustomer();
             // The form is blurred while the customer dialog is modal. The list is refilled only
             // when the dialog returns true.
             this.Effect = new BlurEffect { Radius = 15 };
-            if (win1.ShowDialog().GetValueOrDefault() == true)
+            if (custWin.ShowDialog().GetValueOrDefault() == true)
             {
                 FillCmbCustomer();
             }
@@ -583,8 +582,8 @@ namespace TozinProject.Views.Beton
                 foreach (var row in rows)
                 {
                     var RadehMoghavematiAndAyarAndPrice = row.Split("=");
-                    listRadehMoghavematiAndAyarAndPrice.Add((RadehMoghavematiAndAyarAndPrice[0].ToString(), Convert.ToInt16(RadehMoghavematiAndAyarAndPrice[1]), Convert.ToDecimal(RadehMoghavematiAndAyarAndPrice[2])));
-                    CmbRadehMoghavemati.Items.Add(RadehMoghavematiAndAyarAndPrice[0].ToString());
+                    listRadehMoghavematiAndAyarAndPrice.Add((RadehMoghavematiAndAyarAndPrice[0], Convert.ToInt16(RadehMoghavematiAndAyarAndPrice[1]), Convert.ToDecimal(RadehMoghavematiAndAyarAndPrice[2])));
+                    CmbRadehMoghavemati.Items.Add(RadehMoghavematiAndAyarAndPrice[0]);
                 }
             }
         }
@@ -605,7 +604,7 @@ namespace TozinProject.Views.Beton
 
                     // Grouping on a constant sums all matches in one query. When nothing matches, the
                     // result is null and both totals show 0.
-                    var data1 = await _dbContext.Tozins.Where(t => t.Beton != null &&
+                    var totals = await _dbContext.Tozins.Where(t => t.Beton != null &&
                                                         t.Beton.TakhliehAddress == CmbTakhlieh.GetText() && 
                                                         !t.IsDeleted && 
                                                         t.Beton.CreatedAt >= fromDate 
@@ -615,8 +614,8 @@ namespace TozinProject.Views.Beton
                                                      TotalMetraj = g.Sum(x => x.Beton.Metraj),
     											     TotalTonaj = g.Sum(x => x.Beton.Weight - x.Empty.Weight),
     										     }).FirstOrDefaultAsync();
-                    decimal totalMetraj = data1?.TotalMetraj ?? 0;
-                    decimal totalTonaj = data1 != null ? data1.TotalTonaj : 0;
+                    decimal totalMetraj = totals?.TotalMetraj ?? 0;
+                    decimal totalTonaj = totals != null ? totals.TotalTonaj : 0;
                     TxtTonajErsali.Text = totalTonaj.ToString();
                     TxtMetrajErsali.Text = totalMetraj.ToString();
 

@@ -161,12 +161,12 @@ public partial class BetonWeightEdit : Window
                 {
                     new {FieldName="TakhliehAddress", Header="آدرس تخلیه"}
                 };
-            var betonInDb = await _dbContext.Betons.Where(b => b.TakhliehAddress != null && b.TakhliehAddress != "").Select(t => new { t.TakhliehAddress }).Distinct().ToListAsync();
+            var takhliehAddresses = await _dbContext.Betons.Where(b => b.TakhliehAddress != null && b.TakhliehAddress != "").Select(t => new { t.TakhliehAddress }).Distinct().ToListAsync();
             CmbTakhlieh.isSelectedFirstRow = false;
             CmbTakhlieh.DisplayColumns = displayColumnsForTakhlieh;
             CmbTakhlieh.DisplayMemberPath = "TakhliehAddress";
             CmbTakhlieh.FilterableColumns = new List<string> { "TakhliehAddress" };
-            CmbTakhlieh.ItemsSource = betonInDb;
+            CmbTakhlieh.ItemsSource = takhliehAddresses;
             //---------------------------------------------------------------------------------------------------------------
 
             //بارگزاری اولیه پمپ
@@ -193,9 +193,9 @@ public partial class BetonWeightEdit : Window
 
             Mohasebi_Beton_Price();
 
-            // Lists only reports with GroupName 4 that are marked as receipts. Each item runs
-            // Report_Clicked with its own report id.
-            var reportlist = await _dbContext.Reports.Where(r => (int)r.GroupName == 4 && r.IsReciept == true).ToListAsync();
+            // Lists only reports of the concrete list's group that are marked as receipts. Each
+            // item runs Report_Clicked with its own report id.
+            var reportlist = await _dbContext.Reports.Where(r => r.GroupName == Enums.GroupNameReport.BetonWeightList && r.IsReciept == true).ToListAsync();
             reportlist.ForEach(r =>
             {
                 SelbebexDropDownButton.Items.Add(
@@ -270,7 +270,7 @@ public partial class BetonWeightEdit : Window
             TxtComment.Text = tozin.Comment;
 
             // Ticked when the record already has an SMS.
-            ChkSendSms.IsChecked = tozin.SmsId.HasValue ? true : false;
+            ChkSendSms.IsChecked = tozin.SmsId.HasValue;
 
             // Net weight is full minus empty. Example: 32000 minus 8000 gives 24000.
             _TxtNetWeight.setValue(_TxtFullWeight.getDecimalValue() - _TxtEmptyWeight.getDecimalValue());
@@ -369,7 +369,7 @@ public partial class BetonWeightEdit : Window
 
     private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
     {
-        UIElement? fse = Keyboard.FocusedElement as UIElement;
+        UIElement? focused = Keyboard.FocusedElement as UIElement;
 
         switch (e.Key)
         {
@@ -379,13 +379,13 @@ public partial class BetonWeightEdit : Window
             case Key.Enter:
                 // Enter moves focus like Tab, and Shift+Enter moves back. Buttons and DataGrids
                 // keep their own Enter behaviour.
-                if (fse != null && !(fse is System.Windows.Controls.Button or System.Windows.Controls.DataGrid))
+                if (focused != null && !(focused is System.Windows.Controls.Button or System.Windows.Controls.DataGrid))
                 {
-                    if (!(fse is ListBoxItem))
+                    if (!(focused is ListBoxItem))
                     {
                         if (Keyboard.Modifiers == ModifierKeys.Shift)
                         {
-                            if (fse.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous)))
+                            if (focused.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous)))
                             {
                                 // Marked handled so the focused control does not also act on
                                 // Shift+Enter.
@@ -395,7 +395,7 @@ public partial class BetonWeightEdit : Window
                         }
                         else
                         {
-                            if (fse.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next)))
+                            if (focused.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next)))
                             {
                                 // Left unhandled, so the key still reaches the control after focus
                                 // has moved.
@@ -443,9 +443,7 @@ public partial class BetonWeightEdit : Window
     {
         try
         {
-            int _tozinId = await EditBeton(null);
-
-            _TozinId = _tozinId;
+            _TozinId = await EditBeton(null);
 
             DialogResult = true;
             Close();
@@ -461,8 +459,8 @@ public partial class BetonWeightEdit : Window
     /// </summary>
     private async Task<int> EditBeton(Guid? ReportId)
     {
-        var machinetypeId = CmbMachineType.SelectedItem();
-        var customerId = CmbCustomer.SelectedItem();
+        var machineType = CmbMachineType.SelectedItem();
+        var customer = CmbCustomer.SelectedItem();
         var takhliehAddress = CmbTakhlieh.SelectedItem();
 
         string takhlieh;
@@ -479,8 +477,8 @@ public partial class BetonWeightEdit : Window
         }
 
         // These messages are thrown so that the caller's catch shows them and nothing is saved.
-        if (machinetypeId == null) throw new Exception("لطفا نوع ماشین را انتخاب کنید");
-        if (customerId == null) throw new Exception("لطفا یک طرف حساب را انتخاب کنید");
+        if (machineType == null) throw new Exception("لطفا نوع ماشین را انتخاب کنید");
+        if (customer == null) throw new Exception("لطفا یک طرف حساب را انتخاب کنید");
 
         TozinProject.DTOs.Requests.Weighing.Beton.BetonForEditDTO betonDto = new()
         {
@@ -493,9 +491,9 @@ public partial class BetonWeightEdit : Window
             MachineNumber = TxtMachineNumber.Text,
             SendSms = Convert.ToBoolean(ChkSendSms.IsChecked),
 
-            MachinetypeId = machinetypeId.Id,
+            MachinetypeId = machineType.Id,
             TakhliehAddress = takhlieh,
-            CustomerId = customerId.Id,
+            CustomerId = customer.Id,
             UserId = Properties.Settings.Default.CurrentUserId,
 
             BetonFee = _TxtBetonFee.getDecimalValue(),
@@ -625,8 +623,8 @@ public partial class BetonWeightEdit : Window
                 var cellsRow = row.Split("=");
 
                 // The ayar is parsed with Convert.ToInt16, so values above 32767 throw.
-                listRadehMoghavematiAndAyarAndPrice.Add((cellsRow[0].ToString(), Convert.ToInt16(cellsRow[1]), Convert.ToDecimal(cellsRow[2])));
-                CmbRadehMoghavemati.Items.Add(cellsRow[0].ToString());
+                listRadehMoghavematiAndAyarAndPrice.Add((cellsRow[0], Convert.ToInt16(cellsRow[1]), Convert.ToDecimal(cellsRow[2])));
+                CmbRadehMoghavemati.Items.Add(cellsRow[0]);
             }
         }
     }

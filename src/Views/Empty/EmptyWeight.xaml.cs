@@ -95,14 +95,14 @@ namespace TozinProject.Views.Empty
 
 
                 //پر شدن لیست نوع دستگاه
-                List<object> data = new List<object>
+                List<object> machineTypeColumns = new List<object>
                             {
                                 new { FieldName = "Name", Header = "نام نوع ماشین" },
                                 new { FieldName = "Price", Header = "حق توزین" },
                                 new { FieldName = "Code", Header = "کد" }
                             };
 
-                var mt = _dbContext.MachineTypes.Select(mt => new
+                var machineTypes = _dbContext.MachineTypes.Select(mt => new
                 {
                     mt.Id,
                     mt.Name,
@@ -113,10 +113,10 @@ namespace TozinProject.Views.Empty
                 // Columns shown in the drop-down. Filtering works on name and code, and the first
                 // row is preselected.
                 CmbMachineType.isSelectedFirstRow = true;
-                CmbMachineType.DisplayColumns = data;
+                CmbMachineType.DisplayColumns = machineTypeColumns;
                 CmbMachineType.DisplayMemberPath = "Name";
                 CmbMachineType.FilterableColumns = new List<string> { "Name", "Code" };
-                CmbMachineType.ItemsSource = mt;
+                CmbMachineType.ItemsSource = machineTypes;
 
 
                 //پر شدن ردیف توزین خالی
@@ -177,11 +177,11 @@ namespace TozinProject.Views.Empty
 
                 //------------------------------
                 //چاپ توزین خالی
-                var e = new UseCases.Weighing.Empty();
-                var EmptyList = e.GetEmptyListData(tozinId);
-                var r = new ReportHelper();
-                System.Data.DataSet ds1 = r.GenerateDsReport<EmptyDTO>(EmptyList, new EmptyDTO());
-                r.StartWinFormsReportApp(ds1, false, reportId);
+                var empty = new UseCases.Weighing.Empty();
+                var EmptyList = empty.GetEmptyListData(tozinId);
+                var reportHelper = new ReportHelper();
+                System.Data.DataSet ds = reportHelper.GenerateDsReport<EmptyDTO>(EmptyList, new EmptyDTO());
+                reportHelper.StartWinFormsReportApp(ds, false, reportId);
 
                 await AppConfiguration.SavePrintLastReceiptSetting(new DTOs.Requests.MyConfigs.PrintLastReceipt
                 {
@@ -297,7 +297,7 @@ namespace TozinProject.Views.Empty
                 var dbConnection = _dbContext.Database.GetDbConnection();
                 // Normal full weighings (type 1) and special full weighings (type 2) are merged, and
                 // only the newest one inside the validity window is taken.
-                string sp = @"
+                string sql = @"
                             
                                     SELECT  
                                            a.`Comment`,
@@ -353,7 +353,7 @@ namespace TozinProject.Views.Empty
                 // The cutoff is the empty date minus TxtTozinValidDays, passed as a formatted string.
                 // A date of the 10th at 08:00 with 7 days admits full weighings from the 3rd at 08:00
                 // onward.
-                var tozinFull = dbConnection.QueryFirstOrDefault(sp,
+                var tozinFull = dbConnection.QueryFirstOrDefault(sql,
                                                                                    new
                                                                                    {
                                                                                        MachineNumber = TxtMachineNumber.Text,
@@ -382,18 +382,19 @@ namespace TozinProject.Views.Empty
                     if (AppConfiguration.mySetting.ChkFullOnce)
                     {
                         Models.Tozin FirstTozin = null;
-                        // Cases 1 and 2 match the constant TozinMyFullType column in the query. Any
-                        // other value leaves FirstTozin null, so the link is kept.
+                        // Full and FullSpecial match the constants 1 and 2 of the TozinMyFullType
+                        // column in the query. Any other value leaves FirstTozin null, so the link is
+                        // kept.
                         switch ((int)tozinFull.TozinMyFullType)
                         {
-                            case 1:
+                            case (int)TozinMyFullType.Full:
                                 // Copied into a typed local because tozinFull is dynamic, and a lambda
                                 // that becomes an EF expression tree cannot contain a dynamic
                                 // operation. The same applies to FullSpecialId below.
                                 int FullId = tozinFull.TozinFullId;
                                 FirstTozin = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.FullId == FullId && t.EmptyId != null);
                                 break;
-                            case 2:
+                            case (int)TozinMyFullType.FullSpecial:
                                 int FullSpecialId = tozinFull.TozinFullId;
                                 FirstTozin = await _dbContext.Tozins.FirstOrDefaultAsync(t => t.FullSpecialId == FullSpecialId && t.EmptyId != null);
                                 break;

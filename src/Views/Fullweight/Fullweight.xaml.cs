@@ -83,9 +83,9 @@ public partial class WinFullweight
             CmbTakhlieh.IsEnabled = AppConfiguration.mySetting.ChkFull_Takhlieh_Address;
 
             // Loads TxtFullRow
-            Full GetLastBinding = new Full();
+            Full fullService = new Full();
             // Shows the row number for the record about to be saved.
-            TxtFullRow.Text = (await GetLastBinding.GetNextFullRow(_dbContext)).ToString();
+            TxtFullRow.Text = (await fullService.GetNextFullRow(_dbContext)).ToString();
 
             //Load MachineType List
             List<object> MachineTypeColumns = new()
@@ -233,8 +233,8 @@ public partial class WinFullweight
         {
             tozinId = await InsertFulls(reportId);
 
-            Full GetFulllistdata = new Full();
-            List<FullDTO> FullData = GetFulllistdata.GetFullListData(tozinId);
+            Full fullService = new Full();
+            List<FullDTO> FullData = fullService.GetFullListData(tozinId);
 
             ReportHelper ReportHelper = new ReportHelper();
             DataSet ds = ReportHelper.GenerateDsReport(FullData, new FullDTO());
@@ -318,9 +318,7 @@ public partial class WinFullweight
     {
         try
         {
-            int WeighId = await InsertFulls();
-
-            tozinId = WeighId;
+            tozinId = await InsertFulls();
             DialogResult = true;
             Close();
         }
@@ -361,12 +359,12 @@ public partial class WinFullweight
 
             // Matches the machine number exactly. An unknown number clears the driver and machine
             // type.
-            var GetMachin = await this._dbContext.Machines.FirstOrDefaultAsync(e => e.Number == TxtMachineNumber.Text);
+            var machine = await this._dbContext.Machines.FirstOrDefaultAsync(e => e.Number == TxtMachineNumber.Text);
 
-            if (GetMachin != null)
+            if (machine != null)
             {
-                TxtDriver.Text = GetMachin.Driver;
-                CmbMachineType.setSelectedItem(GetMachin.MachineTypeId);
+                TxtDriver.Text = machine.Driver;
+                CmbMachineType.setSelectedItem(machine.MachineTypeId);
             }
             else
             {
@@ -514,9 +512,7 @@ public partial class WinFullweight
             };
 
             Full fullService = new Full();
-            var WeighId = await fullService.InsertFull(FullForCreate);
-
-            return WeighId;
+            return await fullService.InsertFull(FullForCreate);
         }
         catch (Exception er)
         {
@@ -532,7 +528,7 @@ public partial class WinFullweight
         {
             // Editing the empty weight away from the stored one turns it into a driver-declared
             // value, so the record loses its link to the empty weighing.
-            if (Convert.ToDecimal(_TxtEmptyWeight.getDecimalValue()) != EmptyRecord.EmptyWeight)
+            if (_TxtEmptyWeight.getDecimalValue() != EmptyRecord.EmptyWeight)
             {
                 LblEmptyWeightSpecification.Text = "طبق اظهار راننده";
                 TozinEmptyId = null;
