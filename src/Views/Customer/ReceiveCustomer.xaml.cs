@@ -68,13 +68,13 @@ namespace TozinProject.Views.Customer
 
             // Only CashBox accounts are loaded, and the same list feeds both the cash and the
             // cheque receiver combos.
-            var Bank_banktransfers_paid_accounts = await _dbContext.FinancialAccounts.Where(c => c.AccountType == FinancialAccountType.CashBox).ToListAsync();
+            var cashAccounts = await _dbContext.FinancialAccounts.Where(c => c.AccountType == FinancialAccountType.CashBox).ToListAsync();
 
-            CmbReceiverAccountCash.ItemsSource = Bank_banktransfers_paid_accounts;
-            CmbReceiverAccountCheck.ItemsSource = Bank_banktransfers_paid_accounts;
+            CmbReceiverAccountCash.ItemsSource = cashAccounts;
+            CmbReceiverAccountCheck.ItemsSource = cashAccounts;
 
             // An account is preselected only when exactly one exists, and only for cash.
-            if (Bank_banktransfers_paid_accounts.Count == 1)
+            if (cashAccounts.Count == 1)
             {
                 CmbReceiverAccountCash.SelectedIndex = 0;
             }
