@@ -43,29 +43,29 @@ namespace TozinProject.Views.Financial
             
         }
         /// <summary>
-        /// Loads all accounts, or all except expectAccountId when it is set. AsNoTracking is used
+        /// Loads all accounts, or all except exceptAccountId when it is set. AsNoTracking is used
         /// because the rows only fill the list. Each call has a context of its own, because a
         /// selection change can start a fill while an earlier one still runs, and one context
         /// allows one query at a time.
         /// </summary>
-        private async Task FillCmbFromAccount(int? expectAccountId)
+        private async Task FillCmbFromAccount(int? exceptAccountId)
         {
             using var dbContext = new ApplicationDbContext();
             List<FinancialAccount> accounts;
-            if (expectAccountId != null)
-                accounts = await dbContext.FinancialAccounts.AsNoTracking().Where(c => c.Id != expectAccountId).ToListAsync();
+            if (exceptAccountId != null)
+                accounts = await dbContext.FinancialAccounts.AsNoTracking().Where(c => c.Id != exceptAccountId).ToListAsync();
             else
                 accounts = await dbContext.FinancialAccounts.AsNoTracking().ToListAsync();
 
             CmbFromAccount.ItemsSource = accounts;
             CmbFromAccount.ItemsSource = accounts;
         }
-        private async Task FillCmbToAccount(int? expectAccountId)
+        private async Task FillCmbToAccount(int? exceptAccountId)
         {
             using var dbContext = new ApplicationDbContext();
             List<FinancialAccount> accounts;
-            if (expectAccountId != null)
-                accounts = await dbContext.FinancialAccounts.AsNoTracking().Where(c => c.Id != expectAccountId).ToListAsync();
+            if (exceptAccountId != null)
+                accounts = await dbContext.FinancialAccounts.AsNoTracking().Where(c => c.Id != exceptAccountId).ToListAsync();
             else
                 accounts = await dbContext.FinancialAccounts.AsNoTracking().ToListAsync();
 
@@ -204,14 +204,12 @@ namespace TozinProject.Views.Financial
                 FinancialAccount financialAccount = CmbFromAccount.SelectedItem as FinancialAccount;
                 if (financialAccount != null)
                 {
-                    // Despite its name, cmbFromFinancialAccount holds the CmbToAccount selection.
-                    // On a match only the source list is reloaded, and no selection is cleared
-                    // here.
-                    FinancialAccount cmbFromFinancialAccount = CmbToAccount.SelectedItem as FinancialAccount;
-                    if (cmbFromFinancialAccount != null)
-                        if (cmbFromFinancialAccount.Id == financialAccount.Id)
+                    // On a match only the source list is reloaded, and no selection is cleared here.
+                    FinancialAccount cmbToFinancialAccount = CmbToAccount.SelectedItem as FinancialAccount;
+                    if (cmbToFinancialAccount != null)
+                        if (cmbToFinancialAccount.Id == financialAccount.Id)
                         {
-                            await FillCmbFromAccount(cmbFromFinancialAccount.Id);
+                            await FillCmbFromAccount(cmbToFinancialAccount.Id);
                         }
                 }
             }
