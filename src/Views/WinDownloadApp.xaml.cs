@@ -79,8 +79,7 @@ namespace TozinProject.Views
 
                 var headResp = await client.GetAsync(_DownloadUrl, HttpCompletionOption.ResponseHeadersRead);
 
-                if (headResp.StatusCode == HttpStatusCode.Found
-                    || headResp.StatusCode == HttpStatusCode.Found)
+                if (headResp.StatusCode == HttpStatusCode.Found)
                 {
                     var actualUrl = headResp.Headers.Location;
                     var downloadClient = new HttpClient();

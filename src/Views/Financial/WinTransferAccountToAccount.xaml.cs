@@ -58,7 +58,6 @@ namespace TozinProject.Views.Financial
                 accounts = await dbContext.FinancialAccounts.AsNoTracking().ToListAsync();
 
             CmbFromAccount.ItemsSource = accounts;
-            CmbFromAccount.ItemsSource = accounts;
         }
         private async Task FillCmbToAccount(int? exceptAccountId)
         {
@@ -69,7 +68,6 @@ namespace TozinProject.Views.Financial
             else
                 accounts = await dbContext.FinancialAccounts.AsNoTracking().ToListAsync();
 
-            CmbToAccount.ItemsSource = accounts;
             CmbToAccount.ItemsSource = accounts;
         }
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
