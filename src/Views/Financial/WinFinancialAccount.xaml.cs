@@ -47,11 +47,11 @@ namespace TozinProject.Views.Financial
             TxtName.Focus();
             List<FinancialAccountType> financialAccountTypes = new List<FinancialAccountType>()
             {
-                new FinancialAccountType(){ Name = "صندوق" , Value = 0 },
-                new FinancialAccountType(){ Name = "بانک نقدی" , Value = 2 },
-                new FinancialAccountType(){ Name = "بانک غیر نقدی" , Value = 5 },
-                new FinancialAccountType(){ Name = "صندوق غیر نقدی" , Value = 7 },
-                new FinancialAccountType(){ Name = "کارت به کارت (کش لس)" , Value = 8 }
+                new FinancialAccountType(){ Name = "صندوق" , Value = (int)Enums.FinancialAccountType.CashBox },
+                new FinancialAccountType(){ Name = "بانک نقدی" , Value = (int)Enums.FinancialAccountType.BankCash },
+                new FinancialAccountType(){ Name = "بانک غیر نقدی" , Value = (int)Enums.FinancialAccountType.BankNonCash },
+                new FinancialAccountType(){ Name = "صندوق غیر نقدی" , Value = (int)Enums.FinancialAccountType.NonCashBox },
+                new FinancialAccountType(){ Name = "کارت به کارت (کش لس)" , Value = (int)Enums.FinancialAccountType.TransferCashless }
             };
             CmbAccountType.ItemsSource = financialAccountTypes;
             // The cash box is preselected, so the accept handler's (int) cast on SelectedValue
