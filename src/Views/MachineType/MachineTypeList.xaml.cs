@@ -23,8 +23,8 @@ public partial class MachineTypeList : Window
         _dbContext?.Dispose();
         _dbContext = new ApplicationDbContext();
 
-        var List = _dbContext.MachineTypes.ToList();
-        MDG = new(MachineTypeDataGrid, List);
+        var machineTypes = _dbContext.MachineTypes.ToList();
+        MDG = new(MachineTypeDataGrid, machineTypes);
         // Saved layout is applied after the grid gets its new data, on every reload, so it is not
         // overwritten by the rebind.
         AppConfiguration.LoadGridConfig(MachineTypeDataGrid, Properties.Settings.Default.CurrentUserId);
@@ -77,8 +77,8 @@ public partial class MachineTypeList : Window
     {
         if (MachineTypeDataGrid.SelectedItem != null)
         {
-            var selectedProduct = (Models.MachineType)MachineTypeDataGrid.SelectedItem;
-            WinMachineType win = new(selectedProduct);
+            var selectedMachineType = (Models.MachineType)MachineTypeDataGrid.SelectedItem;
+            WinMachineType win = new(selectedMachineType);
             if (win.ShowDialog() == true)
             {
                 LoadData();
@@ -100,16 +100,16 @@ public partial class MachineTypeList : Window
             {
 
 
-                var selectedProduct = (Models.MachineType)MachineTypeDataGrid.SelectedItem;
+                var selectedMachineType = (Models.MachineType)MachineTypeDataGrid.SelectedItem;
                 // The row is fetched again by Id; if it no longer exists, the throw sends control
                 // to the rollback.
-                var product = _dbContext.MachineTypes.FirstOrDefault(c => c.Id == selectedProduct.Id);
-                if (product == null)
+                var machineType = _dbContext.MachineTypes.FirstOrDefault(c => c.Id == selectedMachineType.Id);
+                if (machineType == null)
                 {
                     throw new Exception("ای دی نوع ماشین برای حذف اشتباه است");
                 }
 
-                _dbContext.MachineTypes.Remove(product);
+                _dbContext.MachineTypes.Remove(machineType);
                 _dbContext.SaveChanges();
                 tr.Commit();
 
