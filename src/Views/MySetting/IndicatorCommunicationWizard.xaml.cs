@@ -34,7 +34,7 @@ namespace TozinProject.Views.MySetting
         /// Holds the ASCII bytes of the number the user reads off the indicator, the pattern
         /// searched for in the captured data.
         /// </summary>
-        private List<byte> temp = new List<byte>();
+        private List<byte> indicatorNumberBytes = new List<byte>();
         private bool is_DataReceived = false;
         private bool isConnectet = false;
 
@@ -109,8 +109,8 @@ namespace TozinProject.Views.MySetting
                 myBaudrate = 600;
                 CounterMyports = 0;
                 is_DataReceived = false;
-                temp.Clear();
-                temp.AddRange(Encoding.ASCII.GetBytes(TxtIndicator.Text));
+                indicatorNumberBytes.Clear();
+                indicatorNumberBytes.AddRange(Encoding.ASCII.GetBytes(TxtIndicator.Text));
                 serial.BaudRate = myBaudrate;
                 // If no serial ports exist, this index throws and only the error message is shown.
                 serial.PortName = myports[CounterMyports].ToString();
@@ -189,16 +189,16 @@ namespace TozinProject.Views.MySetting
             if (receivedBytes.Count > 0)
             {
                 is_DataReceived = true;
-                int temp1, temp2 = 0;
+                int previousMatch, lastMatch = 0;
 
                 // A frame is found only when the number appears at least twice; the bytes between
                 // two matches hold the frame's other bytes.
-                for (int i = 0; i <= receivedBytes.Count - temp.Count; i++)
+                for (int i = 0; i <= receivedBytes.Count - indicatorNumberBytes.Count; i++)
                 {
                     success = true;
-                    for (int j = 0; j < temp.Count; j++)
+                    for (int j = 0; j < indicatorNumberBytes.Count; j++)
                     {
-                        if (temp[j] != receivedBytes[i + j])
+                        if (indicatorNumberBytes[j] != receivedBytes[i + j])
                         {
                             success = false;
                             break;
@@ -207,21 +207,21 @@ namespace TozinProject.Views.MySetting
                     if (success)
                     {
                         success = false;
-                        temp1 = temp2;
-                        temp2 = i;
+                        previousMatch = lastMatch;
+                        lastMatch = i;
 
-                        // temp1 is 0 for the first match, so a match at offset 0 can never be the
+                        // previousMatch is 0 for the first match, so a match at offset 0 can never be the
                         // earlier one of a pair.
-                        if (temp1 > 0)
+                        if (previousMatch > 0)
                         {
-                            for (int j = (temp2 - 1); j >= (temp1 + temp.Count); j--)
+                            for (int j = (lastMatch - 1); j >= (previousMatch + indicatorNumberBytes.Count); j--)
                             {
                                 // Byte values 48 to 57 are the ASCII digits '0' to '9'; only a
                                 // non-digit can be taken as the start character.
                                 if (receivedBytes[j] > 57 || receivedBytes[j] < 48)
                                 {
                                     int counter = 0;
-                                    for (int k = (temp1 + temp.Count); k < temp2; k++)
+                                    for (int k = (previousMatch + indicatorNumberBytes.Count); k < lastMatch; k++)
                                     {
                                         if (receivedBytes[k] == receivedBytes[j])
                                         {
@@ -234,7 +234,7 @@ namespace TozinProject.Views.MySetting
                                     if (counter == 1)
                                     {
                                         LblStartWord.Text = Convert.ToString(receivedBytes[j], 16).ToUpper().PadLeft(2, '0');
-                                        LblWordCount.Text = (temp2 + temp.Count - j).ToString();
+                                        LblWordCount.Text = (lastMatch + indicatorNumberBytes.Count - j).ToString();
                                         success = true;
                                         TxtIndicator.IsEnabled = true;
                                         BtnSearch.IsEnabled = true;
