@@ -56,12 +56,12 @@ public partial class ReportList : Window
         {
             // The row is matched by Id because the reload creates new entity instances, so the old
             // reference is not in Items. If the filter now hides the row, nothing is selected.
-            var chek = ReportListDataGrid.Items.Cast<Models.Report>().FirstOrDefault(x => x.Id == isSelectedRow.Id);
-            if (chek != null)
+            var itemRow = ReportListDataGrid.Items.Cast<Models.Report>().FirstOrDefault(x => x.Id == isSelectedRow.Id);
+            if (itemRow != null)
             {
-                ReportListDataGrid.SelectedItem = chek;
-                ReportListDataGrid.CurrentItem = chek;
-                ReportListDataGrid.ScrollIntoView(chek);
+                ReportListDataGrid.SelectedItem = itemRow;
+                ReportListDataGrid.CurrentItem = itemRow;
+                ReportListDataGrid.ScrollIntoView(itemRow);
                 ReportListDataGrid.Focus();
             }
         }
@@ -147,13 +147,13 @@ public partial class ReportList : Window
                 _dbContext.SaveChanges();
 
                 string currentDirectory = Directory.GetCurrentDirectory();
-                string destinationDirectory = Path.Combine(currentDirectory + "\\Assets\\ReportFile\\Templates", Path.GetFileName(ReportRow.FileName));
+                string templatePath = Path.Combine(currentDirectory + "\\Assets\\ReportFile\\Templates", Path.GetFileName(ReportRow.FileName));
 
                 // Check if the file exists before attempting to delete it
-                if (File.Exists(destinationDirectory))
+                if (File.Exists(templatePath))
                 {
                     // Delete the file
-                    File.Delete(destinationDirectory);
+                    File.Delete(templatePath);
                 }
 
                 transaction.Commit();
@@ -221,8 +221,8 @@ public partial class ReportList : Window
 
                 // Ids already in the database are left as they are, so the refresh only adds
                 // reports and never updates existing rows.
-                var isReportExists = await _dbContext.Reports.FirstOrDefaultAsync(r => r.Id == reportDescription.Id);
-                if (isReportExists == null)
+                var existingReport = await _dbContext.Reports.FirstOrDefaultAsync(r => r.Id == reportDescription.Id);
+                if (existingReport == null)
                 {
                     var newReport = new Models.Report
                     {
@@ -312,12 +312,12 @@ public partial class ReportList : Window
 
 
                 string currentDirectory = Directory.GetCurrentDirectory() + "\\Assets\\ReportFile\\Templates";
-                string destinationDirectory = Path.Combine(currentDirectory, Path.GetFileName(sourceFilePath));
+                string destinationPath = Path.Combine(currentDirectory, Path.GetFileName(sourceFilePath));
 
                 try
                 {
                     // Check if the file already exists in the destination
-                    if (File.Exists(destinationDirectory))
+                    if (File.Exists(destinationPath))
                     {
                         // Ask the user for confirmation
                         MessageBoxResult result = MessageBox.Show(
@@ -331,7 +331,7 @@ public partial class ReportList : Window
                         // replaced. No database row is added for newReport.
                         if (result == MessageBoxResult.Yes)
                         {
-                            File.Copy(sourceFilePath, destinationDirectory, true); // Overwrite the file
+                            File.Copy(sourceFilePath, destinationPath, true); // Overwrite the file
                             MessageBox.Show("فایل با موفقیت جایگزین شد!", "عملیات موفق", MessageBoxButton.OK, MessageBoxImage.Information);
                         }
                     }
@@ -340,7 +340,7 @@ public partial class ReportList : Window
                         // Copy comes before SaveChanges. If the save fails, the file stays in
                         // Templates without a row; a later Refresh can add it back from its
                         // description.
-                        File.Copy(sourceFilePath, destinationDirectory);
+                        File.Copy(sourceFilePath, destinationPath);
                         _dbContext.Reports.Add(newReport);
                         _dbContext.SaveChanges();
                         MessageBox.Show("فایل با موفقیت کپی شد!", "عملیات موفق", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -451,7 +451,7 @@ public partial class ReportList : Window
                             var name = "";
                             var currentReportId = Guid.NewGuid();
                             var isreceipt = false;
-                            var isInnerOrDownBalanceCount = false;
+                            var noPreview = false;
                             var sequence = 0;
                             // Devide rows of description
                             var descriptions = reportDescription.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
@@ -485,7 +485,7 @@ public partial class ReportList : Window
                                         break;
                                     case "print_nopreview":
                                         if (row.Substring(row.IndexOf("=") + 1).ToLower() == "true")
-                                            isInnerOrDownBalanceCount = true;
+                                            noPreview = true;
                                         break;
                                     case "sort":
                                         // A non-numeric sort value throws FormatException, and the
@@ -517,7 +517,7 @@ public partial class ReportList : Window
                                 Sequence = sequence,
                                 IsReciept = isreceipt,
                                 Inspection = inspection,
-                                ShowPrintPreview = !isInnerOrDownBalanceCount
+                                ShowPrintPreview = !noPreview
                             };
                             _dbContext.Reports.Add(reportRow);
                         }
