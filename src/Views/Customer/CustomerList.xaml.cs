@@ -98,8 +98,8 @@ namespace TozinProject.Views.Customer
             // period.
             var fromDateString= PersianDate.Parse("1990-01-01").ToString("yyyy-MM-dd");
             var toDateString=PersianDate.Parse("2050-01-01").ToString("yyyy-MM-dd");
-            ReportList gg = new ReportList(ds, GroupName, fromDateString, toDateString, null);
-            gg.ShowDialog();
+            ReportList reportList = new ReportList(ds, GroupName, fromDateString, toDateString, null);
+            reportList.ShowDialog();
         }
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
@@ -124,8 +124,8 @@ namespace TozinProject.Views.Customer
         private void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
             var win = new WinCustomer();
-            var ss = win.ShowDialog();
-            if (ss == true)
+            var dialogResult = win.ShowDialog();
+            if (dialogResult == true)
             {
                 LoadData(null);
                 // Deferred to Loaded priority so the grid finishes its pending layout before a row
@@ -228,8 +228,8 @@ namespace TozinProject.Views.Customer
             if (CustomerDataGrid.SelectedItem != null)
             {
                 var customer = (DTOs.Responses.Customer.CustomerDTO)CustomerDataGrid.SelectedItem;
-                var ss = new ReceiveCustomer(customer, null).ShowDialog();
-                if (ss == true)
+                var dialogResult = new ReceiveCustomer(customer, null).ShowDialog();
+                if (dialogResult == true)
                 {
                     LoadData(customer);
                 }
@@ -241,8 +241,8 @@ namespace TozinProject.Views.Customer
             if (CustomerDataGrid.SelectedItem != null)
             {
                 var customer = (DTOs.Responses.Customer.CustomerDTO)CustomerDataGrid.SelectedItem;
-                var ss =  new PayToCustomer(customer).ShowDialog();
-                if (ss == true)
+                var dialogResult =  new PayToCustomer(customer).ShowDialog();
+                if (dialogResult == true)
                 {
                     LoadData(customer);
                 }

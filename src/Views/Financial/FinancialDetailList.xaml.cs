@@ -161,11 +161,11 @@ namespace TozinProject.Views.Financial
                 financialDetailIds = financialDetailIds
             };
 
-            var _dapper = _dbContext.Database.GetDbConnection();
+            var connection = _dbContext.Database.GetDbConnection();
             // GetDbConnection returns the context's connection without opening it.
-            _dapper.Open();
-            var result = await _dapper!.QueryAsync<FinancialDetailDTO>(sql, parameters);
-            _dapper.Close();
+            connection.Open();
+            var result = await connection!.QueryAsync<FinancialDetailDTO>(sql, parameters);
+            connection.Close();
             return result.ToList(); 
         }
         /// <summary>

@@ -42,8 +42,8 @@ namespace TozinProject.Views.Financial
             // The context is created on load, not in a constructor, so both constructors share it;
             // it is only read here to fill the user list.
             _dbContext = new ApplicationDbContext();
-            SetControlBackColorIsFocused FocuseBaxkColor = new SetControlBackColorIsFocused();
-            FocuseBaxkColor.SetControlBackColor(this);
+            SetControlBackColorIsFocused setControlBackColorIsFocused = new SetControlBackColorIsFocused();
+            setControlBackColorIsFocused.SetControlBackColor(this);
             TxtName.Focus();
             List<FinancialAccountType> financialAccountTypes = new List<FinancialAccountType>()
             {

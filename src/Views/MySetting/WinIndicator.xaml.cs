@@ -157,9 +157,9 @@ namespace TozinProject.Views.MySetting
                 this.Close();
                 System.Windows.MessageBox.Show("اطلاعات با موفقیت ذخیره شد");
             }
-            catch (Exception eet)
+            catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(eet.Message);
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
 
