@@ -355,13 +355,10 @@ namespace TozinProject.Views.Customer
 
         private void CmbReceiverAccountCash_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var selected = CmbReceiverAccountCash.SelectedItem as FinancialAccount;
-
         }
 
         private void CmbReceiverAccountCheck_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var selected = CmbReceiverAccountCheck.SelectedItem as FinancialAccount;
         }
 
         /// <summary>

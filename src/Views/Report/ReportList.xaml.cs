@@ -210,13 +210,12 @@ public partial class ReportList : Window
                 }
                 int report_row = 0;
 
-                // ReportRow is carried over from the group's in-memory list. The Inspection value
-                // read here is unused, because the file's own flag is stored.
+                // ReportRow is carried over from the group's in-memory list; Inspection is taken
+                // from the file's own flag.
                 var report = _originalData.AsEnumerable().FirstOrDefault(r => r.Id == reportDescription.Id);
                 if (report != null)
                 {
                     report_row = report.ReportRow;
-                    var inspection = report.Inspection;
                 }
 
                 // Ids already in the database are left as they are, so the refresh only adds
