@@ -113,7 +113,7 @@ namespace TozinProject.Views.MySetting
                 indicatorNumberBytes.AddRange(Encoding.ASCII.GetBytes(TxtIndicator.Text));
                 serial.BaudRate = myBaudrate;
                 // If no serial ports exist, this index throws and only the error message is shown.
-                serial.PortName = myports[CounterMyports].ToString();
+                serial.PortName = myports[CounterMyports];
                 SerialPortFixer.Execute(serial.PortName);
                 OpenPort();
                 timer1.Start();
@@ -266,7 +266,7 @@ namespace TozinProject.Views.MySetting
                     try
                     {
                         serial.BaudRate = myBaudrate;
-                        serial.PortName = myports[CounterMyports].ToString();
+                        serial.PortName = myports[CounterMyports];
                         SerialPortFixer.Execute(serial.PortName);
                         OpenPort();
                         timer1.Start();
