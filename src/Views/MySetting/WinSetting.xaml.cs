@@ -70,7 +70,7 @@ namespace TozinProject.Views.MySetting
         {
             _TxtTozinValidDays = new Helpers.TextBoxFormatNumberHelper(TxtTozinValidDays, "", 3, 0);
             _TarazCountArray = new Helpers.TextBoxFormatNumberHelper(TarazCountArray, ",", 3, 2);
-            _TxtTaxFullSpecial = new Helpers.TextBoxFormatNumberHelper(TxtTaxFullSpecial, ",", 3, 0); ;
+            _TxtTaxFullSpecial = new Helpers.TextBoxFormatNumberHelper(TxtTaxFullSpecial, ",", 3, 0);
             _TxtVATPercentFullSpecial = new Helpers.TextBoxFormatNumberHelper(TxtVATPercentFullSpecial, "", 3, 2);
             _TxtTariffFullSpecial = new Helpers.TextBoxFormatNumberHelper(TxtTariffFullSpecial, ",", 3, 0);
             _TxtTransportFullSpecial = new Helpers.TextBoxFormatNumberHelper(TxtTransportFullSpecial, ",", 3, 0);
